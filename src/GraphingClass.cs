@@ -13,6 +13,9 @@ namespace zenvaRex
         public string TransDesc { get; set; }
         public string TransUnits { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>Shown text, e.g. "Sound Velocity (m/s)", for a combo without a template.</summary>
+        public override string ToString() => string.IsNullOrEmpty(TransUnits) ? TransDesc : TransDesc + " (" + TransUnits + ")";
     }
 
     /// <summary>
@@ -37,7 +40,19 @@ namespace zenvaRex
 
         public List<String> FileStats { get; set; }
 
+        /// <summary>
+        /// The file's columns in data order (sDesc the English name) and each column's values by
+        /// row, Time as OLE Automation dates and NaN where a field is missing or unreadable.
+        /// </summary>
+        public List<TvpGraphAxisItem> Columns = new List<TvpGraphAxisItem>();
+        public List<double[]> ColumnValues = new List<double[]>();
+
+        /// <summary>The whole file as text, for the VPD view.</summary>
+        public string sFileText;
+
         public event PropertyChangedEventHandler PropertyChanged;
+
+        public override string ToString() => sFileLabel;
     }
 
 }

@@ -16,7 +16,6 @@ using System.Net.NetworkInformation;
 using System.Net;
 using System.Net.Sockets;
 using System.Management;
-using Syvelor.VpOceanHub.Adapters;
 using System.IO;
 using Ookii.Dialogs.Wpf;
 
@@ -829,9 +828,9 @@ namespace zenvaRex
         public void StopButtonClicked(object sender, RoutedEventArgs e)
         {
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.bDoStop = true;
-            // Only in word-auto read mode is the indicator hidden at once. Otherwise it stays up
-            // until the running operation sees bDoStop.
-            if (TvpModelMaster.Instance.vpSerial.GetCurrentReadMode() == TVPENUMS.ReadMode.READ_MODE_WORD_AUTO)
+            // Only when no read is running (incoming lines are handled automatically) is the
+            // indicator hidden at once. Otherwise it stays up until the running operation sees bDoStop.
+            if (TvpModelMaster.Instance.vpSerial.GetCurrentReadMode() == vpCommsDataHelper.VpCommsReadMode.None)
             {
                 BusyOff();
             }

@@ -1,5 +1,4 @@
 using Ookii.Dialogs.Wpf;
-using Oscar;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -644,6 +643,7 @@ namespace zenvaRex
             BusyOn(TvpModelMaster.Instance.vpUtility.getMsg("M-3067"));
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.FilesToDeleteFileNames = new List<string>();
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.FilesToDeleteFolders = new List<string>();
+            TvpModelMaster.Instance.vpScriptEngine.scriptHelper.FilesToDeleteListIndex = new List<int>();
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.FilesToDeleteCount = 0;
             for (int i = 0; i <= DownloadableFilesList.Count - 1; i++)
             {

@@ -1,5 +1,4 @@
 using ScottPlot;
-using include;
 using System.Management;
 using MoonSharp.Interpreter;
 using System.Windows.Threading;

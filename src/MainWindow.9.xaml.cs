@@ -18,7 +18,6 @@ using MoonSharp.Interpreter.Interop.BasicDescriptors;
 
 using System.Windows.Controls;
 using Path = System.IO.Path;
-using static zenvaRex.Ocean;
 using MoonSharp.Interpreter.Loaders;
 
 namespace zenvaRex

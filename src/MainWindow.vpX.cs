@@ -481,6 +481,7 @@ namespace zenvaRex
             // The script rebuilds the filter controls inside this panel, so the old ones are
             // cleared before it runs.
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.componentStackLayout.Children.Clear();
+            DownloadButtonGrid.Children.Clear();
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.proc = "SetupFilterScreen";
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.subProc = "SetupFilterScreen";
             TvpModelMaster.Instance.vpScriptEngine.RunFunction_None("Download", "SetupFilterScreen");

@@ -108,8 +108,6 @@ namespace zenvaRex
         private ObservableCollection<ACountry> countryList;
         public int nImportFileIndex;
 
-        // This object will contain local file information manipulated and needed by the GUI lists
-        private ObservableCollection<TvpLocalFile> _LocalFiles;
         /// <summary>
         /// Same backing collection as LocalFilesList: replacing it through either property changes
         /// what both return, so map and list always show one set of local files.

@@ -1129,12 +1129,12 @@ namespace zenvaRex
             {
                 SiteInfoIsUniCode = "N";
                 // set the rest of the string to zero if 0 exists
-                int nTermPos = 0;
+                int nTermPos = -1;
                 for (int j = aStringVal.Length - 1; j >= 0; j--)
                 {
                     if (aStringVal[j] == 0) { nTermPos = j; }
                 }
-                if (nTermPos > 0)
+                if (nTermPos >= 0)
                 {
                     sRetVal = System.Text.Encoding.UTF8.GetString(aStringVal, 0, nTermPos);
                 }

@@ -2,6 +2,7 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace zenvaRex {
     public class TdbConnect2 {
@@ -23,14 +24,40 @@ namespace zenvaRex {
         /// </summary>
         public TdbConnect2() {
             dbLocationOfSystemDB = Path.Combine(TvpPlatformSpecific.ThisDbLocation(), "vpSystem.db3");
+            CreateDbWhenMissing(dbLocationOfSystemDB);
             dbDatabaseConnectionSystem = new SQLiteConnection(dbLocationOfSystemDB, true);
 
             dbLocationOfFilesDB = Path.Combine(TvpPlatformSpecific.ThisDbLocation(), "vpFiles.db3");
+            CreateDbWhenMissing(dbLocationOfFilesDB);
             dbDatabaseConnectionFiles = new SQLiteConnection(dbLocationOfFilesDB, true);
 
             dbLocationOfIniDB = Path.Combine(TvpPlatformSpecific.ThisDbLocation(), "vpIniFileDB.db3");
+            CreateDbWhenMissing(dbLocationOfIniDB);
             dbDatabaseConnectionIni = new SQLiteConnection(dbLocationOfIniDB, true);
             instrumentImageCache = new InstrumentImageCache();
+        }
+
+        /// <summary>
+        /// Makes a missing database file from the SQL shipped in the Db folder beside the exe
+        /// (vpSystem.sql for vpSystem.db3 and so on), and copies baseThumb.png from there when it is
+        /// missing. The SQL's statements each end with ';' at the end of a line.
+        /// </summary>
+        private static void CreateDbWhenMissing(string sDbFile) {
+            string sShipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Db");
+            string sThumb = Path.Combine(Path.GetDirectoryName(sDbFile), "baseThumb.png");
+            if (!File.Exists(sThumb))
+                File.Copy(Path.Combine(sShipped, "baseThumb.png"), sThumb);
+            if (File.Exists(sDbFile))
+                return;
+            string sScript = File.ReadAllText(Path.Combine(sShipped, Path.GetFileNameWithoutExtension(sDbFile) + ".sql"));
+            using (SQLiteConnection db = new SQLiteConnection(sDbFile, true)) {
+                db.RunInTransaction(() => {
+                    foreach (string sStatement in Regex.Split(sScript, @";\s*$", RegexOptions.Multiline)) {
+                        if (sStatement.Trim().Length > 0)
+                            db.Execute(sStatement);
+                    }
+                });
+            }
         }
 
         public string GetValueFromIniFile(string sKey) {
@@ -53,7 +80,7 @@ namespace zenvaRex {
         public void SaveValueInIniFile(string sKey, string sNewValue) {
             string sSQLCommand = string.Format("Select * from iniSettings where TheKey = ?");
             dbDatabaseConnectionIni.CreateCommand(sSQLCommand);
-            var vRecArray = dbDatabaseConnectionIni.Query<object>(sSQLCommand, sKey);
+            var vRecArray = dbDatabaseConnectionIni.QueryScalars<string>(sSQLCommand, sKey);
 
             if (vRecArray.Count == 0) {
                 sSQLCommand = "insert into iniSettings(TheValue, TheKey) values (?,?)";

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
+using SyntaxErrorException = MoonSharp.Interpreter.SyntaxErrorException;
 
 namespace zenvaRex
 {

@@ -819,7 +819,6 @@ namespace zenvaRex
                 if (TvpModelMaster.Instance.mainWindow.IsWinchJoggleOn)
                 {
                     TimeOutTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                    bool b = TvpModelMaster.Instance.mainWindow.WinchJoggleReply;
                     if (TvpModelMaster.Instance.mainWindow.DoUDPJoggleWinch())
                     {
                         doRealAckRetry();

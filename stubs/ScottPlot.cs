@@ -20,6 +20,7 @@
 //     float MarkerSize (0: no markers); bool IsVisible = true; string Label
 //   ScottPlot.Renderable.Axis: void Label(string); string LabelText;
 //     void ManualTickPositions(double[] positions, string[] labels) (empty arrays: no ticks)
+//     void DateTimeFormat(bool enable) values are OLE Automation dates, ticked as times of day
 //   ScottPlot.WpfPlot (WPF control): Plot Plot; void Refresh() draws Plot at the control's size
 //     (also redrawn when the control is resized).
 using System;
@@ -186,6 +187,17 @@ namespace ScottPlot
                         yield return (axis.TickPositions[i], axis.TickLabels != null && i < axis.TickLabels.Length ? axis.TickLabels[i] : "");
                 yield break;
             }
+            if (axis.IsDateTime)
+            {   // round steps in seconds, labelled with the time of day (or the date)
+                double span = (max - min) * 86400;
+                double sec = new double[] { 1, 2, 5, 10, 15, 30, 60, 120, 300, 600, 900, 1800, 3600, 7200, 10800, 21600, 43200 }
+                    .FirstOrDefault(c => span / c <= 6);
+                if (sec == 0) sec = 86400 * Math.Max(1, Math.Ceiling(span / 86400 / 6));
+                for (double t = Math.Ceiling(min * 86400 / sec) * sec; t <= max * 86400 + sec * 1e-9; t += sec)
+                    if (t / 86400 > -657435 && t / 86400 < 2958466)
+                        yield return (t / 86400, DateTime.FromOADate(t / 86400).ToString(sec < 86400 ? "HH:mm:ss" : "yyyy/MM/dd", CultureInfo.InvariantCulture));
+                yield break;
+            }
             double raw = (max - min) / 5, mag = Math.Pow(10, Math.Floor(Math.Log10(raw))), f = raw / mag;
             double step = (f < 1.5 ? 1 : f < 3.5 ? 2 : f < 7.5 ? 5 : 10) * mag;
             for (double v = Math.Ceiling(min / step) * step; v <= max + step * 1e-9; v += step)
@@ -258,7 +270,11 @@ namespace ScottPlot.Renderable
         public double[] TickPositions { get; private set; }
         public string[] TickLabels { get; private set; }
 
+        public bool IsDateTime { get; private set; }
+
         public void Label(string label) => LabelText = label;
+
+        public void DateTimeFormat(bool enable) => IsDateTime = enable;
 
         public void ManualTickPositions(double[] positions, string[] labels)
         {
