@@ -1,11 +1,10 @@
 // Stand-in for the MapControl library (a WPF map canvas fed by a tile server), which cannot be had
 // here. This is not that library: it draws no tiles and downloads nothing. MapCanvas only places
-// its children by Web Mercator projection around its centre at its zoom, pans by mouse drag and
-// zooms by mouse wheel; TileGenerator only carries the settings and events the project touches.
+// its children by Web Mercator projection around its centre at its zoom; TileGenerator only
+// carries the settings and events the project touches.
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
 
 namespace MapControl
 {
@@ -36,8 +35,6 @@ namespace MapControl
         public static void SetLatitude(DependencyObject element, double value) => element.SetValue(LatitudeProperty, value);
         public static double GetLongitude(DependencyObject element) => (double)element.GetValue(LongitudeProperty);
         public static void SetLongitude(DependencyObject element, double value) => element.SetValue(LongitudeProperty, value);
-
-        private Point? _dragFrom;
 
         public MapCanvas()
         {
@@ -109,40 +106,6 @@ namespace MapControl
                 child.Arrange(new Rect(new Point(x, y), child.DesiredSize));
             }
             return arrangeSize;
-        }
-
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonDown(e);
-            if (e.Handled) return;
-            _dragFrom = e.GetPosition(this);
-            CaptureMouse();
-        }
-
-        protected override void OnMouseMove(MouseEventArgs e)
-        {
-            base.OnMouseMove(e);
-            if (_dragFrom == null || e.LeftButton != MouseButtonState.Pressed) return;
-            Point now = e.GetPosition(this);
-            Point c = WorldCentre();
-            Point ll = ToLatLon(c.X - (now.X - _dragFrom.Value.X), c.Y - (now.Y - _dragFrom.Value.Y));
-            SetLatitude(this, ClampLatitude(ll.X));
-            SetLongitude(this, (ll.Y % 360 + 540) % 360 - 180);
-            _dragFrom = now;
-        }
-
-        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
-        {
-            base.OnMouseLeftButtonUp(e);
-            _dragFrom = null;
-            ReleaseMouseCapture();
-        }
-
-        protected override void OnMouseWheel(MouseWheelEventArgs e)
-        {
-            base.OnMouseWheel(e);
-            Zoom += e.Delta > 0 ? 1 : -1;
-            e.Handled = true;
         }
 
         private double WorldSize => TileSize * Math.Pow(2, Zoom);

@@ -16,24 +16,16 @@ namespace Ookii.Dialogs.Wpf
         /// <summary>The folder the browsing starts from.</summary>
         public Environment.SpecialFolder RootFolder { get; set; } = Environment.SpecialFolder.Desktop;
 
-        /// <summary>Text shown above the folder tree.</summary>
-        public string Description { get; set; } = "";
-
-        public bool? ShowDialog() => ShowDialog(null);
-
-        /// <summary>Shows the dialog, owned by the window when given; true when the user picked a folder.</summary>
+        /// <summary>Shows the dialog, owned by the window; true when the user picked a folder.</summary>
         public bool? ShowDialog(Window owner)
         {
             using (var dlg = new System.Windows.Forms.FolderBrowserDialog
             {
                 SelectedPath = SelectedPath ?? "",
                 RootFolder = RootFolder,
-                Description = Description ?? "",
             })
             {
-                System.Windows.Forms.DialogResult result = owner == null
-                    ? dlg.ShowDialog()
-                    : dlg.ShowDialog(new OwnerHandle(new WindowInteropHelper(owner).Handle));
+                System.Windows.Forms.DialogResult result = dlg.ShowDialog(new OwnerHandle(new WindowInteropHelper(owner).Handle));
                 if (result != System.Windows.Forms.DialogResult.OK) return false;
                 SelectedPath = dlg.SelectedPath;
                 return true;

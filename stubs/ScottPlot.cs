@@ -12,7 +12,6 @@
 //     void Frameless(bool enable = true)                        no margins, frame, ticks or labels
 //     void AxisAuto(double horizontalMargin = .05, double verticalMargin = .1)
 //                                                               fit visible series (margins: fractions)
-//     void SetAxisLimits(double? xMin, double? xMax, double? yMin, double? yMax)
 //     void Resize(int width, int height)   int Width, Height
 //     System.Drawing.Bitmap Render()                            draw the figure (Width x Height)
 //     void SaveFig(string path)                                 Render() saved as PNG
@@ -74,11 +73,6 @@ namespace ScottPlot
         public void XLabel(string label) => XAxis.Label(label);
         public void YLabel(string label) => YAxis.Label(label);
         public void Frameless(bool enable = true) => _frameless = enable;
-
-        public void SetAxisLimits(double? xMin = null, double? xMax = null, double? yMin = null, double? yMax = null)
-        {
-            _xMin = xMin ?? _xMin; _xMax = xMax ?? _xMax; _yMin = yMin ?? _yMin; _yMax = yMax ?? _yMax;
-        }
 
         /// <summary>Fits the limits to the visible series' finite points, widened by the margins.</summary>
         public void AxisAuto(double horizontalMargin = .05, double verticalMargin = .1)
