@@ -18,6 +18,13 @@ namespace zenvaRex
         public Connect()
         {
             InitializeComponent();
+            // CenterOwner needs an owner; without one the modal dialog can also end up behind the
+            // (then disabled) main window.
+            Window main = Application.Current?.MainWindow;
+            if (main != null && main != this && main.IsVisible)
+            {
+                Owner = main;
+            }
         }
 
         public void UpdcntInstrumentLbl(string sText) { cntInstrumentLbl.Text = sText; }

@@ -233,13 +233,13 @@ namespace zenvaRex
         private void DLSortAsc(object sender, RoutedEventArgs e) {
             if (DownloadableFileListView != null) {
                 DownloadableFileListView.Items.SortDescriptions.Clear();
-                DownloadableFileListView.Items.SortDescriptions.Add(new SortDescription("FileName", ListSortDirection.Ascending));
+                DownloadableFileListView.Items.SortDescriptions.Add(new SortDescription("fileName", ListSortDirection.Ascending));
             }
         }
         private void DLSortDesc(object sender, RoutedEventArgs e) {
             if (DownloadableFileListView != null) {
                 DownloadableFileListView.Items.SortDescriptions.Clear();
-                DownloadableFileListView.Items.SortDescriptions.Add(new SortDescription("FileName", ListSortDirection.Descending));
+                DownloadableFileListView.Items.SortDescriptions.Add(new SortDescription("fileName", ListSortDirection.Descending));
             }
         }
         private void HandleEmailLinkClick(object sender, RoutedEventArgs e) {

@@ -235,6 +235,7 @@ namespace zenvaRex
                 UserData.RegisterType<Controls.FormCheckBox>(InteropAccessMode.Default);
                 UserData.RegisterType<Controls.FormButton>(InteropAccessMode.Default);
                 UserData.RegisterType<Controls.FormDatePicker>(InteropAccessMode.Default);
+                UserData.RegisterType<Controls.FormGrid>(InteropAccessMode.Default);
 
                 DynValue scriptHelperValue = UserData.Create(TvpModelMaster.Instance.vpScriptEngine.scriptHelper);
                 script.Globals["ScriptSystem"] = scriptHelperValue;
