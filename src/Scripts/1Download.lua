@@ -291,7 +291,10 @@ local function downloadReply()
       106, string.format("%.3f", info.maxDepth), 105, tostring(info.rows), 0, "",
       t.y, t.mo, t.d, t.h, t.mi, t.s, info.unicode)
   elseif s.CheckNextStepIs("90") then
-    downloadFailed("M-5144")
+    -- A failed read (AckStop, a bad checksum) has already stopped the download in
+    -- vpCommsDataHelper (StopDownload: DownloadIndOff(true), the instrument runs casts again),
+    -- and this step may come on its timer thread: only the message here.
+    s.ErrorStop("M-5144")
   end
 end
 
