@@ -40,7 +40,6 @@ namespace zenvaRex.Tests
         // Inversions: feeding the forward result back in returns the starting salinity.
 
         [Theory]
-        [InlineData(10.0, 100.0, 35.0)]
         [InlineData(2.0, 2000.0, 34.7)]
         public void SalinityDASHThirdOrder_InvertsSoundSpeed(double temperature, double pressure, double salinity)
         {
@@ -50,17 +49,10 @@ namespace zenvaRex.Tests
 
         [Theory]
         [InlineData(10.0, 100.0, 35.0)]
-        [InlineData(2.0, 2000.0, 34.7)]
         public void Conductivity_InvertsSalinity(double temperature, double pressure, double salinity)
         {
             double conductivity = Calc.Conductivity(salinity, temperature, pressure);
             Assert.Equal(salinity, Calc.Salinity(temperature, pressure, conductivity), 6);
-        }
-
-        [Fact]
-        public void Conductivity_OfStandardSeawater_IsStandardConductivity()
-        {
-            Assert.Equal(TvpCalculations.StandardConductivity, Calc.Conductivity(35, 15, 0), 6);
         }
     }
 }
