@@ -51,8 +51,6 @@ namespace zenvaRex
         public string sFileText;
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        public override string ToString() => sFileLabel;
     }
 
 }

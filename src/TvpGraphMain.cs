@@ -46,8 +46,6 @@ namespace zenvaRex
         public ObservableCollection<TvpGraphAxisItem> GraphComboAList { get; } = new ObservableCollection<TvpGraphAxisItem>();
         public ObservableCollection<TvpGraphAxisItem> GraphComboBList { get; } = new ObservableCollection<TvpGraphAxisItem>();
 
-        private readonly Dictionary<string, string> translations = new Dictionary<string, string>();
-
         // ---------------------------------------------------------------------------------------
         // The window side
         // ---------------------------------------------------------------------------------------
@@ -62,7 +60,6 @@ namespace zenvaRex
         {
             MainWindow mw = TvpModelMaster.Instance.mainWindow;
             string sChosen = (comboFile.SelectedItem as TvpGraphFileItem)?.sFileName;
-            translations.Clear();      // the language may have changed since the last time
             GraphComboFileList.Clear();
             GraphComboAList.Clear();
             GraphComboBList.Clear();
@@ -115,7 +112,6 @@ namespace zenvaRex
                     continue;
                 SelectSeries(file, axisA.sDesc, axisB.sDesc, Translate);
                 file.scatterplot = plot.AddScatter(file.ThisFileSeriesDataX, file.ThisFileSeriesDataY);
-                file.scatterplot.Label = file.sFileLabel;
             }
             plot.XLabel(axisA?.ToString() ?? "");
             plot.YLabel(axisB?.ToString() ?? "");
@@ -145,8 +141,7 @@ namespace zenvaRex
                 {   // re-added so that it is drawn over the others
                     plot.Remove(file.scatterplot);
                     file.scatterplot = plot.AddScatter(file.ThisFileSeriesDataX, file.ThisFileSeriesDataY, System.Drawing.Color.FromArgb(0, 90, 200), 2, 4);
-                    file.scatterplot.Label = file.sFileLabel;
-                }
+                    }
                 else
                 {
                     file.scatterplot.LineColor = System.Drawing.Color.FromArgb(175, 175, 175);
@@ -172,35 +167,14 @@ namespace zenvaRex
         }
 
         /// <summary>
-        /// English text in the current language through the message table (a measurement message
-        /// first), or the English text when there is no translation.
+        /// English text in the current language through the message table, or the English text
+        /// when there is no translation.
         /// </summary>
         public string Translate(string sEnglish)
         {
-            if (string.IsNullOrEmpty(sEnglish))
-                return sEnglish;
-            if (translations.TryGetValue(sEnglish, out string sShown))
-                return sShown;
-            sShown = sEnglish;
-            try
-            {
-                TdbConnect2 db = TvpModelMaster.Instance.vpDB;
-                int nId = db.GetMeasurementMsgID(sEnglish, 1);
-                if (nId == 0)
-                    nId = db.GetMsgIDFromEnglish(sEnglish);
-                if (nId != 0)
-                {
-                    string s = db.GetMessage(nId, false);
-                    if (!string.IsNullOrEmpty(s) && !s.EndsWith("Message not found"))
-                        sShown = s;
-                }
-            }
-            catch (Exception)
-            {
-                // no database: English
-            }
-            translations[sEnglish] = sShown;
-            return sShown;
+            string sShown = TvpModelMaster.Instance.vpDB.GetMsgFromEnglish(sEnglish);
+            // GetMessage's not found text starts with NF; the English text is shown then.
+            return sShown.StartsWith("NF") ? sEnglish : sShown;
         }
 
         // ---------------------------------------------------------------------------------------

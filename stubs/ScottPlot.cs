@@ -16,7 +16,7 @@
 //     System.Drawing.Bitmap Render()                            draw the figure (Width x Height)
 //     void SaveFig(string path)                                 Render() saved as PNG
 //   ScottPlot.Plottable.ScatterPlot: double[] Xs, Ys; Color LineColor; float LineWidth;
-//     float MarkerSize (0: no markers); bool IsVisible = true; string Label
+//     float MarkerSize (0: no markers); bool IsVisible = true
 //   ScottPlot.Renderable.Axis: void Label(string); string LabelText;
 //     void ManualTickPositions(double[] positions, string[] labels) (empty arrays: no ticks)
 //     void DateTimeFormat(bool enable) values are OLE Automation dates, ticked as times of day
@@ -251,7 +251,6 @@ namespace ScottPlot.Plottable
         public float LineWidth { get; set; } = 1;
         public float MarkerSize { get; set; } = 5;
         public bool IsVisible { get; set; } = true;
-        public string Label { get; set; }
     }
 }
 

@@ -98,7 +98,7 @@ namespace zenvaRex.Tests
                     return BitConverter.ToString(a, 2, end - 2).Replace("-", "");
                 }
                 int zero = Array.IndexOf(a, (byte)0);
-                return Encoding.UTF8.GetString(a, 0, zero > 0 ? zero : a.Length);
+                return Encoding.UTF8.GetString(a, 0, zero >= 0 ? zero : a.Length);
             }
             public string TrimStringAtFirstNull(string s) { int i = s.IndexOf('\0'); return i >= 0 ? s.Substring(0, i) : s; }
             public string ConvertToUTF16Compressed(string s) { return BitConverter.ToString(Encoding.Unicode.GetBytes(s)).Replace("-", ""); }
