@@ -14,7 +14,7 @@ namespace zenvaRex
         public string TransUnits { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;
 
-        /// <summary>Shown text, e.g. "Sound Velocity (m/s)", for a combo without a template.</summary>
+        /// <summary>Shown text, e.g. "Sound Velocity (m/s)", for the axis labels (XLabel, YLabel).</summary>
         public override string ToString() => string.IsNullOrEmpty(TransUnits) ? TransDesc : TransDesc + " (" + TransUnits + ")";
     }
 

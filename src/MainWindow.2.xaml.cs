@@ -225,15 +225,6 @@ namespace zenvaRex
                 ToggleEnhancedDownload.IsChecked = false;
             }
             // ---------------------------------------
-            if (TvpModelMaster.Instance.vpDB.GetValueFromIniFile("ToggleDataThinning") == "1")
-            {
-                ToggleDataThinning.IsChecked = true;
-            }
-            else
-            {
-                ToggleDataThinning.IsChecked = false;
-            }
-            // ---------------------------------------
             string s1 = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("DataThinningTolerance");
             if (s1.Length > 0)
             {
@@ -248,6 +239,15 @@ namespace zenvaRex
                     s1 = "1";
                 }
                 ThinningTolerance.Text = s1;
+            }
+            // ---------------------------------------
+            if (TvpModelMaster.Instance.vpDB.GetValueFromIniFile("ToggleDataThinning") == "1")
+            {
+                ToggleDataThinning.IsChecked = true;
+            }
+            else
+            {
+                ToggleDataThinning.IsChecked = false;
             }
             // ---------------------------------------
             // External GPS

@@ -156,7 +156,6 @@ namespace zenvaRex
             // The chosen network card fixes the local source address, and port 0 lets the OS pick
             // the source port. The broadcast target port is either 4001 or 14002, set by the radio
             // button.
-            var ep = new IPEndPoint(ipAddresses[KongsbergNetworkCard.SelectedIndex], 0);
             IPEndPoint SysDep;
             if (Port4001.IsChecked == true)
             {
@@ -168,6 +167,7 @@ namespace zenvaRex
             }
             try
             {
+                var ep = new IPEndPoint(ipAddresses[KongsbergNetworkCard.SelectedIndex], 0);
                 var udpClient = new MyUdpClient(ep);
                 // Skipping the 3 leading bytes strips the UTF-8 preamble the StreamWriter emitted,
                 // so the datagram begins with "$" and matches the span the checksum covered.

@@ -24,8 +24,8 @@ namespace zenvaRex
     /// </summary>
     public partial class MainWindow : Window {
         /// <summary>
-        /// The tolerance box can only be edited while thinning is off. Both the toggle and the
-        /// current tolerance text are saved on each change, as "1" or "0" and as text.
+        /// The tolerance box can only be edited while thinning is on (the toggle unchecked). Both
+        /// the toggle and the current tolerance text are saved on each change, as "1" or "0" and as text.
         /// </summary>
         public void ThinningToggleChanged(object sender, RoutedEventArgs e) {
             string ToggleValue = "0";
@@ -36,7 +36,7 @@ namespace zenvaRex
         }
         public bool GetDataThinning() {
             bool retVal = false;
-            if (ToggleDataThinning.IsChecked == true) { retVal = true; }
+            if (ToggleDataThinning.IsChecked != true) { retVal = true; }
             return retVal;
         }
         private void KongsbergUDPAvailable(object sender, RoutedEventArgs e) { KongsbergPort.IsEnabled=true; }            

@@ -162,10 +162,9 @@ namespace zenvaRex
             EdtGPSBaud.Text = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("GPSBaud");
             EdtGPSNMEAId.Text = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("GPSNMEAId");
 
-            // The baud and NMEA combos are editable and start with no items. Setting Text alone
-            // normally leaves SelectedIndex at -1 unless the text matches an item, so that index
-            // is what the main window receives here.
-            TvpModelMaster.Instance.mainWindow.ExternalGpsChosenNmeaStringIndex = EdtGPSNMEAId.SelectedIndex;
+            // The NMEA combo is editable and has no items, so the index is looked up among the
+            // base sentences, as at start (-1 when the text is not one of them).
+            TvpModelMaster.Instance.mainWindow.ExternalGpsChosenNmeaStringIndex = Array.IndexOf(TvpModelMaster.Instance.mainWindow.ExternalGpsBaseNmeaStrings, EdtGPSNMEAId.Text);
 
         }
 
@@ -338,7 +337,7 @@ namespace zenvaRex
                     TvpModelMaster.Instance.mainWindow.ExternalGpsBaud = baud;
                     TvpModelMaster.Instance.mainWindow.ExternalGpsComPort = CmbExternalGPSComPort.Text;
                     TvpModelMaster.Instance.mainWindow.ExternalGpsNmea = EdtGPSNMEAId.Text;
-                    TvpModelMaster.Instance.mainWindow.ExternalGpsChosenNmeaStringIndex = EdtGPSNMEAId.SelectedIndex;
+                    TvpModelMaster.Instance.mainWindow.ExternalGpsChosenNmeaStringIndex = Array.IndexOf(TvpModelMaster.Instance.mainWindow.ExternalGpsBaseNmeaStrings, EdtGPSNMEAId.Text);
 
                     // The port, baud and NMEA properties must be set before opening the serial
                     // port so it opens with the new values. The instrument and GPS check and the

@@ -141,7 +141,7 @@ namespace zenvaRex
                 {   // re-added so that it is drawn over the others
                     plot.Remove(file.scatterplot);
                     file.scatterplot = plot.AddScatter(file.ThisFileSeriesDataX, file.ThisFileSeriesDataY, System.Drawing.Color.FromArgb(0, 90, 200), 2, 4);
-                    }
+                }
                 else
                 {
                     file.scatterplot.LineColor = System.Drawing.Color.FromArgb(175, 175, 175);
@@ -192,8 +192,7 @@ namespace zenvaRex
         /// <summary>
         /// Parses a .vp2 text (shared/design.md) into a TvpGraphFileItem with its columns, their
         /// values and the text. The columns are the first heading line after [DATA], their units
-        /// the second heading line or, where that is blank, the [COLUMNS] section; without heading
-        /// names the [COLUMNS] section gives the names and order. No series is selected yet.
+        /// the second heading line. No series is selected yet.
         /// </summary>
         public static TvpGraphFileItem ParseVp2(IList<string> lines, string sFileName, string sFileLabel)
         {
@@ -208,34 +207,20 @@ namespace zenvaRex
                 FileStats = new List<string>(),
             };
 
-            var listedNames = new List<string>();
-            var listedUnits = new Dictionary<string, string>();
-            string sSection = "";
             int i = 0;
             for (; i < lines.Count; i++)
             {
-                string s = lines[i].Trim();
-                if (s == "[DATA]") { i++; break; }
-                if (s.StartsWith("[")) { sSection = s; continue; }
-                int nEq = s.IndexOf('=');
-                if (sSection == "[COLUMNS]" && nEq > 0)
-                {
-                    string sName = s.Substring(0, nEq).Trim();
-                    listedNames.Add(sName);
-                    listedUnits[sName] = s.Substring(nEq + 1).Trim();
-                }
+                if (lines[i].Trim() == "[DATA]") { i++; break; }
             }
 
             string[] names = i < lines.Count ? lines[i].Split('\t').Select(n => n.Trim()).ToArray() : new string[0];
             string[] units = i + 1 < lines.Count ? lines[i + 1].Split('\t').Select(u => u.Trim()).ToArray() : new string[0];
-            if (names.All(n => n == ""))
-                names = listedNames.ToArray();
             i += 2;
 
             var values = new List<List<double>>();
             for (int c = 0; c < names.Length; c++)
             {
-                string sUnits = c < units.Length && units[c] != "" ? units[c] : (listedUnits.TryGetValue(names[c], out string u) ? u : "");
+                string sUnits = c < units.Length ? units[c] : "";
                 item.Columns.Add(new TvpGraphAxisItem { sDesc = names[c], TransDesc = names[c], TransUnits = sUnits });
                 values.Add(new List<double>());
             }

@@ -952,7 +952,7 @@ namespace zenvaRex
                         _vpStatus = VpCommsStatus.Timeout;
                         if (theReadUntilCallback != null)
                         {
-                            theReadUntilCallback();
+                            Application.Current.Dispatcher.Invoke(new Action(() => theReadUntilCallback()));
                         }
                         TimeOutTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         Application.Current.Dispatcher.Invoke(new Action(() =>
@@ -1057,7 +1057,7 @@ namespace zenvaRex
         /// <summary>
         /// All of the work runs synchronously on the UI thread. In ReadBytes mode, 0x03 is resent
         /// every 125 ms until a line end is seen or 2 seconds pass. bWaiting03 lets
-        /// ReceivedSomeData gather the reply during that time.
+        /// ReceivedSomeData gather the reply during that time. In ReadBytesAck mode, EOT is sent once.
         /// </summary>
         public void StopDownload( Boolean SendTerminateChar)
         {
@@ -1080,6 +1080,10 @@ namespace zenvaRex
                             System.Threading.Thread.Sleep(125);
                         }
                         bWaiting03 = false;
+                    }
+                    else if (_vpReadMode == VpCommsReadMode.ReadBytesAck)
+                    {
+                        SendSomeData(Eot.ToString());
                     }
                     _vpReadMode = VpCommsReadMode.None;
                 }

@@ -9,8 +9,7 @@ namespace FTD2XX_NET
         /// <summary>Result of a driver call.</summary>
         public enum FT_STATUS
         {
-            FT_OK, FT_INVALID_HANDLE, FT_DEVICE_NOT_FOUND, FT_DEVICE_NOT_OPENED, FT_IO_ERROR,
-            FT_INSUFFICIENT_RESOURCES, FT_INVALID_PARAMETER, FT_INVALID_BAUD_RATE, FT_OTHER_ERROR,
+            FT_OK,
         }
 
         /// <summary>One attached adapter, as GetDeviceList fills it in.</summary>

@@ -12,12 +12,10 @@
 //     void Frameless(bool enable = true)                        no margins, frame, ticks or labels
 //     void AxisAuto(double horizontalMargin = .05, double verticalMargin = .1)
 //                                                               fit visible series (margins: fractions)
-//     void Resize(int width, int height)   int Width, Height
-//     System.Drawing.Bitmap Render()                            draw the figure (Width x Height)
-//     void SaveFig(string path)                                 Render() saved as PNG
+//     void SaveFig(string path)                                 the figure saved as PNG
 //   ScottPlot.Plottable.ScatterPlot: double[] Xs, Ys; Color LineColor; float LineWidth;
 //     float MarkerSize (0: no markers); bool IsVisible = true
-//   ScottPlot.Renderable.Axis: void Label(string); string LabelText;
+//   ScottPlot.Renderable.Axis: void Label(string);
 //     void ManualTickPositions(double[] positions, string[] labels) (empty arrays: no ticks)
 //     void DateTimeFormat(bool enable) values are OLE Automation dates, ticked as times of day
 //   ScottPlot.WpfPlot (WPF control): Plot Plot; void Refresh() draws Plot at the control's size
@@ -44,13 +42,13 @@ namespace ScottPlot
             Resize(width, height);
         }
 
-        public int Width { get; private set; }
-        public int Height { get; private set; }
+        internal int Width { get; private set; }
+        internal int Height { get; private set; }
         public Renderable.Axis XAxis { get; } = new Renderable.Axis();
         public Renderable.Axis YAxis { get; } = new Renderable.Axis();
         public bool YAxisInverted { get; set; }
 
-        public void Resize(int width, int height)
+        internal void Resize(int width, int height)
         {
             Width = Math.Max(1, width);
             Height = Math.Max(1, height);
@@ -90,7 +88,7 @@ namespace ScottPlot
         }
 
         /// <summary>Draws the figure onto a new Width x Height bitmap.</summary>
-        public Bitmap Render()
+        internal Bitmap Render()
         {
             var bmp = new Bitmap(Width, Height, PixelFormat.Format32bppArgb);
             using (Graphics g = Graphics.FromImage(bmp))
@@ -259,11 +257,11 @@ namespace ScottPlot.Renderable
     /// <summary>One axis: its label and, when set, its manual tick positions and labels.</summary>
     public class Axis
     {
-        public string LabelText { get; private set; }
-        public double[] TickPositions { get; private set; }
-        public string[] TickLabels { get; private set; }
+        internal string LabelText { get; private set; }
+        internal double[] TickPositions { get; private set; }
+        internal string[] TickLabels { get; private set; }
 
-        public bool IsDateTime { get; private set; }
+        internal bool IsDateTime { get; private set; }
 
         public void Label(string label) => LabelText = label;
 

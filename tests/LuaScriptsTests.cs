@@ -3,12 +3,17 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using MoonSharp.Interpreter;
+using MoonSharp.Interpreter.Interop;
+using MoonSharp.Interpreter.Interop.BasicDescriptors;
 using Xunit;
 
 namespace zenvaRex.Tests
 {
+    [Collection("User folders")]
     public class LuaScriptsTests
     {
         /// <summary>src/Scripts, found by walking up from the test's folder; else the copied Scripts.</summary>
@@ -32,110 +37,71 @@ namespace zenvaRex.Tests
         }
 
         [Fact]
-        public void EveryShippedScriptParses()
+        public void EveryShippedScriptLoadsAndDefinesTheFunctionsThatTheProgramCalls()
         {
-            string[] files = Directory.GetFiles(ScriptsFolder(), "*.lua");
-            foreach (string name in new[] { "1Settings.lua", "1ProcessIncomingData.lua", "1RunMode.lua", "1Download.lua" })
+            var functions = new Dictionary<string, string>
             {
-                Assert.Contains(files, f => Path.GetFileName(f) == name);
-            }
+                ["1Settings.lua"] = "PostConnection ReadSettingsFromInstrument SaveSettingsClicked SaveSettings DoLPSM",
+                ["1ProcessIncomingData.lua"] = "processIncomingMsg PutInRumMode SendGPSData",
+                ["1RunMode.lua"] = "PutInRumModeInNotContinuous",
+                ["1Download.lua"] = "SetupFilterScreen UpdateFilterScreen UpdateDownloadFilterScreenLabels GetFilesToday GetFilesYesterday GetFilesFilter GetFilesAll ListFiles calcdownloadtime DownloadAFile DownloadAutoFile DeleteAFile ClearSDCard ConvertBinToVp2",
+            };
+            string[] files = Directory.GetFiles(ScriptsFolder(), "*.lua").Select(Path.GetFileName).ToArray();
+            Assert.Subset(new HashSet<string>(files), new HashSet<string>(functions.Keys));
             foreach (string file in files)
             {
+                Script script;
                 try
                 {
-                    new Script().LoadString(File.ReadAllText(file, Encoding.UTF8), null, Path.GetFileName(file));
+                    script = LoadFamilyScript(file);
                 }
                 catch (SyntaxErrorException ex)
                 {
                     Assert.Fail(ex.DecoratedMessage);
+                    return;
                 }
-            }
-        }
-
-        [Theory]
-        [InlineData("1Settings.lua", "PostConnection ReadSettingsFromInstrument SaveSettingsClicked SaveSettings DoLPSM")]
-        [InlineData("1ProcessIncomingData.lua", "processIncomingMsg PutInRumMode SendGPSData")]
-        [InlineData("1RunMode.lua", "PutInRumModeInNotContinuous")]
-        [InlineData("1Download.lua", "SetupFilterScreen UpdateFilterScreen UpdateDownloadFilterScreenLabels GetFilesToday GetFilesYesterday GetFilesFilter GetFilesAll ListFiles calcdownloadtime DownloadAFile DownloadAutoFile DeleteAFile ClearSDCard ConvertBinToVp2")]
-        public void ScriptDefinesTheFunctionsThatTheProgramCalls(string file, string functions)
-        {
-            Script script = LoadFamilyScript(file);
-            foreach (string name in functions.Split(' '))
-            {
-                Assert.True(script.Globals.Get(name).Type == DataType.Function, file + " lacks " + name);
+                if (!functions.TryGetValue(file, out string names)) { continue; }
+                foreach (string name in names.Split(' '))
+                {
+                    Assert.True(script.Globals.Get(name).Type == DataType.Function, file + " lacks " + name);
+                }
             }
         }
 
         /// <summary>
-        /// ScriptHelper itself can't be built here (its constructor makes WPF DispatcherTimers and
-        /// its files live under TvpPlatformSpecific's folders), so 1Download.lua's converter runs
-        /// against a stand-in with the ScriptHelper members it uses, doing what they do.
+        /// ScriptHelper's public fields and methods, as MoonSharp's standard descriptor hands them to
+        /// the scripts, less those whose signatures name a WPF type: WPF doesn't load here, and the
+        /// standard descriptor stops at the first of them.
         /// </summary>
-        public class ConverterScriptSystem
+        private class ScriptHelperWithoutWpf : DispatchingUserDataDescriptor
         {
-            public string RawFolder, DataFolder;
-            public string SiteInfoIsUniCode;
-            public bool InputBinaryEOF;
-            public int ThumbnailPoints;
-            private BinaryReader input;
-            private StreamWriter output;
-
-            private void CheckEof() { InputBinaryEOF = input.BaseStream.Position >= input.BaseStream.Length; }
-            public void InputBinaryOpenFile(string name) { input = new BinaryReader(File.OpenRead(Path.Combine(RawFolder, name))); CheckEof(); }
-            public void InputBinaryCloseFile() { input.Dispose(); }
-            public string InputBinaryReadString(int n) { string s = Encoding.UTF8.GetString(input.ReadBytes(n)); CheckEof(); return s; }
-            public float InputBinaryReadSingle() { float f = input.ReadSingle(); CheckEof(); return f; }
-            public short InputBinaryReadSmallInt() { short v = input.ReadInt16(); CheckEof(); return v; }
-            public string InputBinaryReadSiteInfo(int n)
+            public ScriptHelperWithoutWpf() : base(typeof(ScriptHelper))
             {
-                byte[] a = input.ReadBytes(n);
-                CheckEof();
-                SiteInfoIsUniCode = (a[0] == 1 && a[1] == 1) ? "Y" : "N";
-                if (SiteInfoIsUniCode == "Y")
+                foreach (MemberInfo member in typeof(ScriptHelper).GetMembers(BindingFlags.Public | BindingFlags.Instance))
                 {
-                    int end = n;
-                    while (end > 2 && a[end - 1] == 0) { end--; }
-                    return BitConverter.ToString(a, 2, end - 2).Replace("-", "");
+                    try
+                    {
+                        if (member is FieldInfo field) { AddMember(field.Name, new FieldMemberDescriptor(field, InteropAccessMode.Default)); }
+                        else if (member is MethodInfo method && !method.IsSpecialName) { AddMember(method.Name, new MethodMemberDescriptor(method, InteropAccessMode.Default)); }
+                    }
+                    catch (FileNotFoundException) { }
                 }
-                int zero = Array.IndexOf(a, (byte)0);
-                return Encoding.UTF8.GetString(a, 0, zero >= 0 ? zero : a.Length);
             }
-            public string TrimStringAtFirstNull(string s) { int i = s.IndexOf('\0'); return i >= 0 ? s.Substring(0, i) : s; }
-            public string ConvertToUTF16Compressed(string s) { return BitConverter.ToString(Encoding.Unicode.GetBytes(s)).Replace("-", ""); }
-            public string ConvertUnicodeHexToString(string hex)
-            {
-                if (hex.Length % 4 == 2) { hex += "00"; }
-                byte[] b = new byte[hex.Length / 2];
-                for (int i = 0; i < b.Length; i++) { b[i] = Convert.ToByte(hex.Substring(2 * i, 2), 16); }
-                return Encoding.Unicode.GetString(b);
-            }
-            public void NewThumbnail() { ThumbnailPoints = 0; }
-            public void AddPointToThumbnailList(double x, double y) { ThumbnailPoints++; }
-            public double CalcDepth(float p, float lat) { return TvpCalculations.Instance.calc_unesco_depth(p, lat); }
-            public double CalcSalinity(double t, double p, double sv) { return TvpCalculations.Instance.SalinityDASHThirdOrder(t, p, sv); }
-            public double CalcDensity(double t, double p, double s) { return TvpCalculations.Instance.Density(t, p, s); }
-            public string DateTimeSplitAndTickTimeToString(int y, int mo, int d, int h, int mi, int s, double secs)
-            {
-                return new DateTime(y, mo, d, h, mi, s).AddSeconds(secs).ToString("yyyy\\/MM\\/dd HH:mm:ss.fff");
-            }
-            public string GetSelectedInstrumentSerialNo() { return "51234"; }
-            public string CurrentInstrumentCode() { return "0011"; }
-            public void OutputOpenFile(string name) { output = new StreamWriter(Path.Combine(DataFolder, name), false); }
-            public void OutputWriteline(string line) { output.WriteLine(line); }
-            public void OutputCloseFile() { output.Dispose(); }
         }
 
         [Fact]
         public void RawCastBecomesTheVp2ThatTheImportAndTheGraphReadersTake()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "LuaScriptsTests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            // The data folders under a new temporary LocalApplicationData, as in TdbConnect2Tests.
+            string sTempDir = Path.Combine(Path.GetTempPath(), "zenvaRexTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(sTempDir);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", sTempDir);
             try
             {
                 // A raw cast in shared/design.md's layout: 5 records, 250 ms apart.
                 float[][] records = { new[] { 0.5f, 14.2f, 1507.2f }, new[] { 10.1f, 13.9f, 1506.5f }, new[] { 20.3f, 12.0f, 1501.3f },
                                       new[] { 30.2f, 10.5f, 1497.0f }, new[] { 42.6f, 9.8f, 1495.1f } };
-                using (var w = new BinaryWriter(File.Create(Path.Combine(folder, "SV260504102030.bin"))))
+                using (var w = new BinaryWriter(File.Create(Path.Combine(TvpPlatformSpecific.ThisDataRawLocation(), "SV260504102030.bin"))))
                 {
                     w.Write(Encoding.ASCII.GetBytes("20260504102030"));
                     w.Write(50.42784f);
@@ -148,15 +114,21 @@ namespace zenvaRex.Tests
                     foreach (float[] r in records) { w.Write(r[0]); w.Write(r[1]); w.Write(r[2]); }
                 }
 
-                UserData.RegisterType<ConverterScriptSystem>();
-                var fake = new ConverterScriptSystem { RawFolder = folder, DataFolder = folder };
+                // The program's own ScriptHelper; its constructor makes WPF DispatcherTimers, which
+                // the converter doesn't use. Only the instrument's serial number and code, which it
+                // reads from the main window, come from a stand-in in front of it.
+                var helper = (ScriptHelper)RuntimeHelpers.GetUninitializedObject(typeof(ScriptHelper));
+                UserData.RegisterType(typeof(ScriptHelper), new ScriptHelperWithoutWpf());
                 Script script = LoadFamilyScript("1Download.lua");
-                script.Globals["ScriptSystem"] = UserData.Create(fake);
+                script.Globals["ScriptSystem"] = UserData.Create(helper);
+                script.DoString("local helper = ScriptSystem\n" +
+                    "ScriptSystem = setmetatable({ GetSelectedInstrumentSerialNo = function() return '51234' end, CurrentInstrumentCode = function() return '0011' end },\n" +
+                    "  { __index = helper })");
                 DynValue info = script.Call(script.Globals.Get("ConvertBinToVp2"), "SV260504102030.bin", "SV260504102030.vp2");
                 Assert.Equal(DataType.Table, info.Type);
-                Assert.Equal(records.Length, fake.ThumbnailPoints);
+                Assert.Equal(records.Length, TvpThumbNailChartData.Instance.ChartThumbNailData.Count);
 
-                string[] lines = File.ReadAllLines(Path.Combine(folder, "SV260504102030.vp2"));
+                string[] lines = File.ReadAllLines(Path.Combine(TvpPlatformSpecific.ThisDataLocation(), "SV260504102030.vp2"));
 
                 // The import (MainWindow.2): key=value lines up to [COLUMNS].
                 var header = new Dictionary<string, string>();
@@ -209,7 +181,7 @@ namespace zenvaRex.Tests
             }
             finally
             {
-                Directory.Delete(folder, true);
+                try { Directory.Delete(sTempDir, true); } catch (IOException) { }
             }
         }
     }

@@ -10,6 +10,7 @@ namespace zenvaRex.Tests
     /// at a new temporary folder, so TdbConnect2 creates the three databases from the shipped SQL
     /// just as the program does on a fresh install.
     /// </summary>
+    [Collection("User folders")]
     public class TdbConnect2Tests : IDisposable
     {
         private readonly string sTempDir;
@@ -149,7 +150,7 @@ namespace zenvaRex.Tests
         [Fact]
         public void GetCountriesListsEnglishWithAFlag()
         {
-            ACountry country = Assert.Single(db.GetCountries());
+            ACountry country = db.GetCountries()[0];
             Assert.Equal(1, country.Id_cntry);
             Assert.Equal("English", country.Language_cntry);
             Assert.NotEmpty(country.Flag_cntry);

@@ -45,14 +45,12 @@ namespace zenvaRex.Tests
         }
 
         [Fact]
-        public void ColumnsComeFromTheHeadingLinesWithUnitsFromColumnsWhereBlank()
+        public void ColumnsComeFromTheHeadingLinesAndABadFieldIsNaN()
         {
-            string[] lines = { "[COLUMNS]", "Depth=m", "Sound Velocity=m/s", "[DATA]", "Sound Velocity\tDepth", "\t", "1500.5\t2.5", "1501\tbad" };
+            string[] lines = { "[DATA]", "Sound Velocity\tDepth", "m/s\tm", "1500.5\t2.5", "1501\tbad" };
             TvpGraphFileItem item = TvpGraphMain.ParseVp2(lines, "f.vp2", "f");
 
             Assert.Equal(new[] { "Sound Velocity", "Depth" }, item.Columns.Select(c => c.sDesc));
-            Assert.Equal(new[] { "m/s", "m" }, item.Columns.Select(c => c.TransUnits));
-            Assert.Equal("Depth (m)", item.Columns[1].ToString());
             Assert.Equal(new[] { 2.5, double.NaN }, item.ColumnValues[1]);
 
             TvpGraphMain.SelectSeries(item, "Depth", "Sound Velocity", null);

@@ -35,7 +35,7 @@ namespace zenvaRex.Tests
         [Fact]
         public void XorChecksumIsTwoUpperCaseHexDigits()
         {
-            Assert.Equal("47", vpUtility.Compute_Simple_XOR_Checksum("PVRMC,1"));
+            Assert.Equal("1A", vpUtility.Compute_Simple_XOR_Checksum("$PVCST,20260504,SV260504102030.pdb,3628"));
             Assert.Equal("00", vpUtility.Compute_Simple_XOR_Checksum(""));
         }
 

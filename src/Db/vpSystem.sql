@@ -115,7 +115,7 @@ INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3054, 1, 'Reque
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3055, 1, 'Connect');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3056, 1, 'Cancel');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3057, 1, 'No instrument');
-INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3058, 1, 'The last download was interrupted.');
+INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3058, 1, 'The instrument was running casts and stopped them for this connection. Press Run to start them again.');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3059, 1, 'SerialNumber or InstrumentCode is missing in ');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3060, 1, 'Unknown instrument code in ');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (3065, 1, 'Clear card');

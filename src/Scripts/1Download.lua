@@ -150,7 +150,7 @@ function ListFiles()
     if refused then s.ErrorStop("M-5111") end
   elseif s.CheckNextStepIs("490") then
     s.nextstep = ""
-    s.ErrorStop("M-5110")               -- vpCommsDataHelper hides the busy indicator itself
+    -- a timeout: vpCommsDataHelper has told the user and hides the busy indicator itself
   end
 end
 
@@ -341,7 +341,7 @@ function DeleteAFile()
     end
     s.FilesToDeleteIndex = i - 1
   elseif s.CheckNextStepIs("90") then
-    s.ErrorStop("M-5110")               -- vpCommsDataHelper hides the busy indicator itself
+    -- a timeout: vpCommsDataHelper has told the user and hides the busy indicator itself
     return
   else
     return
@@ -368,6 +368,6 @@ function ClearSDCard()
       s.ErrorStop("M-5111")
     end
   elseif s.CheckNextStepIs("90") then
-    s.ErrorStop("M-5110")               -- vpCommsDataHelper hides the busy indicator itself
+    -- a timeout: vpCommsDataHelper has told the user and hides the busy indicator itself
   end
 end

@@ -5,7 +5,7 @@
 -- reply or the timeout comes. Only ScriptSystem is used; nothing runs at load time.
 
 local comms = require("1Comms")
-local lines, isOK, ask = comms.lines, comms.isOK, comms.ask
+local isOK, ask = comms.isOK, comms.ask
 
 -- vpCommsDataHelper, for each "$PV" line while no read is pending. In auto mode a finished cast
 -- ($PVCST,<folder>,<name>,<size>*XX) is handed on: vpCommsDataHelper then runs
@@ -39,7 +39,6 @@ function PutInRumMode()
   elseif s.CheckNextStepIs("690") then
     s.nextstep = ""
     s.Interrupted()
-    s.ErrorStop("M-5110")
   else
     s.scriptFile = "ProcessIncomingData"
     s.proc = "PutInRumMode"
@@ -69,6 +68,5 @@ function SendGPSData()
     end
   elseif s.CheckNextStepIs("90") then
     s.nextstep = ""
-    s.ErrorStop("M-5110")
   end
 end

@@ -3,23 +3,23 @@
 -- (scriptFile, proc) again when the reply or the timeout comes. Only ScriptSystem is used.
 
 local comms = require("1Comms")
-local PROMPT, lines = comms.PROMPT, comms.lines
+local ask, isOK = comms.ask, comms.isOK
 
 -- ScriptHelper.PutInRumModeInNotContinuous, from DownloadIndOff(true) after a download or a
 -- stop (nextstep "10000"): #406 so that the instrument runs casts again.
 function PutInRumModeInNotContinuous()
   local s = ScriptSystem
   if s.CheckNextStepIs("10000") then
-    s.ReadUntil("#406\r", PROMPT, 3000, "Y", "Y", "Y", "10010", "10090")
+    ask("#406", 3000, "10010", "10090")
   elseif s.CheckNextStepIs("10010") then
-    local answer = table.concat(lines(s.CmdResult), " ")
-    if answer == "OK" then
+    s.nextstep = ""
+    if isOK(s.CmdResult) then
       s.NotInterrupted()
       s.logStatusMsg("Run mode on")
-    elseif answer:find("ERR") then
+    else
       s.ErrorStop("M-5111")
     end
   elseif s.CheckNextStepIs("10090") then
-    s.ErrorStop("M-5110")
+    s.nextstep = ""
   end
 end

@@ -64,7 +64,6 @@ function PostConnection()
     s.logStatusMsg("Connected: serial " .. serial .. ", code " .. code .. ", firmware " .. firmware)
   elseif s.CheckNextStepIs("90") then
     s.nextstep = ""
-    s.ErrorStop("M-5110")
   end
 end
 
@@ -103,7 +102,6 @@ function ReadSettingsFromInstrument()
     s.addButton("M-5122", "btSave", "Settings", "SaveSettingsClicked")
   elseif s.CheckNextStepIs("1090") then
     s.nextstep = ""
-    s.ErrorStop("M-5110")
     s.DoSettingsBusy("Off")
   else
     s.scriptFile = "Settings"
@@ -149,7 +147,6 @@ function SaveSettings()
     table.remove(pending, 1)
   elseif s.CheckNextStepIs("1190") then
     s.nextstep = ""
-    s.ErrorStop("M-5110")
     s.DoSettingsBusy("Off")
     return
   elseif not s.CheckNextStepIs("1110") then
@@ -184,6 +181,5 @@ function DoLPSM()
     end
   elseif s.CheckNextStepIs("90") then
     s.nextstep = ""
-    s.ErrorStop("M-5110")
   end
 end

@@ -94,11 +94,9 @@ static class Casts
         return list.OrderBy(c => c.Start).ThenBy(c => c.Name).ToList();
     }
 
-    /// <summary>The path of folder/name if it is a plain name pair and the file exists, else null.</summary>
+    /// <summary>The path of folder/name if the file exists, else null.</summary>
     public static string? PathOf(string folder, string name)
     {
-        if (folder == "" || name == "" || (folder + name).IndexOfAny(new[] { '/', '\\', ':' }) >= 0
-            || folder.StartsWith('.') || name.StartsWith('.')) return null;
         string path = Path.Combine(Root, folder, name);
         return File.Exists(path) ? path : null;
     }

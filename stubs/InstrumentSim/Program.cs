@@ -33,10 +33,11 @@ class Sim
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
     string site = "Harbour mouth";
-    int rate = 4, block = 258;                 // samples per second; #403 block size incl. its CRC
+    const int Block = 258;                     // #403 block size incl. its CRC
+    int rate = 4;                              // samples per second
     double lat = 50.42784, lon = -3.67352;
     TimeSpan clockOffset = TimeSpan.Zero;      // set by #012
-    bool running, stoppedRun, asleep;
+    bool running, stoppedRun;
     DateTime nextCast;
     int seed = 1;
 
@@ -140,7 +141,7 @@ class Sim
                 break;
             case "#407": Answer(SetPosition(arg) ? "OK" : "ERR"); break;
             case "#408":
-                if (arg is "0" or "1") { asleep = arg == "1"; Answer("OK"); Console.WriteLine("   asleep: " + asleep); }
+                if (arg is "0" or "1") { Answer("OK"); Console.WriteLine("   asleep: " + (arg == "1")); }
                 else Answer("ERR");
                 break;
             default: Answer("ERR"); break;
@@ -154,7 +155,6 @@ class Sim
         string key = arg[..eq].Trim().ToUpperInvariant(), value = arg[(eq + 1)..];
         if (key == "SITE") { site = value; return true; }
         if (key == "RATE" && int.TryParse(value, Inv, out int r) && r >= 1 && r <= 50) { rate = r; return true; }
-        if (key == "BLOCK" && int.TryParse(value, Inv, out int bs) && bs >= 4 && bs <= 65535) { block = bs; return true; }
         return false;
     }
 
@@ -212,8 +212,8 @@ class Sim
         var file = File.ReadAllBytes(path);
         ushort crc = Casts.Crc(file);
         var payload = file.Concat(new[] { (byte)(crc & 0xFF), (byte)(crc >> 8) }).ToArray();
-        int size = block - 2, blocks = (payload.Length + size - 1) / size;
-        Send(new[] { Ack, (byte)(block >> 8), (byte)(block & 0xFF) });
+        int size = Block - 2, blocks = (payload.Length + size - 1) / size;
+        Send(new[] { Ack, (byte)(Block >> 8), (byte)(Block & 0xFF) });
         int b;
         do b = Take(30000); while (b >= 0 && b != Ack);
         if (b < 0) { Console.WriteLine("   no ACK from the host, gave up"); return; }
@@ -238,7 +238,7 @@ class Sim
             else if (n + 1 == blocks) break;
         }
         Send(Prompt);
-        Console.WriteLine($"   sent {file.Length} bytes in {blocks} blocks of {block}, CRC {crc:X4}");
+        Console.WriteLine($"   sent {file.Length} bytes in {blocks} blocks of {Block}, CRC {crc:X4}");
     }
 
     /// <summary>While running: a new cast every few seconds, reported as $PVCST with the XOR of every
