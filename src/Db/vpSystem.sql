@@ -216,7 +216,6 @@ INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (4015, 1, 'Winch
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5001, 1, 'Pressure and sound velocity sensors');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5002, 1, 'Pressure, temperature and sound velocity sensors');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5101, 1, 'Serial number');
-INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5110, 1, 'No answer from the instrument.');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5111, 1, 'The instrument refused the command.');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5112, 1, 'The instrument''s answer could not be read.');
 INSERT INTO Messages (MessageId, LanguageId, TheMessage) VALUES (5113, 1, 'Waiting for the instrument...');
