@@ -149,7 +149,7 @@ namespace zenvaRex
                 // passes over "$", and Length-5 drops those 4 plus the "*".
                 var sum = mem.GetBuffer().Skip(4).Take((int)(mem.Length - 5)).Aggregate(0, (int p, byte v) => p ^ v);
 
-                writer.Write(sum.ToString("X") + "\\");
+                writer.Write(sum.ToString("X2") + "\\");
                 writer.Write("\r\n");
                 writer.Flush();
             }
@@ -168,7 +168,7 @@ namespace zenvaRex
             try
             {
                 var ep = new IPEndPoint(ipAddresses[KongsbergNetworkCard.SelectedIndex], 0);
-                var udpClient = new MyUdpClient(ep);
+                using var udpClient = new MyUdpClient(ep);
                 // Skipping the 3 leading bytes strips the UTF-8 preamble the StreamWriter emitted,
                 // so the datagram begins with "$" and matches the span the checksum covered.
                 var rawData = mem.ToArray().Skip(3).ToArray();
@@ -231,6 +231,7 @@ namespace zenvaRex
                     sLon = str.Substring(nEqPos + 1);
                 }
             }
+            if (str == null) { file.Close(); }
             if (str != null)
             {
                 double dLastDepth = 0;
@@ -315,6 +316,7 @@ namespace zenvaRex
                 }
                 catch (Exception ex)
                 {
+                    file.Close();
                     TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3146") + ex.Message);
                 }
                 // Rows from the extension file are appended after the cast. Because dLastDepth
@@ -363,6 +365,7 @@ namespace zenvaRex
                 }
                 catch (Exception ex)
                 {
+                    file.Close();
                     TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3147") + ex.Message);
                 }
             } 
@@ -412,6 +415,7 @@ namespace zenvaRex
                     sLon = str.Substring(nEqPos + 1);
                 }
             }
+            if (str == null) { file.Close(); }
             if (str != null)
             {
                 double dLastDepth = 0;
@@ -476,6 +480,7 @@ namespace zenvaRex
                 }
                 catch (Exception ex)
                 {
+                    file.Close();
                     TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3146") + ex.Message);
                 }
 
@@ -519,10 +524,11 @@ namespace zenvaRex
                 }
                 catch (Exception ex)
                 {
+                    file.Close();
                     TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3147") + ex.Message);
                 }
             }
-            if (DoThinning)
+            if (DoThinning && nPointsCount > 0)
             {
                 // Every flag is cleared so that only the points douglas_peucker marks survive. The
                 // first and last points are always marked.
@@ -531,7 +537,7 @@ namespace zenvaRex
                     FlagList[i] = false;
                 }
                 // Uses nPointsCount-1 as the end index. The tolerance is parsed with the current
-                // culture, unlike the data. An empty profile makes end_point -1.
+                // culture, unlike the data. A profile with no accepted points is not thinned.
                 douglas_peucker(0, nPointsCount - 1, Convert.ToDouble(ThinningTolerance.Text), SVList, DepthList, FlagList);
             }
         }
@@ -750,7 +756,7 @@ namespace zenvaRex
 
         /// <summary>
         /// Broadcasts the test text to the winch port, then busy-waits until UDP_Listen_For_Winch
-        /// sets WinchResponse to the expected reply or to "TimeOut". This blocks the calling
+        /// sets WinchResponse to text holding the expected reply or to "TimeOut". This blocks the calling
         /// thread, and bContinue must be cleared by one of those outcomes for the loop to end.
         /// </summary>
         public bool DoUDPCheckWinch()
@@ -779,7 +785,7 @@ namespace zenvaRex
             Task.Factory.StartNew(UDP_Listen_For_Winch);
             while (bContinue) 
             {
-                if (WinchResponse == WinchUDPWaitFor)
+                if (WinchResponse.Contains(WinchUDPWaitFor))
                 {
                     bContinue = false;
                     bReturn = true;

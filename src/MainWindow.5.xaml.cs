@@ -88,8 +88,9 @@ namespace zenvaRex
             {
                 validList += "cs2|";
             }
-            // The folder and extension file are checked only when UDP output is on and at least
-            // one file export is also ticked. UDP output alone skips the folder check.
+            // With UDP output on, the folder and extension file are checked when at least one file
+            // export is also ticked; UDP output alone skips them. Without UDP output, the folder
+            // is checked whenever a file export is ticked.
             if (this.checkBoxUDPKongsberg.IsChecked == true)
             {
                 if (validList != "")
@@ -113,6 +114,11 @@ namespace zenvaRex
                         }
                     }
                 }
+            }
+            else if (validList != "" && !Directory.Exists(this.txtExportFolder.Text))
+            {
+                TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3009");
+                ok = false;
             }
 
             bool noExportSelected = false;
@@ -176,13 +182,11 @@ namespace zenvaRex
             if (this.WinchSendMsg.IsChecked == true)
             {
                 // The regex allows digits only, so a sign or spaces are refused before TryParse
-                // runs. A number too large for int makes TryParse leave 0, which passes the range
-                // check.
+                // runs. A number too large for int fails TryParse and is refused too.
                 if (Regex.IsMatch(this.WinchPort.Text, @"^\d+$"))
                 {
                     int result = 0;
-                    int.TryParse(this.WinchPort.Text, out result);
-                    if (result < 0 || result > 65535)
+                    if (!int.TryParse(this.WinchPort.Text, out result) || result < 0 || result > 65535)
                     {
                         TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3010");
                         ok = false;

@@ -71,8 +71,8 @@ namespace zenvaRex
             MyUdpClient udpClient = new MyUdpClient(myIPendPoint);
             try {
                 udpClient.Send(theBytes, theBytes.Length, todit);
-                udpClient.Close();
             } catch (Exception ex) { TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3148") + ex.Message); }
+            finally { udpClient.Close(); }
         }
         private void WinchJoggleAvailable(object sender, RoutedEventArgs e) {
             WinchJoggleOptionsPanel1.IsEnabled = true;
@@ -84,8 +84,8 @@ namespace zenvaRex
         }
         /// <summary>
         /// Sends the configured joggle command, then blocks until the listener sets WinchResponse
-        /// to the expected reply or to "TimeOut". After a good reply it also waits for the
-        /// instrument's Bluetooth link. On failure the instrument is disconnected and its ack retry
+        /// to text holding the expected reply or to "TimeOut". After a good reply it also waits for
+        /// the instrument's Bluetooth link. On failure the instrument is disconnected and its ack retry
         /// count is reset to 0.
         /// </summary>
         public bool DoUDPJoggleWinch() {
@@ -109,7 +109,7 @@ namespace zenvaRex
             WinchUDPWaitFor = wjReply;
             Task.Factory.StartNew(() => UDP_Listen_For_Winch());
             while (bContinue) {
-                if (WinchResponse == WinchUDPWaitFor){ bContinue = false; bAckGood = true; }
+                if (WinchResponse.Contains(WinchUDPWaitFor)){ bContinue = false; bAckGood = true; }
                 if (WinchResponse == "TimeOut") { 
                     TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3149")); 
                     bContinue = false; bAckGood = false; 
@@ -166,8 +166,8 @@ namespace zenvaRex
             return returnData;
         }
         /// <summary>
-        /// Callback for asynchronous receives. It re-arms itself until a datagram equals the
-        /// expected reply exactly, then stops the wait loop. Exceptions, including those from a
+        /// Callback for asynchronous receives. It re-arms itself until a datagram holds the
+        /// expected reply, then stops the wait loop. Exceptions, including those from a
         /// closed client, are ignored.
         /// </summary>
         public void WinchUDPReceiveCallback(IAsyncResult ar) {
@@ -177,7 +177,7 @@ namespace zenvaRex
                 Byte[] bResponse = u.EndReceive(ar, ref e);
                 string sResponse = System.Text.Encoding.ASCII.GetString(bResponse);
                 Byte[] bWaitFor = System.Text.Encoding.Default.GetBytes(WinchUDPWaitFor);
-                if (sResponse== WinchUDPWaitFor) {
+                if (sResponse.Contains(WinchUDPWaitFor)) {
                     //stop listening
                     bContinue = false;
                 } else {
@@ -194,11 +194,10 @@ namespace zenvaRex
             bool bAllGood = true;
             int iPortNo;
             // The regex limits the port to digits only, so the range check just has to catch
-            // values above 65535. An input too big for int leaves the port at 0.
+            // values above 65535. An input too big for int fails TryParse and is refused too.
             if (Regex.IsMatch(WinchPort.Text, "^\\d+$")) {
                 iPortNo = 0;
-                int.TryParse(WinchPort.Text, out iPortNo);
-                if (iPortNo < 0 || iPortNo > 65535) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3010"); bAllGood = false; }
+                if (!int.TryParse(WinchPort.Text, out iPortNo) || iPortNo < 0 || iPortNo > 65535) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3010"); bAllGood = false; }
             } else { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3010"); bAllGood = false; }
             if (!Regex.IsMatch(WinchPause.Text, "^\\d+$")) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3011"); bAllGood = false; }
             if (cmbWinchNetworkCard.SelectedIndex == -1) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3137"); bAllGood = false; }
@@ -385,9 +384,9 @@ namespace zenvaRex
                         string tempUtc = parts[ExternalGpsUtcIndex];
                         EGPSLbl1ContentBad = "N";
                         EGPSLbl1Content = "";
-                        // Assumes the time field holds at least hhmmss, for example "123519.00"
-                        // becomes "12:35:19 (UTC)".
-                        string tempParsedUtc = tempUtc.Substring(0, 2) + ":" + tempUtc.Substring(2, 2) + ":" + tempUtc.Substring(4, 2) + " (UTC)";
+                        // A time field of at least hhmmss, for example "123519.00", becomes
+                        // "12:35:19 (UTC)"; a shorter one, as from a receiver without a fix, gives "".
+                        string tempParsedUtc = tempUtc.Length < 6 ? "" : tempUtc.Substring(0, 2) + ":" + tempUtc.Substring(2, 2) + ":" + tempUtc.Substring(4, 2) + " (UTC)";
                         // Only a fix whose status appears in the valid-value string updates the
                         // position. Otherwise only the time is shown in EGPSLbl1.
                         if (ExternalGpsValidValue.IndexOf(parts[ExternalGpsValidIndex]) > 0) {
@@ -396,7 +395,7 @@ namespace zenvaRex
                             // because UpdateGPSFromExternal resends them in NMEA form.
                             ExternalGpsRawLatValue= parts[ExternalGpsLatIndex];
                             ExternalGpsRawLatNSValue = parts[ExternalGpsNSIndex];
-                            double tempLatDouble = ConvertToDouble(parts[ExternalGpsLatIndex]);
+                            double tempLatDouble = ConvertToDouble(parts[ExternalGpsLatIndex], CultureInfo.InvariantCulture);
                             double tempLatValue = ConvertDmToDd(tempLatDouble);
                             // NMEA gives magnitude plus hemisphere. South and west become negative
                             // decimal degrees.
@@ -406,7 +405,7 @@ namespace zenvaRex
 
                             ExternalGpsRawLonValue = parts[ExternalGpsLonIndex];
                             ExternalGpsRawLonEWValue = parts[ExternalGpsEWIndex];
-                            double tempLonDouble = ConvertToDouble(parts[ExternalGpsLonIndex]);
+                            double tempLonDouble = ConvertToDouble(parts[ExternalGpsLonIndex], CultureInfo.InvariantCulture);
                             double tempLonValue = ConvertDmToDd(tempLonDouble);
                             if (parts[ExternalGpsEWIndex] == "W") { tempLonValue = (tempLonValue * -1); }
                             ExternalGpsLonValue = tempLonValue.ToString("0.00000");
@@ -447,12 +446,13 @@ namespace zenvaRex
         }
         /// <summary>
         /// Unparseable, null, NaN or infinite input all yield 0 rather than throwing. A position of
-        /// 0 cannot be told apart from a bad value. TryParse uses the current culture.
+        /// 0 cannot be told apart from a bad value. TryParse uses the given culture, else the
+        /// current one: NMEA text always has a "." decimal point.
         /// </summary>
-        public static double ConvertToDouble(string Value) {
+        public static double ConvertToDouble(string Value, IFormatProvider provider = null) {
             if (Value == null) { return 0; }
             double result;
-            double.TryParse(Value, out result);
+            double.TryParse(Value, NumberStyles.Float | NumberStyles.AllowThousands, provider, out result);
             if (double.IsNaN(result) || double.IsInfinity(result)) { return 0; }
             return result;
         }
@@ -624,11 +624,13 @@ namespace zenvaRex
                     Controls.MapPoint pin = element as Controls.MapPoint;
                 if (pin != null && pin.Id == theFileDetails.PinGuid) { pinToRemove = pin; }
             }
-            // The count is only decremented when a pin was actually found and removed.
+            // The count is decremented when a pin was found and removed, or for a file that has no
+            // position and so never had a pin.
             if (pinToRemove != null) { 
                 tileCanvas.Children.Remove(pinToRemove);
                 UpdatePinCount(theFileDetails.Latitude, theFileDetails.Longitude, -1);
             }
+            else if (theFileDetails.Latitude == "999") { UpdatePinCount(theFileDetails.Latitude, theFileDetails.Longitude, -1); }
         }
         public void UpdatePinCount(string Lat, string Lon, int PinCount ) { 
             if(Lat=="999") { MapPinCountNoPin+= PinCount; } else { MapPinCountShowing+= PinCount; }

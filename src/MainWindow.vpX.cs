@@ -31,8 +31,9 @@ namespace zenvaRex
             
             if (!StartingApp)
             {
-                FileListFromDate = datePickerListFrom.SelectedDate.Value;
-                FileListToDate   = datePickerListTo.SelectedDate.Value;
+                // A cleared picker keeps the date last used.
+                FileListFromDate = datePickerListFrom.SelectedDate ?? FileListFromDate;
+                FileListToDate   = datePickerListTo.SelectedDate ?? FileListToDate;
                 
                 // Every listed file is first marked for removal; any file still returned by the
                 // query clears its mark below, and whatever stays marked is removed after the
@@ -466,6 +467,8 @@ namespace zenvaRex
             // A white rectangle is drawn first so that transparent parts of the chart come out
             // white on the clipboard, not black.
             Rectangle backgroundTransparency = new Rectangle { Width = bmpScreenCapture.Width, Height = bmpScreenCapture.Height, Fill = Brushes.White };
+            backgroundTransparency.Measure(new Size(bmpScreenCapture.Width, bmpScreenCapture.Height));
+            backgroundTransparency.Arrange(new Rect(0, 0, bmpScreenCapture.Width, bmpScreenCapture.Height));
             bmpScreenCapture.Render(backgroundTransparency);
             bmpScreenCapture.Render(MainChartArea);
 
@@ -680,8 +683,8 @@ namespace zenvaRex
         private void DownloadableFileListViewSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int ind = ((ListView) sender).SelectedIndex;
-            // This assumes a row is selected; if SelectedIndex is -1, the indexer throws.
-            DownloadableFilesList[ind].InvertSelected();   // sets the isSelected to the opposite of whatever it is currently, but done through a function that allows the data to be recognised as updated / changed.
+            // SelectedIndex is -1 when the selection is cleared or the list refilled.
+            if (ind > -1) DownloadableFilesList[ind].InvertSelected();   // sets the isSelected to the opposite of whatever it is currently, but done through a function that allows the data to be recognised as updated / changed.
         }
 
         public void UpdateDownloadProgressBars(int valueToAdd)

@@ -194,7 +194,6 @@ namespace zenvaRex
 
             TvpModelMaster.Instance.mainWindow.topPanel.htmlChangeable = theHtml + TopPanelAfterInstrument;
             TvpModelMaster.Instance.mainWindow.topPanel.BuildHTML();
-            theHtml = "";
 
             if (instrumentCode != TvpModelMaster.Instance.mainWindow.topPanel.CurrentInstrument)
             {
@@ -1199,7 +1198,7 @@ namespace zenvaRex
 
         public void CheckInputTextEOF()
         {
-            if (InputTextStreamReader.BaseStream.Position >= InputTextStreamReader.BaseStream.Length)
+            if (InputTextStreamReader.EndOfStream)
             {
                 InputTextEOF = true;
             }
@@ -1574,11 +1573,12 @@ namespace zenvaRex
             if (sFormat == "DDD:MM:SS")
             {
                 int seconds = (int)Math.Round((double)coord * 3600);
-                int degrees = seconds / 3600;
+                string sSign = (seconds < 0) ? "-" : "";
+                int degrees = Math.Abs(seconds / 3600);
                 seconds = Math.Abs(seconds % 3600); // this stays positive.
                 int minutes = seconds / 60;
                 seconds %= 60;
-                retString = degrees.ToString("D3") + ":" + minutes.ToString("D2") + ":" + seconds.ToString("D2");
+                retString = sSign + degrees.ToString("D3") + ":" + minutes.ToString("D2") + ":" + seconds.ToString("D2");
             }
             return retString;
         }

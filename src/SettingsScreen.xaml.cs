@@ -306,9 +306,9 @@ namespace zenvaRex
                 {
                     TvpModelMaster.Instance.vpDB.SaveValueInIniFile("HideCopiedMsgBox", "yes");
                 }
-                // The cast throws if the user cleared the DatePicker. The date is saved even when
-                // "After" is not the chosen option.
-                DateTime chooseDate = (DateTime)CheckNewVersAfter.SelectedDate;
+                // A cleared DatePicker saves the default the dialog opens with, one week from
+                // today. The date is saved even when "After" is not the chosen option.
+                DateTime chooseDate = CheckNewVersAfter.SelectedDate ?? DateTime.Now.AddDays(7).Date;
                 String stDate = chooseDate.ToString("O", CultureInfo.InvariantCulture);
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("CheckLatestVersDate", stDate);
 

@@ -278,7 +278,7 @@ namespace zenvaRex {
             string thiSQLCommand = string.Format("Select TheMessage from Messages where MessageId=? and LanguageId=1");
             string s = dbDatabaseConnectionSystem.ExecuteScalar<string>(thiSQLCommand, nMessageID);
             if (s == null)
-                s = "NF" + nMessageID.ToString() + "/" + LanguageId.ToString() + " - Message not found";
+                s = "NF" + nMessageID.ToString() + "/1 - Message not found";
             else if (bIncludeNumber)
                 s = "M" + nMessageID.ToString() + " - " + s;
             return s;

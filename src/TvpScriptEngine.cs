@@ -57,8 +57,7 @@ namespace zenvaRex
             if (!scriptIsLoaded)
             {
                 TvpSingleScript theScript = new TvpSingleScript();
-                // LoadScript reports success when the Lua code raised a runtime error, so such a
-                // script is still cached and later calls go to it.
+                // A script whose top-level code raised an error is not cached either.
                 if (theScript.LoadScript(scriptName))
                 {
                     theScript.ScriptName = scriptName;
@@ -244,6 +243,7 @@ namespace zenvaRex
             catch (ScriptRuntimeException ex)
             {
                 TvpModelMaster.Instance.vpUtility.DoErrorMessage(ex.DecoratedMessage);
+                loadSuccess = false;
             }
             catch (SyntaxErrorException ex)
             {

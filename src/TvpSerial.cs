@@ -325,8 +325,8 @@ namespace zenvaRex
                     {
                         case "0":
                             // The framework's SerialPort rejects StopBits.None with an exception,
-                            // so "0" and unmatched values fail here.
-                            _serialPort.StopBits = System.IO.Ports.StopBits.None;
+                            // so "0" and unmatched values take one stop bit.
+                            _serialPort.StopBits = System.IO.Ports.StopBits.One;
                             break;
                         case "1":
                             _serialPort.StopBits = System.IO.Ports.StopBits.One;
@@ -338,7 +338,7 @@ namespace zenvaRex
                             _serialPort.StopBits = System.IO.Ports.StopBits.Two;
                             break;
                         default:
-                            _serialPort.StopBits = System.IO.Ports.StopBits.None;
+                            _serialPort.StopBits = System.IO.Ports.StopBits.One;
                             break;
                     }
 

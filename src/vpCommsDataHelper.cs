@@ -148,9 +148,8 @@ namespace zenvaRex
                             _residual += ((char)b).ToString();
                         }
                     }
-                    // This compares against the literal characters "/r/n>", not a carriage return
-                    // and line feed.
-                    if (_residual.Contains("/r/n>"))
+                    // The prompt is a carriage return and line feed followed by ">".
+                    if (_residual.Contains("\r\n>"))
                     {
                         bWaiting03 = false;
                         return;
@@ -197,9 +196,9 @@ namespace zenvaRex
                                 TimeOutTimer.Change(Timeout.Infinite, Timeout.Infinite);
                                 if (TvpModelMaster.Instance.vpUtility.CheckMemoryStreamCRC(InputBytesStream))
                                 {
-                                    if (File.Exists(ReadBytesFileName))
+                                    if (File.Exists(System.IO.Path.Combine(TvpPlatformSpecific.ThisDataRawLocation(), ReadBytesFileName)))
                                     {
-                                        File.Delete(ReadBytesFileName);
+                                        File.Delete(System.IO.Path.Combine(TvpPlatformSpecific.ThisDataRawLocation(), ReadBytesFileName));
                                     }
                                     InputBytesStream.Position = 0;
                                     // The stream is cut back to the requested byte count, so the
@@ -701,9 +700,10 @@ namespace zenvaRex
                             }
                             bContinueDataWait = false;
                             int nIndex;
+                            do
                             {
-                                // Only the first complete line is handled per call. Any further
-                                // complete lines stay in _residual until more data arrives.
+                                // Each complete line is handled in turn until a line starts a
+                                // read. A partial line stays in _residual until more data arrives.
                                 nIndex = _residual.IndexOf("\r\n");
                                 if (nIndex > -1)
                                 {
@@ -744,7 +744,7 @@ namespace zenvaRex
                                         }
                                     }
                                 }
-                            }
+                            } while (nIndex > -1 && _vpReadMode == VpCommsReadMode.None);
                         }
                         // The timeout is re-armed only while a read is still pending. Otherwise it
                         // was stopped above.
@@ -950,6 +950,7 @@ namespace zenvaRex
                     if (!TvpModelMaster.Instance.vpScriptEngine.scriptHelper.RedoLastReadUntil())
                     {
                         _vpStatus = VpCommsStatus.Timeout;
+                        _vpReadMode = VpCommsReadMode.None;
                         if (theReadUntilCallback != null)
                         {
                             Application.Current.Dispatcher.Invoke(new Action(() => theReadUntilCallback()));

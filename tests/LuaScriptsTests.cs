@@ -184,5 +184,39 @@ namespace zenvaRex.Tests
                 try { Directory.Delete(sTempDir, true); } catch (IOException) { }
             }
         }
+
+        [Fact]
+        public void TextInputEndsAfterItsLastLineNotWhenTheReaderHasBufferedIt()
+        {
+            string sTempDir = Path.Combine(Path.GetTempPath(), "zenvaRexTests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(sTempDir);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", sTempDir);
+            try
+            {
+                File.WriteAllLines(Path.Combine(TvpPlatformSpecific.ThisDataLocation(), "three.txt"), new[] { "a", "b", "c" });
+                var helper = (ScriptHelper)RuntimeHelpers.GetUninitializedObject(typeof(ScriptHelper));
+                helper.OpenTextInputFile("three.txt");
+                Assert.Equal("a", helper.InTextReadLine());
+                helper.CheckInputTextEOF();
+                Assert.False(helper.InputTextEOF);
+                helper.InTextReadLine();
+                helper.InTextReadLine();
+                helper.CheckInputTextEOF();
+                Assert.True(helper.InputTextEOF);
+                helper.CloseTextInputFile();
+            }
+            finally
+            {
+                try { Directory.Delete(sTempDir, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void GeodeticFormatKeepsTheSignUnderOneDegree()
+        {
+            var helper = (ScriptHelper)RuntimeHelpers.GetUninitializedObject(typeof(ScriptHelper));
+            Assert.Equal("-000:30:00", helper.FormatGeodetic("DDD:MM:SS", -0.5));
+            Assert.Equal("-010:30:00", helper.FormatGeodetic("DDD:MM:SS", -10.5));
+        }
     }
 }
