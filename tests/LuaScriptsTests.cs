@@ -139,7 +139,7 @@ namespace zenvaRex.Tests
 
             string[] lines = File.ReadAllLines(Path.Combine(TvpPlatformSpecific.ThisDataLocation(), "SV260504102030.vp2"));
 
-            // The import (MainWindow.2): key=value lines up to [COLUMNS].
+            // The import (MainWindow.PagesAndImport): key=value lines up to [COLUMNS].
             var header = new Dictionary<string, string>();
             foreach (string line in lines.TakeWhile(l => l.ToUpper() != "[COLUMNS]"))
             {

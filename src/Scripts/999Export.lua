@@ -28,7 +28,7 @@ end
 
 -- Reads the .vp2 (layout in shared/design.md): the key=value header up to [DATA], then the tab
 -- separated rows Time, Depth, Pressure, Sound Velocity, Temperature, Salinity, Density. Rows are
--- kept as MainWindow.4's LoadDataWithThinning keeps them: downcast only (deeper than the last
+-- kept as MainWindow's LoadDataWithThinning keeps them: downcast only (deeper than the last
 -- kept point plus 0.01 m) with sound velocity from 1400 to 1700 m/s, and a 0 m surface point
 -- copying the first kept row put before it. Rows that do not parse (the column names and units
 -- lines) are skipped.
@@ -64,7 +64,7 @@ local function ReadCast(fileName)
     return head, pts
 end
 
--- Douglas-Peucker as MainWindow.4's douglas_peucker: the first and last points are kept, and a
+-- Douglas-Peucker as MainWindow's douglas_peucker: the first and last points are kept, and a
 -- span is split at the point farthest from its chord, the distance being measured along the
 -- sound velocity axis (m/s) at that point's depth, while that distance exceeds the tolerance.
 -- An explicit stack stands in for the recursion; the points kept are the same.
