@@ -91,12 +91,12 @@ namespace zenvaRex.Controls
         {
             get
             {
-                string ss = "";
+                string sDate = "";
                 if (datePickerEntryI.SelectedDate != null)
                 {
-                    ss = ((DateTime)datePickerEntryI.SelectedDate).ToShortDateString();
+                    sDate = ((DateTime)datePickerEntryI.SelectedDate).ToShortDateString();
                 }
-                return ss;
+                return sDate;
             }
             set
             {

@@ -17,32 +17,32 @@ namespace zenvaRex.Controls
         /// The pin is placed on the map canvas at the item's coordinates and keeps the item's Id;
         /// clicks and colour changes work on the item through the DataContext.
         /// </summary>
-        public MapPoint(MapPointItem res)
+        public MapPoint(MapPointItem item)
         {
             InitializeComponent();
 
-            MapCanvas.SetLatitude(this, res.Latitude);
-            MapCanvas.SetLongitude(this, res.Longitude);
-            _guid = res.Id;
+            MapCanvas.SetLatitude(this, item.Latitude);
+            MapCanvas.SetLongitude(this, item.Longitude);
+            _guid = item.Id;
 
-            this.DataContext = res;
+            this.DataContext = item;
         }
 
         private void MapPinClicked(object sender, MouseButtonEventArgs e)
         {
-            Path thepath = (Path)sender;
-            MapPointItem lp = (MapPointItem)thepath.DataContext;
+            Path pinPath = (Path)sender;
+            MapPointItem item = (MapPointItem)pinPath.DataContext;
             // Green means selected. The check compares instances, so any brush other than the
             // shared Brushes.Green counts as not selected and a click turns it green.
-            if (lp.ColourBrush == Brushes.Green)
+            if (item.ColourBrush == Brushes.Green)
             {
-                lp.ColourBrush = Brushes.Red;
-                TvpModelMaster.Instance.mainWindow.toggleFileSelected(lp.Id, false);
+                item.ColourBrush = Brushes.Red;
+                TvpModelMaster.Instance.mainWindow.toggleFileSelected(item.Id, false);
             }
             else
             {
-                lp.ColourBrush = Brushes.Green;
-                TvpModelMaster.Instance.mainWindow.toggleFileSelected(lp.Id, true);
+                item.ColourBrush = Brushes.Green;
+                TvpModelMaster.Instance.mainWindow.toggleFileSelected(item.Id, true);
             }
         }
 
@@ -62,16 +62,16 @@ namespace zenvaRex.Controls
         /// Works on the pin passed in, not on this one. Any brush other than Brushes.Green itself
         /// sets red.
         /// </summary>
-        public void DoPinColour(MapPoint sender, SolidColorBrush thebrush)
+        public void DoPinColour(MapPoint pin, SolidColorBrush brush)
         {
-            MapPointItem lp = (MapPointItem)sender.DataContext;
-            if (thebrush == Brushes.Green)
+            MapPointItem item = (MapPointItem)pin.DataContext;
+            if (brush == Brushes.Green)
             {
-                lp.ColourBrush = Brushes.Green;
+                item.ColourBrush = Brushes.Green;
             }
             else
             {
-                lp.ColourBrush = Brushes.Red;
+                item.ColourBrush = Brushes.Red;
             }
         }
 

@@ -46,10 +46,10 @@ namespace zzShared.BusyIndicator
             MsgLabel.Content = sMsg;
         }
 
-        /// <param name="Isvisible"></param>
-        public void CancelButtonVisible(bool Isvisible)
+        /// <param name="bVisible"></param>
+        public void CancelButtonVisible(bool bVisible)
         {
-            if (Isvisible)
+            if (bVisible)
             {
                 CancelBtn.Visibility = Visibility.Visible;
 

@@ -7,12 +7,12 @@ namespace zzShared.vpBaseClasses
         /// Lazy defaults to thread-safe creation, so concurrent first reads of Instance build only
         /// one T.
         /// </summary>
-        private static readonly Lazy<T> sInstance = new Lazy<T>(() => vpSingletonBase<T>.CreateInstanceOfT());
+        private static readonly Lazy<T> lazyInstance = new Lazy<T>(() => vpSingletonBase<T>.CreateInstanceOfT());
         public static T Instance
         {
             get
             {
-                return sInstance.Value;
+                return lazyInstance.Value;
             }
         }
         static T CreateInstanceOfT()
