@@ -105,7 +105,7 @@ class Sim
         Send(raw.Append(terminator).ToArray());          // the echo, byte for byte
         int semi = cmd.IndexOf(';');
         string code = semi < 0 ? cmd : cmd[..semi], arg = semi < 0 ? "" : cmd[(semi + 1)..];
-        string[] a = arg.Split(';');
+        string[] fields = arg.Split(';');
         switch (code)
         {
             case "#001":
@@ -123,10 +123,10 @@ class Sim
                 else Answer("ERR");
                 break;
             case "#400": ListCasts(arg); break;
-            case "#402": SendWhole(Casts.PathOf(a[0], a.ElementAtOrDefault(1) ?? "")); break;
-            case "#403": SendAcked(Casts.PathOf(a[0], a.ElementAtOrDefault(1) ?? "")); break;
+            case "#402": SendWhole(Casts.PathOf(fields[0], fields.ElementAtOrDefault(1) ?? "")); break;
+            case "#403": SendAcked(Casts.PathOf(fields[0], fields.ElementAtOrDefault(1) ?? "")); break;
             case "#404":
-                var path = Casts.PathOf(a[0], a.ElementAtOrDefault(1) ?? "");
+                var path = Casts.PathOf(fields[0], fields.ElementAtOrDefault(1) ?? "");
                 if (path == null) { Answer("ERR"); break; }
                 File.Delete(path);
                 var dir = Path.GetDirectoryName(path)!;
@@ -162,11 +162,11 @@ class Sim
     bool SetPosition(string sentence)
     {
         var f = sentence.Split('*')[0].Split(',');
-        if (f.Length < 7 || f[0] != "$PVRMC" || !double.TryParse(f[3], NumberStyles.Float, Inv, out double la)
-            || !double.TryParse(f[5], NumberStyles.Float, Inv, out double lo)) return false;
+        if (f.Length < 7 || f[0] != "$PVRMC" || !double.TryParse(f[3], NumberStyles.Float, Inv, out double latDdmm)
+            || !double.TryParse(f[5], NumberStyles.Float, Inv, out double lonDdmm)) return false;
         static double Deg(double v) => Math.Floor(v / 100) + (v - 100 * Math.Floor(v / 100)) / 60;
-        lat = Deg(la) * (f[4] == "S" ? -1 : 1);
-        lon = Deg(lo) * (f[6] == "W" ? -1 : 1);
+        lat = Deg(latDdmm) * (f[4] == "S" ? -1 : 1);
+        lon = Deg(lonDdmm) * (f[6] == "W" ? -1 : 1);
         Console.WriteLine($"   position {lat:F5} {lon:F5}");
         return true;
     }
@@ -247,10 +247,10 @@ class Sim
     {
         var c = Casts.Make(Now, lat, lon, site, rate, seed++);
         string body = $"$PVCST,{c.Folder},{c.Name},{c.Size}";
-        int x = 0;
-        foreach (char ch in body) x ^= ch;
-        Send($"{body}*{x:X2}\r\n");
-        Console.WriteLine($"-> {body}*{x:X2}");
+        int checksum = 0;
+        foreach (char ch in body) checksum ^= ch;
+        Send($"{body}*{checksum:X2}\r\n");
+        Console.WriteLine($"-> {body}*{checksum:X2}");
         nextCast = DateTime.UtcNow.AddSeconds(5);
     }
 }
