@@ -66,11 +66,11 @@ namespace zenvaRex
         /// </summary>
         public void SendWinchUDPMsg(byte[] theBytes) {
             TvpModelMaster.Instance.vpUtility.LogAMessage(" Sending winch message - " + System.Text.Encoding.ASCII.GetString(theBytes, 0, theBytes.Length));
-            IPEndPoint myIPendPoint = new IPEndPoint(WinchIp, WinchPortNo);
-            IPEndPoint todit = new IPEndPoint(IPAddress.Broadcast, WinchPortNo);
-            MyUdpClient udpClient = new MyUdpClient(myIPendPoint);
+            IPEndPoint localEndPoint = new IPEndPoint(WinchIp, WinchPortNo);
+            IPEndPoint broadcastEndPoint = new IPEndPoint(IPAddress.Broadcast, WinchPortNo);
+            MyUdpClient udpClient = new MyUdpClient(localEndPoint);
             try {
-                udpClient.Send(theBytes, theBytes.Length, todit);
+                udpClient.Send(theBytes, theBytes.Length, broadcastEndPoint);
             } catch (Exception ex) { TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3148") + ex.Message); }
             finally { udpClient.Close(); }
         }
@@ -93,7 +93,6 @@ namespace zenvaRex
             // bDoingJoggleWinch marks the whole exchange, including the Bluetooth wait, and is
             // cleared only at the end.
             bDoingJoggleWinch = true;
-            int iPort = WinchPortNo;
             string wjSend = TvpModelMaster.Instance.mainWindow.WinchJoggleSend;
             string wjReply = TvpModelMaster.Instance.mainWindow.WinchJoggleReply;
             WinchJoggleSend = wjSend;
@@ -138,19 +137,19 @@ namespace zenvaRex
             // handled as a timeout below.
             udpClient.Client.ReceiveTimeout = UDPWaitTime;
             IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, WinchPortNo);
-            bool _waiting = false;
+            bool bStopListening = false;
             string returnData = "";
             try {
                 int iRetryCount = 12;
-                while (!_waiting) // listen until someone contacts
+                while (!bStopListening) // listen until someone contacts
                 {
                     try {
                         Byte[] receiveBytes = udpClient.Receive(ref RemoteIpEndPoint);
                         returnData += Encoding.ASCII.GetString(receiveBytes);
-                        if (returnData.Contains(WinchUDPWaitFor)) { _waiting = true; }
+                        if (returnData.Contains(WinchUDPWaitFor)) { bStopListening = true; }
                     }
-                    catch (SocketException) { returnData = "TimeOut"; _waiting = true; }
-                    //give it a second to see if another packet arrives in case a single packet is split for some reason
+                    catch (SocketException) { returnData = "TimeOut"; bStopListening = true; }
+                    //give it a moment to see if another packet arrives in case a single packet is split for some reason
                     Task.Delay(500).Wait();
                     iRetryCount = iRetryCount - 1;
                     // After 13 packets without the expected reply, the waiting caller is told to
@@ -172,17 +171,16 @@ namespace zenvaRex
         /// </summary>
         public void WinchUDPReceiveCallback(IAsyncResult ar) {
             try {
-                UdpClient u = ((UDPState)(ar.AsyncState)).u;
-                IPEndPoint e = ((UDPState)(ar.AsyncState)).e;
-                Byte[] bResponse = u.EndReceive(ar, ref e);
+                UdpClient udpClient = ((UDPState)(ar.AsyncState)).u;
+                IPEndPoint remoteEndPoint = ((UDPState)(ar.AsyncState)).e;
+                Byte[] bResponse = udpClient.EndReceive(ar, ref remoteEndPoint);
                 string sResponse = System.Text.Encoding.ASCII.GetString(bResponse);
-                Byte[] bWaitFor = System.Text.Encoding.Default.GetBytes(WinchUDPWaitFor);
                 if (sResponse.Contains(WinchUDPWaitFor)) {
                     //stop listening
                     bContinue = false;
                 } else {
                     //loop listening
-                    u.BeginReceive(new AsyncCallback(WinchUDPReceiveCallback), ar.AsyncState);
+                    udpClient.BeginReceive(new AsyncCallback(WinchUDPReceiveCallback), ar.AsyncState);
                 }
             } catch (Exception) { }
         }
@@ -266,18 +264,18 @@ namespace zenvaRex
             // Builds a position sentence from the last valid external fix and wraps it for the
             // instrument. The date and time come from the PC's UTC clock at click time, not from
             // the receiver.
-            string tempVal="$PVRMC,"+DateTime.UtcNow.ToString("HHmmss.FFF")+",A,"+ExternalGpsRawLatValue+","+ExternalGpsRawLatNSValue+","+ExternalGpsRawLonValue+","+ExternalGpsRawLonEWValue+",,,"+DateTime.UtcNow.ToString("ddMMyy")+",,,,*";
+            string nmeaSentence="$PVRMC,"+DateTime.UtcNow.ToString("HHmmss.FFF")+",A,"+ExternalGpsRawLatValue+","+ExternalGpsRawLatNSValue+","+ExternalGpsRawLonValue+","+ExternalGpsRawLonEWValue+",,,"+DateTime.UtcNow.ToString("ddMMyy")+",,,,*";
             // The NMEA checksum XORs every character after the leading '$' and stops before the
             // trailing '*'. That is why the loop runs to Length - 1, and why the result is
             // appended as two uppercase hex digits right after the '*'.
-            int checksum = Convert.ToByte(tempVal[1]);
-            for (int i = 2; i < tempVal.Length - 1; i++) { checksum ^= Convert.ToByte(tempVal[i]); }
-            tempVal += checksum.ToString("X2");
-            string tempValue = "#407;" + tempVal;
+            int checksum = Convert.ToByte(nmeaSentence[1]);
+            for (int i = 2; i < nmeaSentence.Length - 1; i++) { checksum ^= Convert.ToByte(nmeaSentence[i]); }
+            nmeaSentence += checksum.ToString("X2");
+            string gpsCommand = "#407;" + nmeaSentence;
 
             // This is stored on the window so the script can fetch it through GetGPSCommand. It
             // has to be set before the script runs.
-            SendGPSCommand = tempValue;
+            SendGPSCommand = gpsCommand;
             // The script helper's position fields are set before RunFunction_None so the script
             // starts at the intended step.
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.scriptFile = "ProcessIncomingData";
@@ -332,11 +330,11 @@ namespace zenvaRex
             string indata;
             indata = ExternalGPS.ReadExisting();
             BufferedData += indata;
-            int iNotReceived = BufferedData.Length;
+            int nBufferedLength = BufferedData.Length;
             // Only a buffer that ends in CR LF is handed on. A partial sentence stays buffered and
             // is joined with the next serial read. The buffer is cleared before the worker starts,
             // so a later read can't append to data that is already being parsed.
-            if (iNotReceived > 2 && (BufferedData[iNotReceived - 2] == '\r') && (BufferedData[iNotReceived - 1] == '\n')) {
+            if (nBufferedLength > 2 && (BufferedData[nBufferedLength - 2] == '\r') && (BufferedData[nBufferedLength - 1] == '\n')) {
                 string sData = BufferedData;
                 BufferedData = "";
                 // Parsing runs on its own thread so the serial event returns quickly. UI updates
@@ -381,12 +379,12 @@ namespace zenvaRex
                     // Sentences of any other type are ignored, but the labels below are still
                     // refreshed with the last stored values.
                     if (parts[0] == ExternalGpsNmea) {
-                        string tempUtc = parts[ExternalGpsUtcIndex];
+                        string rawUtc = parts[ExternalGpsUtcIndex];
                         EGPSLbl1ContentBad = "N";
                         EGPSLbl1Content = "";
                         // A time field of at least hhmmss, for example "123519.00", becomes
                         // "12:35:19 (UTC)"; a shorter one, as from a receiver without a fix, gives "".
-                        string tempParsedUtc = tempUtc.Length < 6 ? "" : tempUtc.Substring(0, 2) + ":" + tempUtc.Substring(2, 2) + ":" + tempUtc.Substring(4, 2) + " (UTC)";
+                        string utcText = rawUtc.Length < 6 ? "" : rawUtc.Substring(0, 2) + ":" + rawUtc.Substring(2, 2) + ":" + rawUtc.Substring(4, 2) + " (UTC)";
                         // Only a fix whose status appears in the valid-value string updates the
                         // position. Otherwise only the time is shown in EGPSLbl1.
                         if (ExternalGpsValidValue.IndexOf(parts[ExternalGpsValidIndex]) > 0) {
@@ -395,24 +393,24 @@ namespace zenvaRex
                             // because UpdateGPSFromExternal resends them in NMEA form.
                             ExternalGpsRawLatValue= parts[ExternalGpsLatIndex];
                             ExternalGpsRawLatNSValue = parts[ExternalGpsNSIndex];
-                            double tempLatDouble = ConvertToDouble(parts[ExternalGpsLatIndex], CultureInfo.InvariantCulture);
-                            double tempLatValue = ConvertDmToDd(tempLatDouble);
+                            double rawLatDm = ConvertToDouble(parts[ExternalGpsLatIndex], CultureInfo.InvariantCulture);
+                            double latDegrees = ConvertDmToDd(rawLatDm);
                             // NMEA gives magnitude plus hemisphere. South and west become negative
                             // decimal degrees.
-                            if (parts[ExternalGpsNSIndex] == "S") { tempLatValue = (tempLatValue * -1); }
+                            if (parts[ExternalGpsNSIndex] == "S") { latDegrees = (latDegrees * -1); }
 
-                            ExternalGpsLatValue = tempLatValue.ToString("0.00000");
+                            ExternalGpsLatValue = latDegrees.ToString("0.00000");
 
                             ExternalGpsRawLonValue = parts[ExternalGpsLonIndex];
                             ExternalGpsRawLonEWValue = parts[ExternalGpsEWIndex];
-                            double tempLonDouble = ConvertToDouble(parts[ExternalGpsLonIndex], CultureInfo.InvariantCulture);
-                            double tempLonValue = ConvertDmToDd(tempLonDouble);
-                            if (parts[ExternalGpsEWIndex] == "W") { tempLonValue = (tempLonValue * -1); }
-                            ExternalGpsLonValue = tempLonValue.ToString("0.00000");
+                            double rawLonDm = ConvertToDouble(parts[ExternalGpsLonIndex], CultureInfo.InvariantCulture);
+                            double lonDegrees = ConvertDmToDd(rawLonDm);
+                            if (parts[ExternalGpsEWIndex] == "W") { lonDegrees = (lonDegrees * -1); }
+                            ExternalGpsLonValue = lonDegrees.ToString("0.00000");
 
-                            ExternalGpsUtcValue = tempParsedUtc;
+                            ExternalGpsUtcValue = utcText;
                         }
-                        else { EGPSLbl1Content = tempParsedUtc;  }
+                        else { EGPSLbl1Content = utcText;  }
                     }
                    
                     try {
@@ -436,11 +434,11 @@ namespace zenvaRex
         /// 49.27417. The sign is applied by the caller.
         /// </summary>
         public double ConvertDmToDd(double RawDM) {
-            double L1 = (RawDM / 100);
-            double LatNumbersOnly = Math.Truncate(L1);
-            double NonChecked = ((L1 - LatNumbersOnly) * 100);
-            double NonCheckedMinutes = NonChecked / 60;
-            double returnVal = LatNumbersOnly + NonCheckedMinutes;
+            double degreesAndMinutes = (RawDM / 100);
+            double wholeDegrees = Math.Truncate(degreesAndMinutes);
+            double minutes = ((degreesAndMinutes - wholeDegrees) * 100);
+            double minutesAsDegrees = minutes / 60;
+            double returnVal = wholeDegrees + minutesAsDegrees;
 
             return returnVal;
         }
@@ -602,19 +600,19 @@ namespace zenvaRex
             // A latitude of "999" marks a file with no position. It gets no pin, but it is still
             // counted in the no-position tally.
             if(theFileDetails.Latitude!="999") {
-                Guid tempGuid= Guid.NewGuid();
+                Guid pinGuid= Guid.NewGuid();
                 MapPointItem mapPoint = new MapPointItem();
                 // Green means checked and red means unchecked. MapPinSelectedChange uses the same
                 // colours.
                 if (theFileDetails.isChecked=="True") { mapPoint.ColourBrush = Brushes.Green; } else { mapPoint.ColourBrush = Brushes.Red; }
                 mapPoint.Latitude = ConvertToDouble(theFileDetails.Latitude);
                 mapPoint.Longitude = ConvertToDouble(theFileDetails.Longitude);
-                mapPoint.Id= tempGuid;
+                mapPoint.Id= pinGuid;
                 Controls.MapPoint pin = new Controls.MapPoint(mapPoint);
                 tileCanvas.Children.Add(pin);
                 // The GUID links the file to its pin for later removal, colour changes and
                 // selection from the map.
-                theFileDetails.PinGuid = tempGuid;
+                theFileDetails.PinGuid = pinGuid;
             }
             UpdatePinCount(theFileDetails.Latitude, theFileDetails.Longitude,1);
         }
@@ -632,8 +630,8 @@ namespace zenvaRex
             }
             else if (theFileDetails.Latitude == "999") { UpdatePinCount(theFileDetails.Latitude, theFileDetails.Longitude, -1); }
         }
-        public void UpdatePinCount(string Lat, string Lon, int PinCount ) { 
-            if(Lat=="999") { MapPinCountNoPin+= PinCount; } else { MapPinCountShowing+= PinCount; }
+        public void UpdatePinCount(string Lat, string Lon, int PinCountChange ) { 
+            if(Lat=="999") { MapPinCountNoPin+= PinCountChange; } else { MapPinCountShowing+= PinCountChange; }
             DoMapPinCountLabel();
         }
         /// <summary>
