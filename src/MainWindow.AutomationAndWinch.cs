@@ -32,7 +32,7 @@ namespace zenvaRex
     public partial class MainWindow : Window
     {
         //
-        // Normal Download Button
+        // Start Automation Button
         //
         private void StartAutomationBtnClicked(object sender, RoutedEventArgs e)
         {
@@ -137,7 +137,7 @@ namespace zenvaRex
             // shown a second, unrelated message.
             if (!noExportSelected)
             {
-                // Have Data Thinning Box checked?
+                // Thinning Tolerance Box filled in?
                 if (ThinningTolerance.Text.Length < 1)
                 {
                     TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3141");
@@ -375,8 +375,8 @@ namespace zenvaRex
                 TvpModelMaster.Instance.vpScriptEngine.scriptHelper.AutoModeKongsbergUDPExtensionFile = "";
             }
 
-            BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Images/AutomateStop.png", UriKind.Absolute));
-            btnRobotIcon.Source = bi3;
+            BitmapImage robotImage = new BitmapImage(new Uri("pack://application:,,,/Images/AutomateStop.png", UriKind.Absolute));
+            btnRobotIcon.Source = robotImage;
             TPAuto.Height = new GridLength(30);
             // The flag is set last, after the script helper holds the new export settings.
             TvpModelMaster.Instance.AutoModeActive = true;
@@ -397,8 +397,8 @@ namespace zenvaRex
                 //
                 // Stop Auto Mode
                 //
-                BitmapImage bi3 = new BitmapImage(new Uri("pack://application:,,,/Images/Automate.png", UriKind.Absolute));
-                btnRobotIcon.Source = bi3;
+                BitmapImage robotImage = new BitmapImage(new Uri("pack://application:,,,/Images/Automate.png", UriKind.Absolute));
+                btnRobotIcon.Source = robotImage;
                 TPAuto.Height = new GridLength(0);
                 TvpModelMaster.Instance.AutoModeActive = false;
 
@@ -467,7 +467,7 @@ namespace zenvaRex
 
 
                 //
-                // Start Auto Mode
+                // Open Setup Tab
                 //
                 this.MainTabView.SelectedIndex = 3;
             }
@@ -558,12 +558,12 @@ namespace zenvaRex
                 //  Fix 21/05/24
                 //  Files Not Saving Into Sorted Up Order
                 //
-                foreach (TvpLocalFile x in _LocalFiles)
+                foreach (TvpLocalFile listedFile in _LocalFiles)
                 {
                     // The list is kept newest first: the new item goes before the first entry that
                     // is older. Equal times go after existing entries, and if nothing is older the
                     // item is appended.
-                    if(x.Created < tvpFileItem.Created)
+                    if(listedFile.Created < tvpFileItem.Created)
                     {
                         // The foreach ends right after Insert with break. Changing the list during
                         // the loop without breaking would throw.
@@ -677,7 +677,7 @@ namespace zenvaRex
             //
             if (this.WindowState == System.Windows.WindowState.Maximized)
             {
-                // Save the WPF window in the maximized state and then set it back to normal.
+                // Save the bounds that the WPF window will have when it is restored to normal.
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("FormTop", this.RestoreBounds.Top.ToString());
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("FormLeft", this.RestoreBounds.Left.ToString());
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("FormHeight", this.RestoreBounds.Height.ToString());

@@ -84,7 +84,7 @@ namespace zenvaRex
         public int WinchPortNo;
 
 
-        //Setting defaults to use in ClearScreen() -------------------
+        //Set for the whole of DoUDPJoggleWinch() -------------------
         public bool bDoingJoggleWinch;
         //---------------------------------------
 
