@@ -32,7 +32,7 @@ namespace zenvaRex
         bool bDoneCRLFPrompt3;
         private int nBlockEnd;
         int nWriteFrom;
-        int nWriteTo;
+        int nWriteCount;
         int nCmdAndFileLength;
         bool bWaiting03;
         byte cs1;
@@ -176,8 +176,8 @@ namespace zenvaRex
                     //===================================
                     if (_vpReadMode == VpCommsReadMode.ReadBytesAck)
                     {
-                        // While acknowledged block reads are running, the serial character delay
-                        // is set very high.
+                        // While acknowledged block reads are running, the serial link writes
+                        // each message whole (CharDelay 99999).
                         TvpModelMaster.Instance.vpSerial.CharDelay = 99999;
                         foreach (Byte b in bytes)
                         {
@@ -185,8 +185,7 @@ namespace zenvaRex
                         }
 
                         // The steps are tested in the order 3, 2, 1. A step change made while
-                        // handling one chunk is therefore not handled again in the same call,
-                        // except for the move from step 2 to step 3.
+                        // handling one chunk is therefore not handled again in the same call.
                         if (AckStepNo == 3)                     //  === get the final Eot
                         {
                             // Step 3 waits for the remaining byte count plus three bytes before it
@@ -207,7 +206,7 @@ namespace zenvaRex
                                     InputBytesStream.SetLength(_vpNumBytes);
                                     using (var InputOutputBytesStream = new System.IO.FileStream(System.IO.Path.Combine(TvpPlatformSpecific.ThisDataRawLocation(), ReadBytesFileName), FileMode.Create, FileAccess.Write))
                                     {
-                                        InputBytesStream.CopyTo(InputOutputBytesStream, (Int32)_vpNumBytes);
+                                        InputBytesStream.CopyTo(InputOutputBytesStream, _vpNumBytes);
                                     }
                                     AckStop(0);
                                 }
@@ -257,8 +256,7 @@ namespace zenvaRex
                                     BlockInputBytesStream = new MemoryStream();
                                     if (bStopDownload)
                                     {
-                                        String s = (Eot).ToString();
-                                        SendSomeData(s);
+                                        SendSomeData(Eot.ToString());
                                         AckStop(0);
                                     }
                                     else
@@ -310,20 +308,20 @@ namespace zenvaRex
                                 int nAckNo1 = BlockInputBytesStream.ReadByte();
                                 int nAckNo2 = BlockInputBytesStream.ReadByte();
 
-                                if (nAck == (int)this.Ack)
+                                if (nAck == this.Ack)
                                 {
                                     // The reply to the command is the echoed command followed by
                                     // Ack and a two-byte block size, high byte first. For example,
                                     // bytes 0x01 0x02 give a block size of 258.
                                     AckBlockSize = nAckNo1 * 256 + nAckNo2;
 
-                                    int tmpi = AckBlockSize - 2;
+                                    int nPayloadPerBlock = AckBlockSize - 2;
                                     // Payload per block is the block size minus its two checksum
                                     // bytes, and the file itself is followed by two checksum
                                     // bytes. With 1000 data bytes and a block size of 258, (1000 +
                                     // 2) / 256 gives 3 full blocks with 234 left over.
-                                    this.AckExpectedNumBlocks = (this._vpNumBytes + 2) / tmpi;
-                                    this.AckExpectedSizeOfLastBlock = (this._vpNumBytes + 2) % tmpi;
+                                    this.AckExpectedNumBlocks = (this._vpNumBytes + 2) / nPayloadPerBlock;
+                                    this.AckExpectedSizeOfLastBlock = (this._vpNumBytes + 2) % nPayloadPerBlock;
                                     // A remainder means one more, shorter block, which still
                                     // carries two checksum bytes. In the 1000-byte example that is
                                     // a fourth block of 236 bytes. With no remainder, the last
@@ -522,14 +520,14 @@ namespace zenvaRex
                                 // far. The first _lastCommand.Length bytes are the echoed command
                                 // and are skipped. After that, file bytes are written until
                                 // nCmdAndFileLength is reached.
-                                int tmp1 = readByteCounter + bytes.Length;
+                                int nBytesSeen = readByteCounter + bytes.Length;
                                 if (bDoneCmd)
                                 {
                                     nWriteFrom = 0;
                                 }
                                 else
                                 {
-                                    if (tmp1 > _lastCommand.Length)
+                                    if (nBytesSeen > _lastCommand.Length)
                                     {
                                         // start for getting file bytes
                                         bDoneCmd = true;
@@ -542,7 +540,7 @@ namespace zenvaRex
                                     else
                                     {
                                         nWriteFrom = -1;
-                                        if (tmp1 == _lastCommand.Length)
+                                        if (nBytesSeen == _lastCommand.Length)
                                         {
                                             bDoneCmd = true;
                                         }
@@ -550,20 +548,20 @@ namespace zenvaRex
                                 }
                                 if (nWriteFrom >= 0)
                                 {
-                                    if (tmp1 > nCmdAndFileLength)
+                                    if (nBytesSeen > nCmdAndFileLength)
                                     {
                                         // The chunk goes past the end of the file, so only the
                                         // bytes up to the file end are written. The rest of the
                                         // chunk holds checksum and prompt bytes, located by offset
                                         // below.
-                                        nWriteTo = bytes.Length - (tmp1 - nCmdAndFileLength) - nWriteFrom;
+                                        nWriteCount = bytes.Length - (nBytesSeen - nCmdAndFileLength) - nWriteFrom;
                                         bDoneFile = true;
                                         // In this mode the checksum flags are set without reading
                                         // the bytes, so every later byte counts toward the three
                                         // end-of-reply bytes.
                                         if (NoFileFromReadByte) // special case - the checksum bytes are not read
                                         {
-                                            int nCS1pos = nWriteFrom + nWriteTo;
+                                            int nCS1pos = nWriteFrom + nWriteCount;
                                             int nCS2pos = nCS1pos + 1;
                                             int nCrLfPromptpos1 = nCS2pos + 1;
                                             bDoneCS1 = true;
@@ -583,7 +581,7 @@ namespace zenvaRex
                                         }
                                         else
                                         {
-                                            int nCS1pos = nWriteFrom + nWriteTo;
+                                            int nCS1pos = nWriteFrom + nWriteCount;
                                             int nCS2pos = nCS1pos + 1;
                                             int nCrLfPromptpos1 = nCS2pos + 1;
                                             int nCrLfPromptpos2 = nCrLfPromptpos1 + 1;
@@ -614,12 +612,12 @@ namespace zenvaRex
                                     }
                                     else
                                     {
-                                        nWriteTo = bytes.Length - nWriteFrom;
+                                        nWriteCount = bytes.Length - nWriteFrom;
                                     }
-                                    InputBytesStream.Write(bytes, nWriteFrom, nWriteTo);
+                                    InputBytesStream.Write(bytes, nWriteFrom, nWriteCount);
                                     if (theProgressBarUpdate != null)
                                     {
-                                        theProgressBarUpdate(nWriteTo);
+                                        theProgressBarUpdate(nWriteCount);
                                     }
                                 }
                                 readByteCounter += bytes.Length;
@@ -888,18 +886,18 @@ namespace zenvaRex
         /// </summary>
         public string NextCharsFromResidual(int nNumBytes)
         {
-            String temp = "";
+            String sNextChars = "";
             if (Residual.Length > nNumBytes)
             {
-                temp = Residual.Substring(0, nNumBytes);
+                sNextChars = Residual.Substring(0, nNumBytes);
                 this.Residual = Residual.Remove(0, nNumBytes);
             }
             else
             {
-                temp = Residual;
+                sNextChars = Residual;
                 this.ClearResidual();
             }
-            return temp;
+            return sNextChars;
         }
 
 
@@ -1005,7 +1003,7 @@ namespace zenvaRex
             ReadBytes,
             ReadBytesAck
         }
-        #endregion Properties, public methods and arguments
+        #endregion Members, enums etc.
 
         #region Constructor-related methods and readonly data
 
@@ -1067,17 +1065,17 @@ namespace zenvaRex
             {
                 if (SendTerminateChar)
                 {
-                    String s = "";
-                    s = s + "" + ((char)0x03);
+                    String sTerminateChar = "";
+                    sTerminateChar = sTerminateChar + "" + ((char)0x03);
 
                     if (_vpReadMode == VpCommsReadMode.ReadBytes)
                     {
-                        System.DateTime tmp1 = System.DateTime.Now.AddSeconds(2);
+                        System.DateTime dtGiveUp = System.DateTime.Now.AddSeconds(2);
                         TvpModelMaster.Instance.vpScriptEngine.scriptHelper.GotCrLf = false;
                         bWaiting03 = true;
-                        while (TvpModelMaster.Instance.vpScriptEngine.scriptHelper.GotCrLf == false && System.DateTime.Now < tmp1)
+                        while (TvpModelMaster.Instance.vpScriptEngine.scriptHelper.GotCrLf == false && System.DateTime.Now < dtGiveUp)
                         {
-                            SendSomeData(s);
+                            SendSomeData(sTerminateChar);
                             System.Threading.Thread.Sleep(125);
                         }
                         bWaiting03 = false;
@@ -1098,7 +1096,7 @@ namespace zenvaRex
         #region Methods
 
         public abstract void SendSomeData(string sSendMsg);
-        public abstract void SendByteArray(byte[] sSendMsg);
+        public abstract void SendByteArray(byte[] aSendMsg);
 
 
         public event Action<string> DataReadTimeout;
