@@ -296,8 +296,8 @@ namespace zenvaRex
                     int nBaud = int.Parse(((ComboBoxItem)theConnectForm.ConnectBaud.SelectedItem).Content.ToString());
                     _serialPort.BaudRate = nBaud;
 
-                    int iData = int.Parse(((ComboBoxItem)theConnectForm.ConnectData.SelectedItem).Content.ToString());
-                    _serialPort.DataBits = iData;
+                    int nDataBits = int.Parse(((ComboBoxItem)theConnectForm.ConnectData.SelectedItem).Content.ToString());
+                    _serialPort.DataBits = nDataBits;
 
                     string sParity = ((ComboBoxItem)theConnectForm.ConnectParity.SelectedItem).Content.ToString();
                     // Combo texts are localized. They are mapped back to English so the switch
@@ -364,8 +364,7 @@ namespace zenvaRex
                     }
 
                     // Throws FormatException on non-numeric text, before the port is opened.
-                    int delay = int.Parse(theConnectForm.ConnectChar.Text);
-                    CharDelay = delay;
+                    CharDelay = int.Parse(theConnectForm.ConnectChar.Text);
                     storedCharDelay = CharDelay;
 
                     _BytesLeftAfterAck = theConnectForm.ConnectAckLeft;
@@ -512,7 +511,7 @@ namespace zenvaRex
             // gives up and returns false.
             for (int i = 230; i > 0 && bPass == false; bPass = IsBluetoothConnected(), i--)
             {
-                System.Threading.Thread.Sleep((int)(15 * 30));
+                System.Threading.Thread.Sleep(15 * 30);
             }
 
             return bPass;
@@ -525,7 +524,7 @@ namespace zenvaRex
         /// </summary>
         public int DoesBTDongleDetectSignalDropped(string ComPort)
         {
-            int _nBltTDongleDetectsSignalPin = 0;
+            int nResult = 0;
 
             try
             {
@@ -552,7 +551,7 @@ namespace zenvaRex
                 if (deviceId == "")
                 {
                     TvpModelMaster.Instance.mainWindow.WriteToLog("Result = -1");
-                    _nBltTDongleDetectsSignalPin = -1;
+                    nResult = -1;
                 }
                 else
                 {
@@ -569,7 +568,7 @@ namespace zenvaRex
                     FTDI.FT_DEVICE_INFO_NODE[] ftdiDeviceList = new FTDI.FT_DEVICE_INFO_NODE[ftdiDeviceCount];
                     ftdi.GetDeviceList(ftdiDeviceList);
 
-                    _nBltTDongleDetectsSignalPin = -1;  // Assume Negative
+                    nResult = -1;  // Assume Negative
                     for (uint i = 0; i < ftdiDeviceCount; i++)
                     {
                         TvpModelMaster.Instance.mainWindow.WriteToLog("Does " + deviceId + " Contains " +  ftdiDeviceList[i].SerialNumber);
@@ -583,13 +582,13 @@ namespace zenvaRex
                             if (ftdiDeviceList[i].Description == "Serial Port Adapter" || ftdiDeviceList[i].Description.ToUpper() == "VP_WIRELESS_MKIII")
                             {
                                 TvpModelMaster.Instance.mainWindow.WriteToLog("   - Result = 1");
-                                _nBltTDongleDetectsSignalPin = 1;
+                                nResult = 1;
                             }
 
                             if (ftdiDeviceList[i].Description == "FT232R USB UART")
                             {
                                 TvpModelMaster.Instance.mainWindow.WriteToLog("   - Result = 0");
-                                _nBltTDongleDetectsSignalPin = 0;
+                                nResult = 0;
                             }
                         }
                     }
@@ -599,10 +598,10 @@ namespace zenvaRex
             {
                 TvpModelMaster.Instance.mainWindow.WriteToLog("Exception so Result = -1");
                 TvpModelMaster.Instance.mainWindow.WriteToLog(ex.Message);
-                _nBltTDongleDetectsSignalPin = -1;
+                nResult = -1;
             }
 
-            return _nBltTDongleDetectsSignalPin;
+            return nResult;
         } // DoesBTDongleDetectSignalDropped
     }
 }
