@@ -59,9 +59,11 @@ namespace zenvaRex
         // Used by Import
         private List<string> headerName = new List<string>();
         private List<string> headerValue = new List<string>();
+        // Header values read from a file for the UDP export
         private string sLat = "";
         private string sLon = "";
         private string sDateTime = "";
+        // External GPS port and the part of a sentence received so far
         private SerialPort ExternalGPS = new SerialPort();
         private string BufferedData = "";
 
@@ -80,12 +82,12 @@ namespace zenvaRex
             // waiting for the pool to grow.
             ThreadPool.SetMinThreads(2, 4);     // faster image download
 
-            string s;
-            s = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("Language");
+            string sLanguageId;
+            sLanguageId = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("Language");
             // An empty "Language" setting means no language has been chosen yet, so the country
             // picker is shown. Otherwise the stored id is used, and Int32.Parse throws if it is
             // not a number.
-            if (s == "")
+            if (sLanguageId == "")
             {
                 CountryList = new ObservableCollection<ACountry>();
 
@@ -99,7 +101,7 @@ namespace zenvaRex
             }
             else
             {    // we know language
-                TvpModelMaster.Instance.vpDB.LanguageId = Int32.Parse(s);
+                TvpModelMaster.Instance.vpDB.LanguageId = Int32.Parse(sLanguageId);
             }
 
             // ---------------------------------------
@@ -109,10 +111,10 @@ namespace zenvaRex
             if (RestoreFormMax != "")
             {    // we have a setting
 
-                double ListTop = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormTop"));
-                double ListLeft = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormLeft"));
-                double ListHeight = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormHeight"));
-                double ListWidth = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormWidth"));
+                double nFormTop = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormTop"));
+                double nFormLeft = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormLeft"));
+                double nFormHeight = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormHeight"));
+                double nFormWidth = Convert.ToDouble(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("FormWidth"));
                 bool bTopLeftOk = false;
                 bool bBottomRightOk = false;
 
@@ -122,11 +124,11 @@ namespace zenvaRex
                 // changes.
                 foreach (Monitor WhichMonitor in Monitor.AllMonitors)
                 {
-                    if (ListTop <= WhichMonitor.WorkingArea.Bottom && ListTop >= WhichMonitor.WorkingArea.Top && ListLeft >= WhichMonitor.WorkingArea.Left && ListLeft <= WhichMonitor.WorkingArea.Right)
+                    if (nFormTop <= WhichMonitor.WorkingArea.Bottom && nFormTop >= WhichMonitor.WorkingArea.Top && nFormLeft >= WhichMonitor.WorkingArea.Left && nFormLeft <= WhichMonitor.WorkingArea.Right)
                     {
                         bTopLeftOk = true;
                     }
-                    if (ListTop + ListHeight <= WhichMonitor.WorkingArea.Bottom && ListTop + ListHeight >= WhichMonitor.WorkingArea.Top && ListLeft + ListWidth >= WhichMonitor.WorkingArea.Left && ListLeft + ListWidth <= WhichMonitor.WorkingArea.Right)
+                    if (nFormTop + nFormHeight <= WhichMonitor.WorkingArea.Bottom && nFormTop + nFormHeight >= WhichMonitor.WorkingArea.Top && nFormLeft + nFormWidth >= WhichMonitor.WorkingArea.Left && nFormLeft + nFormWidth <= WhichMonitor.WorkingArea.Right)
                     {
                         bBottomRightOk = true;
                     }
@@ -135,10 +137,10 @@ namespace zenvaRex
                     && bBottomRightOk)
                 {
 
-                    Top = ListTop;
-                    Left = ListLeft;
-                    Height = ListHeight;
-                    Width = ListWidth;
+                    Top = nFormTop;
+                    Left = nFormLeft;
+                    Height = nFormHeight;
+                    Width = nFormWidth;
                 }
                 else
                 {
@@ -225,20 +227,20 @@ namespace zenvaRex
                 ToggleEnhancedDownload.IsChecked = false;
             }
             // ---------------------------------------
-            string s1 = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("DataThinningTolerance");
-            if (s1.Length > 0)
+            string sThinningTolerance = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("DataThinningTolerance");
+            if (sThinningTolerance.Length > 0)
             {
                 try
                 {
                     // The stored tolerance is parsed with the invariant culture and then shown in
                     // the current culture. An unparsable value falls back to "1".
-                    s1 = (float.Parse(s1, CultureInfo.InvariantCulture.NumberFormat)).ToString();
+                    sThinningTolerance = (float.Parse(sThinningTolerance, CultureInfo.InvariantCulture.NumberFormat)).ToString();
                 }
                 catch
                 {
-                    s1 = "1";
+                    sThinningTolerance = "1";
                 }
-                ThinningTolerance.Text = s1;
+                ThinningTolerance.Text = sThinningTolerance;
             }
             // ---------------------------------------
             if (TvpModelMaster.Instance.vpDB.GetValueFromIniFile("ToggleDataThinning") == "1")
@@ -252,12 +254,12 @@ namespace zenvaRex
             // ---------------------------------------
             // External GPS
             // ---------------------------------------
-            string s2 = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("ExternalGPSInd");
+            string sExternalGPSInd = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("ExternalGPSInd");
             EGPSLastReceived.Content = "";
             EGPSLastLat.Content = "";
             EGPSLastLon.Content = "";
 
-            if (s2 == "yes")
+            if (sExternalGPSInd == "yes")
             {    // process serial port
                 ExternalGPSPanel.Visibility = Visibility.Visible;
                 Int32.TryParse(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("GPSBaud"), out int baud);
@@ -308,10 +310,10 @@ namespace zenvaRex
             // map Page
             ListMasterCheckboxWords.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-84");
             MainMapListFilesFrom.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3012");
-            MainMapListFilesTo.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3013");          // from text in filter panel
+            MainMapListFilesTo.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3013");          // to text in filter panel
             // ListFiles Page
             MainListFilesFrom.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3012");
-            MainListFilesTo.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3013");          // from text in filter panel
+            MainListFilesTo.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3013");          // to text in filter panel
             // ExportFiles Page
             ExportSelectHeading.Text= TvpModelMaster.Instance.vpUtility.getMsg("M-3014");
             ExportSelectFolderLabel.Text = TvpModelMaster.Instance.vpUtility.getMsg("M-3015");
@@ -368,18 +370,18 @@ namespace zenvaRex
             {
                 NavigateUri = new Uri("mailto:support@instrument-maker.example")
             };
-            Paragraph fErr1 = WinchFirmwareErrorText;
-            fErr1.Inlines.Clear();
-            fErr1.Inlines.Add(new Run(TvpModelMaster.Instance.vpUtility.getMsg("M-3229") + " "));
-            fErr1.Inlines.Add(SyvelorLink1);
+            Paragraph firmwareErrorParagraph = WinchFirmwareErrorText;
+            firmwareErrorParagraph.Inlines.Clear();
+            firmwareErrorParagraph.Inlines.Add(new Run(TvpModelMaster.Instance.vpUtility.getMsg("M-3229") + " "));
+            firmwareErrorParagraph.Inlines.Add(SyvelorLink1);
             Hyperlink SyvelorLink2 = new Hyperlink(new Run("support@instrument-maker.example"))
             {
                 NavigateUri = new Uri("mailto:support@instrument-maker.example")
             };
-            Paragraph fErr2 = WinchBTDongleErrorText;
-            fErr2.Inlines.Clear();
-            fErr2.Inlines.Add(new Run(TvpModelMaster.Instance.vpUtility.getMsg("M-3230") + " "));
-            fErr2.Inlines.Add(SyvelorLink2);
+            Paragraph dongleErrorParagraph = WinchBTDongleErrorText;
+            dongleErrorParagraph.Inlines.Clear();
+            dongleErrorParagraph.Inlines.Add(new Run(TvpModelMaster.Instance.vpUtility.getMsg("M-3230") + " "));
+            dongleErrorParagraph.Inlines.Add(SyvelorLink2);
 
             // External GPS panel
 
