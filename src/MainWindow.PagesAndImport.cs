@@ -710,53 +710,53 @@ namespace zenvaRex
             File.SetLastWriteTime(sFileNameTarget, DateTime.Now);
             // extract the info from alreay fetched header info
             string sLat;
-            int lat = headerName.IndexOf("Latitude");
+            int latitudeIndex = headerName.IndexOf("Latitude");
             // If there is no Latitude or Longitude header, "999.000" is used, which lies outside
             // any real coordinate range. float.Parse throws if a header value is present but not a
             // number in invariant format.
             sLat = "999.000";
-            if (lat != -1)
+            if (latitudeIndex != -1)
             {
-                sLat = headerValue[lat];
+                sLat = headerValue[latitudeIndex];
             }
             float nLat = float.Parse(sLat, CultureInfo.InvariantCulture.NumberFormat);
 
             string sLon;
-            int lon = headerName.IndexOf("Longitude");
+            int longitudeIndex = headerName.IndexOf("Longitude");
             sLon = "999.000";
-            if (lon != -1)
+            if (longitudeIndex != -1)
             {
-                sLon = headerValue[lon];
+                sLon = headerValue[longitudeIndex];
             }
             float nLon = float.Parse(sLon, CultureInfo.InvariantCulture.NumberFormat);
 
             string sSiteInfo;
-            int siteinfo = headerName.IndexOf("SiteInfo");
+            int siteInfoIndex = headerName.IndexOf("SiteInfo");
             sSiteInfo = "";
-            if (siteinfo != -1)
+            if (siteInfoIndex != -1)
             {
-                sSiteInfo = headerValue[siteinfo];
+                sSiteInfo = headerValue[siteInfoIndex];
             }
-            int siteInfoType = headerName.IndexOf("SiteInfoType");
+            int siteInfoTypeIndex = headerName.IndexOf("SiteInfoType");
             string sSiteInfoWide = "N";
             // The site info is flagged as wide only when SiteInfoType is exactly "Unicode".
-            if ((siteInfoType != -1) && (headerValue[siteInfoType] == "Unicode"))
+            if ((siteInfoTypeIndex != -1) && (headerValue[siteInfoTypeIndex] == "Unicode"))
             {
                 sSiteInfoWide = "Y";
             }
             string sMaxDepth;
             sMaxDepth = "";
-            int maxdepth = headerName.IndexOf("MaxDepthM");
-            if (maxdepth != -1)
+            int maxDepthIndex = headerName.IndexOf("MaxDepthM");
+            if (maxDepthIndex != -1)
             {
-                sMaxDepth = headerValue[maxdepth];
+                sMaxDepth = headerValue[maxDepthIndex];
             }
             string sTotRows;
             sTotRows = "";
-            int totrows = headerName.IndexOf("RowCount");
-            if (totrows != -1)
+            int rowCountIndex = headerName.IndexOf("RowCount");
+            if (rowCountIndex != -1)
             {
-                sTotRows = headerValue[totrows];
+                sTotRows = headerValue[rowCountIndex];
             }
             string sFirmwareVersion;
             sFirmwareVersion = "";
@@ -843,17 +843,17 @@ namespace zenvaRex
             {
                 string[] elements = lines[i].Split('\t');
                 // Only rows with at least five tab-separated fields are used, which lets blank or
-                // short lines through without an error. Column 1 is read as the X value and column
-                // 3 as the Y value.
+                // short lines through without an error. Column 1 is read as the depth value and column
+                // 3 as the velocity value.
                 if (elements.Length > 4)
                 {
-                    string aEl1 = elements[1];
-                    string aEl3 = elements[3];
-                    float nX = float.Parse(aEl1, CultureInfo.InvariantCulture.NumberFormat);
-                    float nY = float.Parse(aEl3, CultureInfo.InvariantCulture.NumberFormat);
-                    // The arguments are passed with Y first, as Depth, then X, as
-                    // SettlingVelocity.
-                    TvpModelMaster.Instance.vpScriptEngine.scriptHelper.AddPointToThumbnailList(nY, nX);   // Depth,SettlingVelocity
+                    string sDepth = elements[1];
+                    string sSoundVelocity = elements[3];
+                    float nDepth = float.Parse(sDepth, CultureInfo.InvariantCulture.NumberFormat);
+                    float nSoundVelocity = float.Parse(sSoundVelocity, CultureInfo.InvariantCulture.NumberFormat);
+                    // The arguments are passed with velocity first, as xVal, then depth, as
+                    // yVal.
+                    TvpModelMaster.Instance.vpScriptEngine.scriptHelper.AddPointToThumbnailList(nSoundVelocity, nDepth);   // SoundVelocity,Depth
                 }
                 i++;
             }
