@@ -52,15 +52,15 @@ namespace zenvaRex
         /// Widens the list's date range so it includes this date. If a picker has no date selected,
         /// the lifted comparison is false and that picker is left unchanged.
         /// </summary>
-        public void IncludeDateInList(DateTime s123_DateStart)
+        public void IncludeDateInList(DateTime DateToInclude)
         {
-            if (s123_DateStart.Date < datePickerListFrom.SelectedDate)
+            if (DateToInclude.Date < datePickerListFrom.SelectedDate)
             {
-                datePickerListFrom.SelectedDate = s123_DateStart.Date;
+                datePickerListFrom.SelectedDate = DateToInclude.Date;
             }
-            if (s123_DateStart.Date > datePickerListTo.SelectedDate)
+            if (DateToInclude.Date > datePickerListTo.SelectedDate)
             {
-                datePickerListTo.SelectedDate = s123_DateStart.Date;
+                datePickerListTo.SelectedDate = DateToInclude.Date;
             }
         }
 
@@ -105,53 +105,53 @@ namespace zenvaRex
             // Hypack, Kongsberg, Reson simplified, Reson velocity, Sonardyne PRO, Sonardyne SPI,
             // CSV. LoadExportPreferences reads it back by position 0 to 10, so the two orders must
             // match. For example, "YNNNNYNNNNY" selects VP, Kongsberg and CSV.
-            string sSC = "";
+            string sExportCheckBoxes = "";
             if (checkBoxVP.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxAML.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxCARIS.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxELAC.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxHypack.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxKongsberg.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxResonSimplifiedProfile.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxResonVelocityProfile.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxSonardynePRO.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxSonardyneSPI.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
             if (checkBoxCSV.IsChecked == true)
-                sSC += "Y";
+                sExportCheckBoxes += "Y";
             else
-                sSC += "N";
+                sExportCheckBoxes += "N";
 
-            TvpModelMaster.Instance.vpDB.SaveValueInIniFile("ExportCheckBoxes", sSC);
+            TvpModelMaster.Instance.vpDB.SaveValueInIniFile("ExportCheckBoxes", sExportCheckBoxes);
 
             if (((System.Windows.Controls.Primitives.ToggleButton)ToggleDataThinning).IsChecked == true)
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("DataThinning", "Y");
@@ -299,9 +299,9 @@ namespace zenvaRex
             // PopNetworkCards. PopNetworkCards must therefore run first. Each list entry includes
             // the adapter's IPv4 address, so if the address changes the saved text no longer
             // matches and the selection stays blank.
-            foreach(string aString in KongsbergNetworkCard.Items)
+            foreach(string sCardName in KongsbergNetworkCard.Items)
             {
-                if(aString == sKongsbergNetworkCard)
+                if(sCardName == sKongsbergNetworkCard)
                 {
                     KongsbergNetworkCard.Text = sKongsbergNetworkCard;
                 }
@@ -309,9 +309,9 @@ namespace zenvaRex
 
             // Winch network card.
             string sWinchNetworkCard = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("WinchNetworkCard");
-            foreach (string aString in cmbWinchNetworkCard.Items)
+            foreach (string sCardName in cmbWinchNetworkCard.Items)
             {
-                if (aString == sWinchNetworkCard)
+                if (sCardName == sWinchNetworkCard)
                 {
                     cmbWinchNetworkCard.Text = sWinchNetworkCard;
                 }
@@ -356,9 +356,9 @@ namespace zenvaRex
                 WinchTest.IsChecked = false;
             }
 
-            string sOut = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("WinchTestOut");
-            if (sOut != "")
-                WinchTestOut.Text = sOut;
+            string sWinchTestOut = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("WinchTestOut");
+            if (sWinchTestOut != "")
+                WinchTestOut.Text = sWinchTestOut;
 
             string sWinchTestIn = TvpModelMaster.Instance.vpDB.GetValueFromIniFile("WinchTestIn");
             if (sWinchTestIn != "")
