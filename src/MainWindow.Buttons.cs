@@ -153,7 +153,7 @@ namespace zenvaRex
 
             TvpModelMaster.Instance.vpDB.SaveValueInIniFile("ExportCheckBoxes", sExportCheckBoxes);
 
-            if (((System.Windows.Controls.Primitives.ToggleButton)ToggleDataThinning).IsChecked == true)
+            if (ToggleDataThinning.IsChecked == true)
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("DataThinning", "Y");
             else
                 TvpModelMaster.Instance.vpDB.SaveValueInIniFile("DataThinning", "N");
@@ -273,11 +273,11 @@ namespace zenvaRex
             // Thinning option.
             if (TvpModelMaster.Instance.vpDB.GetValueFromIniFile("DataThinning") == "Y")
             {
-                ((System.Windows.Controls.Primitives.ToggleButton)ToggleDataThinning).IsChecked = true;
+                ToggleDataThinning.IsChecked = true;
             }
             else
             {
-                ((System.Windows.Controls.Primitives.ToggleButton)ToggleDataThinning).IsChecked = false;
+                ToggleDataThinning.IsChecked = false;
             }
 
             // Kongsberg UDP option.
