@@ -718,8 +718,6 @@ namespace zenvaRex
 
 
 
-        // New stuff for multi file download --------------------------------------
-        // New stuff for multi file download --------------------------------------
 
         public void CalcSelected()
         {
@@ -802,8 +800,6 @@ namespace zenvaRex
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.bDoStop = false;
         }
 
-        // New stuff for multi file download --------------------------------------
-        // New stuff for multi file download --------------------------------------
 
 
 
