@@ -38,7 +38,7 @@ namespace zenvaRex {
                 // nCS1 has to equal the low byte and nCS0 the high byte. For example, a CRC of
                 // 0x1234 passes only with nCS0 = 0x12 and nCS1 = 0x34.
                 newCheckSum[1] = (byte)(WorkCRC & 0xFF);
-                newCheckSum[0] = (byte)((int)WorkCRC / 256);
+                newCheckSum[0] = (byte)(WorkCRC / 256);
             }
 
             if (newCheckSum[0] == nCS0 && newCheckSum[1] == nCS1) {
@@ -85,7 +85,7 @@ namespace zenvaRex {
             // This order is low byte first in the stream, which is the opposite of CheckCRC, where
             // nCS0 is compared with the high byte.
             newCheckSum[0] = (byte)(WorkCRC & 0xFF);
-            newCheckSum[1] = (byte)((int)WorkCRC / 256);
+            newCheckSum[1] = (byte)(WorkCRC / 256);
 
             if (newCheckSum[0] == nCS0 && newCheckSum[1] == nCS1) {
                 bCheckOK = true;
@@ -135,7 +135,7 @@ namespace zenvaRex {
         public string DecodeInstrumentToListOrHTML(string InstCode, string ListOrHTML) {
             string sInstType;
             string sOptions;
-            string rt = "";
+            string sResult = "";
 
             if (InstCode.Length > 3) {
                 sInstType = InstCode.Substring(0, 3);
@@ -145,8 +145,8 @@ namespace zenvaRex {
                 // as "#|#D" plus its message. Any other value gives a " / " separated list. A code
                 // of 3 characters or fewer returns "".
                 if (ListOrHTML == "H") {
-                    var iName = TvpModelMaster.Instance.vpDB.getInstrumentName(InstCode);
-                    rt = "H" + iName;
+                    var sInstName = TvpModelMaster.Instance.vpDB.getInstrumentName(InstCode);
+                    sResult = "H" + sInstName;
                 }
 
                 List<dbR_instrument_lu_options> lstIo = TvpModelMaster.Instance.vpDB.GetInstrumentCode(sInstType);
@@ -156,19 +156,19 @@ namespace zenvaRex {
                     // ArgumentOutOfRangeException.
                     if (sOptions.Substring(RecIO.codePos - 1, 1) == RecIO.codeVal) {
                         if (ListOrHTML == "H") {
-                            rt = rt + "#|#D" + RecIO.TheMessage;
+                            sResult = sResult + "#|#D" + RecIO.TheMessage;
                         } else {
-                            if (rt.Length == 0) {
-                                rt += RecIO.TheMessage;
+                            if (sResult.Length == 0) {
+                                sResult += RecIO.TheMessage;
                             } else {
-                                rt = rt + " / " + RecIO.TheMessage;
+                                sResult = sResult + " / " + RecIO.TheMessage;
                             }
                         }
                     }
                 }
             }
 
-            return rt;
+            return sResult;
         }
 
         public bool IsNumeric(string sTheNumber) {
@@ -179,8 +179,8 @@ namespace zenvaRex {
             // Non-ASCII characters are one byte in ASCII, where they become '?', but two or more
             // bytes in UTF-8. Different counts mean the string holds at least one of them.
             int asciiBytesCount = Encoding.ASCII.GetByteCount(input);
-            int unicodBytesCount = Encoding.UTF8.GetByteCount(input);
-            return asciiBytesCount != unicodBytesCount;
+            int utf8BytesCount = Encoding.UTF8.GetByteCount(input);
+            return asciiBytesCount != utf8BytesCount;
         }
 
         public string ConvertUnicodeToASCII(string unicodeString) {
@@ -234,8 +234,8 @@ namespace zenvaRex {
             // Int32, or Convert throws FormatException.
             if (sMsg.Length > 2 && sMsg.Substring(0, 2) == "M-") {
 
-                int i = Convert.ToInt32(sMsg.Substring(2));
-                sMsg = TvpModelMaster.Instance.vpDB.GetMessage(i, false);
+                int nMsgId = Convert.ToInt32(sMsg.Substring(2));
+                sMsg = TvpModelMaster.Instance.vpDB.GetMessage(nMsgId, false);
             }
             return sMsg;
         }
@@ -243,8 +243,8 @@ namespace zenvaRex {
         public string getMsg2(string sMsg) {
             if (sMsg.Length > 2 && sMsg.Substring(0, 2) == "M-") {
 
-                int i = Convert.ToInt32(sMsg.Substring(2));
-                sMsg = TvpModelMaster.Instance.vpDB.GetMessage(i, true);
+                int nMsgId = Convert.ToInt32(sMsg.Substring(2));
+                sMsg = TvpModelMaster.Instance.vpDB.GetMessage(nMsgId, true);
             }
             return sMsg;
         }
@@ -294,35 +294,32 @@ namespace zenvaRex {
         }
 
         public string ConvertToUTF16Compressed(string sMsg) {
-            var sTemp = BitConverter.ToString(Encoding.Unicode.GetBytes(sMsg)).Replace("-", "");
-            return sTemp;
+            return BitConverter.ToString(Encoding.Unicode.GetBytes(sMsg)).Replace("-", "");
         }
 
         public string ConvertFromUTF16Compressed(string sHex) {
-            var sTemp = sHex.ToUpper();
-            var NumberChars = sTemp.Length;
+            var sUpperHex = sHex.ToUpper();
+            var NumberChars = sUpperHex.Length;
             // Two UTF-16 bytes make up one character. A length of 4n+2 is padded with "00" so the
             // last character is complete. Odd lengths are not padded, and the final Substring then
             // throws.
             if (NumberChars % 4 == 2) {
-                sTemp = sTemp + "00";
-                NumberChars = sTemp.Length;
+                sUpperHex = sUpperHex + "00";
+                NumberChars = sUpperHex.Length;
             }
             byte[] byteArray = new byte[NumberChars / 2];
             for (int i = 0; i < NumberChars; i += 2) {
-                byteArray[i / 2] = Convert.ToByte(sTemp.Substring(i, 2), 16);
+                byteArray[i / 2] = Convert.ToByte(sUpperHex.Substring(i, 2), 16);
             }
-            var sszzTemp = new string(Encoding.Unicode.GetChars(byteArray));
-            // Trim also removes the trailing characters produced by padding or by spaces.
-            return sszzTemp.Trim();
+            var sDecoded = new string(Encoding.Unicode.GetChars(byteArray));
+            // Trim also removes white space at both ends of the decoded text.
+            return sDecoded.Trim();
         }
 
-        internal bool Checksum(string theData, int checksum1, int checksum2) {
+        internal bool Checksum(string theData, int nCS1, int nCS0) {
 
             byte[] theBits = Encoding.ASCII.GetBytes(theData);
-            int CS1 = checksum1;
-            int CS2 = checksum2;
-            return CheckCRC(theBits, CS1, CS2);
+            return CheckCRC(theBits, nCS1, nCS0);
 
         }
 
