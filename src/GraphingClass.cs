@@ -19,7 +19,7 @@ namespace zenvaRex
     }
 
     /// <summary>
-    /// One loaded file: label, path, points as a list and as X/Y arrays, its drawn scatter series
+    /// One loaded file: label, file name, points as a list and as X/Y arrays, its drawn scatter series
     /// and summary statistics.
     /// </summary>
     public class TvpGraphFileItem : INotifyPropertyChanged

@@ -34,22 +34,22 @@ namespace zenvaRex {
             foreach (string msgbit in messages) {
                 // Empty parts, such as from a trailing separator, are skipped.
                 if (msgbit.Length > 0) {
-                    TopPanelMsg tps = new TopPanelMsg();
+                    TopPanelMsg topPanelMsg = new TopPanelMsg();
                     if (msgbit[0] == 'S') {
-                        tps.IsHeading = false;
-                        tps.IsSectionHeader = true;
+                        topPanelMsg.IsHeading = false;
+                        topPanelMsg.IsSectionHeader = true;
                     }
                     else if (msgbit[0] == 'H') {
-                        tps.IsHeading = true;
-                        tps.IsSectionHeader = false;
+                        topPanelMsg.IsHeading = true;
+                        topPanelMsg.IsSectionHeader = false;
                     }
                     else {
-                        tps.IsHeading = false;
-                        tps.IsSectionHeader = false;
+                        topPanelMsg.IsHeading = false;
+                        topPanelMsg.IsSectionHeader = false;
                     }
                     // The marker is dropped even on plain lines, so every part needs one.
-                    tps.ItemString = msgbit.Substring(1);
-                    TvpModelMaster.Instance.mainWindow.topPanelMsgs.Add(tps);
+                    topPanelMsg.ItemString = msgbit.Substring(1);
+                    TvpModelMaster.Instance.mainWindow.topPanelMsgs.Add(topPanelMsg);
                 }
             }
         }

@@ -153,18 +153,18 @@ namespace zenvaRex
         /// Needs TvpModelMaster.Instance with vpDB and mainWindow set, because the selected setter
         /// calls the window.
         /// </summary>
-        public TvpDownloadFile(string inFileName, string inFolder, string inUtcFileDate, string inUtcFileTime, string inNFileSize)
+        public TvpDownloadFile(string inFileName, string inFolder, string inUtcFileDate, string inUtcFileTime, string inFileSize)
         {
             fileName = inFileName;
             folder = inFolder;
             utcFileDate = inUtcFileDate;
             utcFileTime = inUtcFileTime;
-            sFileSize = inNFileSize;
+            sFileSize = inFileSize;
             TvpModelMaster.Instance.DownloadFileCount++;
             // Drops the last three characters, e.g. "x.pdb" becomes "x.vp2". A name shorter than
             // three characters throws.
-            string localDownloadsFile = inFileName.Substring(0, (inFileName.Length - 3)) + "vp2";    // change file name from .pdb to .vp2
-            if (TvpModelMaster.Instance.vpDB.GetFilesByName(localDownloadsFile).Count == 0)
+            string sLocalFileName = inFileName.Substring(0, (inFileName.Length - 3)) + "vp2";    // change file name from .pdb to .vp2
+            if (TvpModelMaster.Instance.vpDB.GetFilesByName(sLocalFileName).Count == 0)
             {
                 downloaded = false;
                 selected = true;
