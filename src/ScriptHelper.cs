@@ -209,10 +209,10 @@ namespace zenvaRex
         {
         }
 
-        public void ClearTopPanelMessages(bool Refreash)
+        public void ClearTopPanelMessages(bool bRefresh)
         {
             TvpModelMaster.Instance.mainWindow.topPanelMsgs.Clear();
-            if (Refreash == true)
+            if (bRefresh == true)
             {
                 RefreshTopPanelMessages();
             }
@@ -602,13 +602,13 @@ namespace zenvaRex
             string retString = "N";
             int nLen = sline.Length;
 
-            int findStar = nLen - 3;
-            int starChecksum = nLen - 2;
-            if (sline[findStar].ToString() == "*")
+            int nStarPos = nLen - 3;
+            int nChecksumPos = nLen - 2;
+            if (sline[nStarPos].ToString() == "*")
             {
-                string theString = sline.Substring(0, findStar);
-                string theChksum = sline.Substring(starChecksum);
-                if (TvpModelMaster.Instance.vpUtility.Compute_Simple_XOR_Checksum(theString) == theChksum)
+                string sPayload = sline.Substring(0, nStarPos);
+                string sChecksum = sline.Substring(nChecksumPos);
+                if (TvpModelMaster.Instance.vpUtility.Compute_Simple_XOR_Checksum(sPayload) == sChecksum)
                 {
                     retString = "Y";
                 }
@@ -652,12 +652,12 @@ namespace zenvaRex
             if (_ErrorStep == "-1") { _ErrorStep = ""; }
             if (_CmdCompleteStep == "-1") { _CmdCompleteStep = ""; }
 
-            bool bsClearResidual = (sClearResidual == "Y") ? true : false;
-            bool bsRemoveCmd = (sRemoveCmd == "Y") ? true : false;
-            bool bsRemoveSrch = (sRemoveSrch == "Y") ? true : false;
+            bool bClearResidual = (sClearResidual == "Y") ? true : false;
+            bool bRemoveCmd = (sRemoveCmd == "Y") ? true : false;
+            bool bRemoveSrch = (sRemoveSrch == "Y") ? true : false;
             bool bNoMore = (sNoMore == "Y") ? true : false;
 
-            TvpModelMaster.Instance.vpSerial.ReadUntil(sCmd, sSrch, nTimeout, bsClearResidual, bsRemoveCmd, bsRemoveSrch, bNoMore, ReadUntilIsFinished);
+            TvpModelMaster.Instance.vpSerial.ReadUntil(sCmd, sSrch, nTimeout, bClearResidual, bRemoveCmd, bRemoveSrch, bNoMore, ReadUntilIsFinished);
         }
 
         public bool RedoLastReadUntil()
@@ -702,10 +702,10 @@ namespace zenvaRex
             if (_ErrorStep == "-1") { _ErrorStep = ""; }
             if (_CmdCompleteStep == "-1") { _CmdCompleteStep = ""; }
 
-            bool bsClearResidual = (sClearResidual == "Y") ? true : false;
-            bool bsRemoveCmd = (sRemoveCmd == "Y") ? true : false;
+            bool bClearResidual = (sClearResidual == "Y") ? true : false;
+            bool bRemoveCmd = (sRemoveCmd == "Y") ? true : false;
 
-            TvpModelMaster.Instance.vpSerial.ReadBytes(sCmd, NumBytes, bsRemoveCmd, nTimeout, bsClearResidual, ReadBytesIsFinished, sFileName);
+            TvpModelMaster.Instance.vpSerial.ReadBytes(sCmd, NumBytes, bRemoveCmd, nTimeout, bClearResidual, ReadBytesIsFinished, sFileName);
 
         }
 
@@ -830,18 +830,18 @@ namespace zenvaRex
 
         public string GetUKFormatTextFromDoubleText(string TheInNumber)
         {   // we are assuming InNumber is in current culture ,convert it to an Double and back to string with F2
-            System.Double ret;
-            string sep = System.Convert.ToString(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-            if ((TheInNumber.IndexOf(sep) > -1))
+            System.Double nValue;
+            string sDecimalSep = System.Convert.ToString(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+            if ((TheInNumber.IndexOf(sDecimalSep) > -1))
             {
-                ret = System.Double.Parse(TheInNumber);
+                nValue = System.Double.Parse(TheInNumber);
             }
             else
             {
-                ret = System.Double.Parse(TheInNumber, System.Globalization.CultureInfo.InvariantCulture);    //  Avoid exception
+                nValue = System.Double.Parse(TheInNumber, System.Globalization.CultureInfo.InvariantCulture);    //  Avoid exception
             }
 
-            return ret.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+            return nValue.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public string RemoveInsignificantZeros(string TheInNumber)
@@ -1099,30 +1099,30 @@ namespace zenvaRex
                 // these unicode chars will be terminated with zeros following
 
                 int n = NumBytes;
-                bool bDone = true;
-                while (bDone)
+                bool bSearching = true;
+                while (bSearching)
                 {
                     n--;
-                    if (aStringVal[n] != 0) { bDone = false; }
-                    if (n < 2) { bDone = false; }
+                    if (aStringVal[n] != 0) { bSearching = false; }
+                    if (n < 2) { bSearching = false; }
 
                 }
 
                 int nTermPos = n + 1;
-                string s1 = "";
+                string sHex = "";
                 for (int j = 2; j < nTermPos; j++)
                 {
-                    s1 += (aStringVal[j]).ToString("X2");
+                    sHex += (aStringVal[j]).ToString("X2");
                 }
 
 
-                SiteInfoHexUNICODE = s1;
+                SiteInfoHexUNICODE = sHex;
 
 
-                string sCconUni = ConvertUnicodeHexToString(SiteInfoHexUNICODE);
-                SiteInfoASCII = ConvertUnicodeToASCII(sCconUni);
+                string sUnicode = ConvertUnicodeHexToString(SiteInfoHexUNICODE);
+                SiteInfoASCII = ConvertUnicodeToASCII(sUnicode);
 
-                sRetVal = s1;
+                sRetVal = sHex;
             }
             else
             {
@@ -1226,88 +1226,88 @@ namespace zenvaRex
 
         public double CalcDepth(float nPressure, float fLatitude)
         {
-            double sDepth = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
+            double nDepth = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
             if(double.IsNaN(nPressure))
             {
-                sDepth = double.NaN;
+                nDepth = double.NaN;
             }
             else if (double.IsNaN(fLatitude))
             {
-                sDepth = double.NaN;
+                nDepth = double.NaN;
             }
             else
             {
-                sDepth = TvpCalculations.Instance.calc_unesco_depth(nPressure, fLatitude);
+                nDepth = TvpCalculations.Instance.calc_unesco_depth(nPressure, fLatitude);
             }
-            return sDepth;
+            return nDepth;
         }
 
         public double CalcSalinity(double nTemp, double nPressure, double nSOS)
         {
-            double sSalinity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
+            double nSalinity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
             if (double.IsNaN(nTemp))
             {
-                sSalinity = double.NaN;
+                nSalinity = double.NaN;
             }
             else if (double.IsNaN(nPressure))
             {
-                sSalinity = double.NaN;
+                nSalinity = double.NaN;
             }
             else if (double.IsNaN(nSOS))
             {
-                sSalinity = double.NaN;
+                nSalinity = double.NaN;
             }
             else
             {
 
-                sSalinity = TvpCalculations.Instance.SalinityDASHThirdOrder(nTemp, nPressure, nSOS);
+                nSalinity = TvpCalculations.Instance.SalinityDASHThirdOrder(nTemp, nPressure, nSOS);
             }
-            return sSalinity;
+            return nSalinity;
         }
 
         public double CalcSalinitySAL78(double nTemp, double nPressure, double nConductivity)
         {
-            double sSalinity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
+            double nSalinity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
             if (double.IsNaN(nTemp))
             {
-                sSalinity = double.NaN;
+                nSalinity = double.NaN;
             }
             else if (double.IsNaN(nPressure))
             {
-                sSalinity = double.NaN;
+                nSalinity = double.NaN;
             }
             else if (double.IsNaN(nConductivity))
             {
-                sSalinity = double.NaN;
+                nSalinity = double.NaN;
             }
             else
             {
 
-                sSalinity = TvpCalculations.Instance.Salinity(nTemp, nPressure, nConductivity);
+                nSalinity = TvpCalculations.Instance.Salinity(nTemp, nPressure, nConductivity);
             }
-            return sSalinity;
+            return nSalinity;
         }
 
         public double CalcSoundSpeed(double Temperature, double Pressure, double Salinity)
         {
-            double sSoundSpeed = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
+            double nSoundSpeed = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
             if (double.IsNaN(Temperature))
             {
-                sSoundSpeed = double.NaN;
+                nSoundSpeed = double.NaN;
             }
             else if (double.IsNaN(Pressure))
             {
-                sSoundSpeed = double.NaN;
+                nSoundSpeed = double.NaN;
             }
             else if (double.IsNaN(Salinity))
             {
-                sSoundSpeed = double.NaN;
+                nSoundSpeed = double.NaN;
             }
             else
             {
-            sSoundSpeed = TvpCalculations.Instance.SoundSpeed(Temperature, Pressure, Salinity);
+            nSoundSpeed = TvpCalculations.Instance.SoundSpeed(Temperature, Pressure, Salinity);
             }
-            return sSoundSpeed;
+            return nSoundSpeed;
         }
 
         public void Debugwrite(string sMsg)
@@ -1316,46 +1316,46 @@ namespace zenvaRex
 
         public double CalcDensity(double nTemp, double nPressure, double nSalinity)
         {
-            double sDensity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
+            double nDensity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
             if (double.IsNaN(nTemp))
             {
-                sDensity = double.NaN;
+                nDensity = double.NaN;
             }
             else if (double.IsNaN(nPressure))
             {
-                sDensity = double.NaN;
+                nDensity = double.NaN;
             }
             else if (double.IsNaN(nSalinity))
             {
-                sDensity = double.NaN;
+                nDensity = double.NaN;
             }
             else
             {
-                sDensity = TvpCalculations.Instance.Density(nTemp, nPressure, nSalinity);
+                nDensity = TvpCalculations.Instance.Density(nTemp, nPressure, nSalinity);
             }
-            return sDensity;
+            return nDensity;
         }
 
         public double CalcConductivity(double nSalinity, double nTemperature, double nPressure)
         {
-            double sConductivity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
+            double nConductivity = -1; // this is used for all the caclulation func's to mean div by 0 or out of range
             if (double.IsNaN(nSalinity))
             {
-                sConductivity = double.NaN;
+                nConductivity = double.NaN;
             }
             else if (double.IsNaN(nTemperature))
             {
-                sConductivity = double.NaN;
+                nConductivity = double.NaN;
             }
             else if (double.IsNaN(nPressure))
             {
-                sConductivity = double.NaN;
+                nConductivity = double.NaN;
             }
             else
             {
-                sConductivity = TvpCalculations.Instance.Conductivity(nSalinity, nTemperature, nPressure);
+                nConductivity = TvpCalculations.Instance.Conductivity(nSalinity, nTemperature, nPressure);
             }
-            return sConductivity;
+            return nConductivity;
         }
 
         public string DateTimeSplitAndTickTimeToString(int iyear, int imonth, int iday, int ihour, int imin, int isec, double iSampleTimeInc)
@@ -1544,22 +1544,22 @@ namespace zenvaRex
             TvpModelMaster.Instance.DownloadFileSelected = 0;
         }
 
-        public DateTime DoEncodeDateTime(int nYYYY, int nMM, int nDD, int nHH, int nNN, int nZZ, int nMMM)
+        public DateTime DoEncodeDateTime(int nYYYY, int nMM, int nDD, int nHH, int nNN, int nSS, int nMillis)
         {
-            return new DateTime(nYYYY, nMM, nDD, nHH, nNN, nZZ, nMMM);
+            return new DateTime(nYYYY, nMM, nDD, nHH, nNN, nSS, nMillis);
         }
 
         public string SWiFTFloatToStr(string sFormat, double nValue)
         {
             int nLen = sFormat.Length;
             int nValInt = (int)Math.Round(nValue);
-            string sTempFormat = nValInt.ToString();
+            string sValInt = nValInt.ToString();
 
-            string fRetVal = sFormat + sTempFormat;
+            string sRetVal = sFormat + sValInt;
 
-            fRetVal = fRetVal.Substring(fRetVal.Length - nLen);
+            sRetVal = sRetVal.Substring(sRetVal.Length - nLen);
 
-            return fRetVal;
+            return sRetVal;
 
         }
         public int GetMillis(DateTime inputDateTime)
@@ -1715,9 +1715,9 @@ namespace zenvaRex
 
         public async System.Threading.Tasks.Task StartUDPTimer(string sSecs)
         {
-            int nS = int.Parse(sSecs)*1000;
+            int nMs = int.Parse(sSecs)*1000;
             TvpModelMaster.Instance.vpUtility.LogAMessage("****************************************************************** Start delay : " + DateTime.Now.ToString());
-            await Task.Delay(nS);
+            await Task.Delay(nMs);
             TvpModelMaster.Instance.vpUtility.LogAMessage("****************************************************************** Done delay : " + DateTime.Now.ToString());
             TvpModelMaster.Instance.vpUtility.LogAMessage("######################################## StartUDPMsg - " + DateTime.Now.ToString());
             UDPMsgTimer.Start(); 
@@ -1821,7 +1821,7 @@ namespace zenvaRex
                 string WinchMsg = TvpModelMaster.Instance.mainWindow.GetWinchMsg();
                 double dLastMaxDepth = nLastMaxDepth;
                 string SerialNumber = TheSelectedInstrumentSerialNo;
-                int theWinchIp = int.Parse(TvpModelMaster.Instance.mainWindow.GetWinchPort());
+                int nWinchPort = int.Parse(TvpModelMaster.Instance.mainWindow.GetWinchPort());
                 string sSep = TvpModelMaster.Instance.mainWindow.GetWinchSeperator();
                 string sMarkerEnd = TvpModelMaster.Instance.mainWindow.GetWinchEndMarker();
                 if (UDPCount > 999) { UDPCount = 0; }
@@ -1938,17 +1938,17 @@ namespace zenvaRex
         public bool CheckDPs(string TheNumber, int DPs)
         {
             bool bRetVal = false;
-            bool bDone = true;
+            bool bSearching = true;
             TheNumber = TheNumber.Trim();
             int nPos = TheNumber.Length;
 
-            while ((nPos > 0) && (bDone != false))
+            while ((nPos > 0) && (bSearching != false))
             {
                 nPos--;
                 if ((TheNumber[nPos] < '0') || (TheNumber[nPos] > '9'))
                 {
                     if ((TheNumber.Length - 1 - nPos) <= DPs) { bRetVal = true; }
-                    bDone = false;
+                    bSearching = false;
                 }
             }
 
