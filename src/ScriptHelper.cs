@@ -43,8 +43,8 @@ namespace zenvaRex
 
         public int FilesToDeleteCount;
         public int FilesToDeleteIndex;
-        private string sNewFileName;
-        private string sOldFileName;
+        private string sPicPath;
+        private string sChartPicPath;
 
         #endregion
 
@@ -71,7 +71,7 @@ namespace zenvaRex
         private BinaryReader InputBinaryFile;
         private StreamReader InputTextStreamReader;
         private FileStream OutputTextFile;
-        private StreamWriter sw;
+        private StreamWriter OutputTextStreamWriter;
         public bool InputBinaryEOF;
         public bool InputTextEOF;
         public int nExportCount;
@@ -183,16 +183,16 @@ namespace zenvaRex
             TvpModelMaster.Instance.mainWindow.topPanel.UpdateInstrumentImage(instCode);
         }
 
-        string theHtml = "";
+        string sInstrumentHtml = "";
 
         public void DecoderInstrumentToTopPanel(string instrumentCode, string TopPanelAfterInstrument)
         {
             if (instrumentCode != TvpModelMaster.Instance.mainWindow.topPanel.CurrentInstrument)
             {
-                theHtml = TvpModelMaster.Instance.vpUtility.DecodeInstrumentToListOrHTML(instrumentCode, "H");
+                sInstrumentHtml = TvpModelMaster.Instance.vpUtility.DecodeInstrumentToListOrHTML(instrumentCode, "H");
             }
 
-            TvpModelMaster.Instance.mainWindow.topPanel.htmlChangeable = theHtml + TopPanelAfterInstrument;
+            TvpModelMaster.Instance.mainWindow.topPanel.htmlChangeable = sInstrumentHtml + TopPanelAfterInstrument;
             TvpModelMaster.Instance.mainWindow.topPanel.BuildHTML();
 
             if (instrumentCode != TvpModelMaster.Instance.mainWindow.topPanel.CurrentInstrument)
@@ -266,63 +266,63 @@ namespace zenvaRex
 
         public void AddBlankSpace(int BlankHeight)
         {
-            StackPanel bp = new StackPanel();
-            bp.Height = BlankHeight;
-            ComponentStackLayout.Children.Add(bp);
+            StackPanel blankPanel = new StackPanel();
+            blankPanel.Height = BlankHeight;
+            ComponentStackLayout.Children.Add(blankPanel);
         }
 
         public DynValue addDatePickerBox(string sLabel, string sValue, string sError, string sName, string ChangeScript, string ChangeFunction)
         {
-            zenvaRex.Controls.FormDatePicker eb = new zenvaRex.Controls.FormDatePicker();
-            eb.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
-            if (sValue != "") { eb.xText = sValue; }
-            eb.xError = sError;
-            eb.xCompName = sName;
-            eb.onChangeScriptFile = ChangeScript;
-            eb.onChangeScriptFunction = ChangeFunction;
-            ComponentStackLayout.Children.Add(eb);
-            eb.bLoading = "N"; // prevent recursion on display
-            return UserData.Create(eb);
+            zenvaRex.Controls.FormDatePicker dp = new zenvaRex.Controls.FormDatePicker();
+            dp.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
+            if (sValue != "") { dp.xText = sValue; }
+            dp.xError = sError;
+            dp.xCompName = sName;
+            dp.onChangeScriptFile = ChangeScript;
+            dp.onChangeScriptFunction = ChangeFunction;
+            ComponentStackLayout.Children.Add(dp);
+            dp.bLoading = "N"; // prevent recursion on display
+            return UserData.Create(dp);
         }
 
         public DynValue addComboBox(String[] sChoices, string sLabel, int iSelectedIndex, string sError, string sName, string ChangeScript, string ChangeFunction)
         {
-            zenvaRex.Controls.FormComboBox eb = new zenvaRex.Controls.FormComboBox();
-            eb.xChoices = sChoices;
-            eb.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
-            eb.xSelectedIndex = iSelectedIndex;
-            eb.xError = sError;
-            eb.onChangeScriptFile = ChangeScript;
-            eb.onChangeScriptFunction = ChangeFunction;
-            eb.xCompName = sName;
-            ComponentStackLayout.Children.Add(eb);
-            eb.bLoading = "N"; // prevent recursion on display
-            return UserData.Create(eb);
+            zenvaRex.Controls.FormComboBox cb = new zenvaRex.Controls.FormComboBox();
+            cb.xChoices = sChoices;
+            cb.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
+            cb.xSelectedIndex = iSelectedIndex;
+            cb.xError = sError;
+            cb.onChangeScriptFile = ChangeScript;
+            cb.onChangeScriptFunction = ChangeFunction;
+            cb.xCompName = sName;
+            ComponentStackLayout.Children.Add(cb);
+            cb.bLoading = "N"; // prevent recursion on display
+            return UserData.Create(cb);
         }
 
         public DynValue addCheckBox(string sLabel, string sChecked, string sError, string sName, string ChangeScript, string ChangeFunction)
         {
-            zenvaRex.Controls.FormCheckBox eb = new zenvaRex.Controls.FormCheckBox();
-            eb.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
-            eb.xState = sChecked;
-            eb.xError = sError;
-            eb.onChangeScriptFile = ChangeScript;
-            eb.onChangeScriptFunction = ChangeFunction;
-            eb.xCompName = sName;
-            ComponentStackLayout.Children.Add(eb);
-            eb.bLoading = "N"; // prevent recursion on display
-            return UserData.Create(eb);
+            zenvaRex.Controls.FormCheckBox chk = new zenvaRex.Controls.FormCheckBox();
+            chk.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
+            chk.xState = sChecked;
+            chk.xError = sError;
+            chk.onChangeScriptFile = ChangeScript;
+            chk.onChangeScriptFunction = ChangeFunction;
+            chk.xCompName = sName;
+            ComponentStackLayout.Children.Add(chk);
+            chk.bLoading = "N"; // prevent recursion on display
+            return UserData.Create(chk);
         }
 
         public DynValue addButton(string sLabel, string sName, string ClickScript, string ClickFunction)
         {
-            zenvaRex.Controls.FormButton eb = new zenvaRex.Controls.FormButton();
-            eb.onClickScriptFile = ClickScript;
-            eb.onClickScriptFunction = ClickFunction;
-            eb.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
-            eb.xCompName = sName;
-            ComponentStackLayout.Children.Add(eb);
-            return UserData.Create(eb);
+            zenvaRex.Controls.FormButton btn = new zenvaRex.Controls.FormButton();
+            btn.onClickScriptFile = ClickScript;
+            btn.onClickScriptFunction = ClickFunction;
+            btn.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
+            btn.xCompName = sName;
+            ComponentStackLayout.Children.Add(btn);
+            return UserData.Create(btn);
         }
         public DynValue addGridButton(string sLabel, string sName, string ClickScript, string ClickFunction, int nColumn, int nRow)
         {
@@ -344,8 +344,8 @@ namespace zenvaRex
             btn.onClickScriptFunction = ClickFunction;
             btn.xLabel = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
             btn.xCompName = sName;
-            Grid gg = TvpModelMaster.Instance.mainWindow.FindName(sGridName) as Grid;
-            gg.Children.Add(btn);
+            Grid targetGrid = TvpModelMaster.Instance.mainWindow.FindName(sGridName) as Grid;
+            targetGrid.Children.Add(btn);
             Grid.SetRow(btn, nGridRow);
             Grid.SetColumn(btn, nGridCol);
             return UserData.Create(btn);
@@ -353,9 +353,9 @@ namespace zenvaRex
 
         public DynValue addGrid()
         {
-            zenvaRex.Controls.FormGrid eb = new zenvaRex.Controls.FormGrid();
-            ComponentStackLayout.Children.Add(eb);
-            return UserData.Create(eb);
+            zenvaRex.Controls.FormGrid grid = new zenvaRex.Controls.FormGrid();
+            ComponentStackLayout.Children.Add(grid);
+            return UserData.Create(grid);
         }
 
         public void DWBGCSize(string sColumnName, string sColumnSize)
@@ -375,11 +375,11 @@ namespace zenvaRex
 
         public DynValue addHeading(string sLabel, string sName)
         {
-            zenvaRex.Controls.FormSectionHeader eb = new zenvaRex.Controls.FormSectionHeader();
-            eb.xTitle = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
-            eb.xCompName = sName;
-            ComponentStackLayout.Children.Add(eb);
-            return UserData.Create(eb);
+            zenvaRex.Controls.FormSectionHeader header = new zenvaRex.Controls.FormSectionHeader();
+            header.xTitle = TvpModelMaster.Instance.vpUtility.getMsg(sLabel);
+            header.xCompName = sName;
+            ComponentStackLayout.Children.Add(header);
+            return UserData.Create(header);
         }
 
         public void addTextBlock(string sLabelContents)
@@ -878,8 +878,8 @@ namespace zenvaRex
         public void AddFileDesc(string sFileDate, string sFileTime, string sFileSize, string sFileName, string sFolder)
         {
 
-            TvpDownloadFile tvp = new TvpDownloadFile(sFileName, sFolder , sFileDate, sFileTime, sFileSize);
-            TvpModelMaster.Instance.mainWindow.DownloadableFilesList.Add(tvp);
+            TvpDownloadFile downloadFile = new TvpDownloadFile(sFileName, sFolder , sFileDate, sFileTime, sFileSize);
+            TvpModelMaster.Instance.mainWindow.DownloadableFilesList.Add(downloadFile);
             TvpModelMaster.Instance.mainWindow.UpdateDownloadCounts();
 
         }
@@ -935,24 +935,24 @@ namespace zenvaRex
         public void OutputOpenFile(string sFileName)
         {
 
-            string fPath = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sFileName);
+            string sPath = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sFileName);
 
-            if (File.Exists(fPath))
+            if (File.Exists(sPath))
             {
-                File.Delete(fPath);
+                File.Delete(sPath);
             }
-            sw = new StreamWriter(fPath, true);
+            OutputTextStreamWriter = new StreamWriter(sPath, true);
         }
 
         public void OutputOpenFileLocalFolder(string sFileName)
         {
-            string fPath = Path.Combine(ExportFolder, sFileName);
+            string sPath = Path.Combine(ExportFolder, sFileName);
 
-            if (File.Exists(fPath))
+            if (File.Exists(sPath))
             {
-                File.Delete(fPath);
+                File.Delete(sPath);
             }
-            sw = new StreamWriter(fPath, true);
+            OutputTextStreamWriter = new StreamWriter(sPath, true);
         }
 
         public void OutputOpenFileInCacheDirectory(string sFileName)
@@ -962,17 +962,17 @@ namespace zenvaRex
 
         public void OutputCloseFile()
         {
-            sw.Dispose();
+            OutputTextStreamWriter.Dispose();
         }
 
         public void CopyDataFileToExportFolder(string sFileNameWithExt)
         {
-            string sPath = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sFileNameWithExt);
-            string fPath = Path.Combine(ExportFolder, sFileNameWithExt);
-            if (File.Exists(sPath))
+            string sSourcePath = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sFileNameWithExt);
+            string sExportPath = Path.Combine(ExportFolder, sFileNameWithExt);
+            if (File.Exists(sSourcePath))
             {
-                File.Copy(sPath, fPath, true);
-                File.SetLastWriteTime(fPath, DateTime.Now);
+                File.Copy(sSourcePath, sExportPath, true);
+                File.SetLastWriteTime(sExportPath, DateTime.Now);
             }
         }
 
@@ -1385,17 +1385,17 @@ namespace zenvaRex
 
         public void OutputWriteline(string sLine)
         {
-            sw.WriteLine(sLine);
+            OutputTextStreamWriter.WriteLine(sLine);
         }
 
         public void OutputWrite(string sLine)
         {
-            sw.Write(sLine);
+            OutputTextStreamWriter.Write(sLine);
         }
 
         public void OutputWriteKeyPair(string key, string value)
         {
-            sw.WriteLine(key + "=" + value);
+            OutputTextStreamWriter.WriteLine(key + "=" + value);
         }
 
         public void NewThumbnail()
@@ -1461,9 +1461,9 @@ namespace zenvaRex
             }
 
             string sName = filenum.ToString() + ".png";
-            sOldFileName = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sName);
+            sChartPicPath = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sName);
             sPicName = filenum.ToString() + "a.png";
-            sNewFileName = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sPicName);
+            sPicPath = Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sPicName);
             filenum++;
 
             var plt = new ScottPlot.Plot(53, 53);
@@ -1471,25 +1471,25 @@ namespace zenvaRex
             scatr.LineColor = System.Drawing.Color.FromArgb(255, 0, 0, 255);
             scatr.LineWidth = 1;
 
-            double[] emptydouble = new double[] { };
-            string[] emptychar = new string[] { };
+            double[] noTickPositions = new double[] { };
+            string[] noTickLabels = new string[] { };
 
-            plt.XAxis.ManualTickPositions(emptydouble, emptychar);
-            plt.YAxis.ManualTickPositions(emptydouble, emptychar);
+            plt.XAxis.ManualTickPositions(noTickPositions, noTickLabels);
+            plt.YAxis.ManualTickPositions(noTickPositions, noTickLabels);
             plt.Frameless(true);
             plt.AxisAuto(0, 0);
-            plt.SaveFig(sOldFileName);
+            plt.SaveFig(sChartPicPath);
 
             // add chart to image
             using (System.Drawing.Image imageBase = System.Drawing.Image.FromFile(Path.Combine(TvpPlatformSpecific.ThisDbLocation(), "baseThumb.png")))
             {
-                using (System.Drawing.Image imageSmaller = System.Drawing.Image.FromFile(sOldFileName))
+                using (System.Drawing.Image imageSmaller = System.Drawing.Image.FromFile(sChartPicPath))
                 {
                     using (Graphics g = Graphics.FromImage(imageBase))
                     {
                         g.DrawImage(imageSmaller, new System.Drawing.Rectangle(11, 2, 53, 53));
                     }
-                    imageBase.Save(sNewFileName);
+                    imageBase.Save(sPicPath);
                 }
             }
 
@@ -1511,8 +1511,8 @@ namespace zenvaRex
             TvpModelMaster.Instance.mainWindow.IncludeDateInList(s123_DateStart);
             TvpModelMaster.Instance.mainWindow.RefreshFileLists();
             TvpModelMaster.Instance.mainWindow.LocalFilesRefresh();
-            TvpModelMaster.Instance.vpUtility.DeleteFile(sOldFileName);
-            TvpModelMaster.Instance.vpUtility.DeleteFile(sNewFileName);
+            TvpModelMaster.Instance.vpUtility.DeleteFile(sChartPicPath);
+            TvpModelMaster.Instance.vpUtility.DeleteFile(sPicPath);
             if (bDoingImport == true)
             {
                 TvpModelMaster.Instance.mainWindow.MoveToNextImportFile();
