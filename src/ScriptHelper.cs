@@ -831,7 +831,7 @@ namespace zenvaRex
         public string GetUKFormatTextFromDoubleText(string TheInNumber)
         {   // we are assuming InNumber is in current culture ,convert it to an Double and back to string with F2
             System.Double nValue;
-            string sDecimalSep = System.Convert.ToString(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+            string sDecimalSep = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             if ((TheInNumber.IndexOf(sDecimalSep) > -1))
             {
                 nValue = System.Double.Parse(TheInNumber);
@@ -1088,7 +1088,7 @@ namespace zenvaRex
 
         public string InputBinaryReadSiteInfo(int NumBytes)
         {
-            // might be unicode!  if first byte is 1,  it is unicode!
+            // might be unicode!  if the first two bytes are 1,  it is unicode!
             string sRetVal = "";
             byte[] aStringVal = InputBinaryFile.ReadBytes(NumBytes);
 
@@ -1127,7 +1127,7 @@ namespace zenvaRex
             else
             {
                 SiteInfoIsUniCode = "N";
-                // set the rest of the string to zero if 0 exists
+                // cut the string at the first 0 if one exists
                 int nTermPos = -1;
                 for (int j = aStringVal.Length - 1; j >= 0; j--)
                 {
@@ -1572,7 +1572,7 @@ namespace zenvaRex
             string retString = "";
             if (sFormat == "DDD:MM:SS")
             {
-                int seconds = (int)Math.Round((double)coord * 3600);
+                int seconds = (int)Math.Round(coord * 3600);
                 string sSign = (seconds < 0) ? "-" : "";
                 int degrees = Math.Abs(seconds / 3600);
                 seconds = Math.Abs(seconds % 3600); // this stays positive.
