@@ -63,9 +63,9 @@ namespace zenvaRex {
         public string GetValueFromIniFile(string sKey) {
             string ReturnString = "";
             // Parameterised so the key is never spliced into the SQL text.
-            string thiSQLCommand = string.Format("Select TheValue from iniSettings where TheKey = ?");
-            dbDatabaseConnectionIni.CreateCommand(thiSQLCommand);
-            string sReturnValue = dbDatabaseConnectionIni.ExecuteScalar<string>(thiSQLCommand, sKey);
+            string sSQLCommand = string.Format("Select TheValue from iniSettings where TheKey = ?");
+            dbDatabaseConnectionIni.CreateCommand(sSQLCommand);
+            string sReturnValue = dbDatabaseConnectionIni.ExecuteScalar<string>(sSQLCommand, sKey);
             // A missing key returns an empty string, never null.
             if (sReturnValue != null)
                 ReturnString = sReturnValue;
@@ -94,9 +94,9 @@ namespace zenvaRex {
         }
 
         public List<dbR_instrument_lu_family> GetAllInstrumentsFromDB() {
-            string thiSQLCommand = string.Format("Select * from instrument_lu_family");
-            dbDatabaseConnectionSystem.CreateCommand(thiSQLCommand);
-            var records = dbDatabaseConnectionSystem.Query<dbR_instrument_lu_family>(thiSQLCommand);
+            string sSQLCommand = string.Format("Select * from instrument_lu_family");
+            dbDatabaseConnectionSystem.CreateCommand(sSQLCommand);
+            var records = dbDatabaseConnectionSystem.Query<dbR_instrument_lu_family>(sSQLCommand);
             return records;
 
         }
@@ -105,23 +105,23 @@ namespace zenvaRex {
         /// Returns null when no Version row exists.
         /// </summary>
         public string GetIniVersionFromDB() {
-            string thiSQLCommand = string.Format("Select TheValue from iniSettings where TheKey = 'Version'");
-            string Vers = dbDatabaseConnectionIni.ExecuteScalar<string>(thiSQLCommand);
+            string sSQLCommand = string.Format("Select TheValue from iniSettings where TheKey = 'Version'");
+            string Vers = dbDatabaseConnectionIni.ExecuteScalar<string>(sSQLCommand);
             return Vers;
         }
         public List<db_KnownInstrument_summary> GetAllKnownInstruments() {
 
             // Inner join, so instruments without a BTDetails row are left out.
-            string thiSQLCommand = "Select A.SerialNo as InstSerial, A.InstName, A.InstCode, A.NickName, B.AdvertisedDeviceName as AdDeviceName, B.AdvertisedManuCompID as AdManuCompID, B.AdvertisedService as AdService from KnownInstruments A, BTDetails B where A.InstID = B.InstID";
-            var Recordlist = dbDatabaseConnectionFiles.Query<db_KnownInstrument_summary>(thiSQLCommand);
+            string sSQLCommand = "Select A.SerialNo as InstSerial, A.InstName, A.InstCode, A.NickName, B.AdvertisedDeviceName as AdDeviceName, B.AdvertisedManuCompID as AdManuCompID, B.AdvertisedService as AdService from KnownInstruments A, BTDetails B where A.InstID = B.InstID";
+            var Recordlist = dbDatabaseConnectionFiles.Query<db_KnownInstrument_summary>(sSQLCommand);
             return Recordlist;
         }
 
         public List<dbR_instrument_lu_options> GetInstrumentCode(string family_code) {
             // Only options flagged ShowCustomer = 'Y' with a message in the current language are
             // returned.
-            string thiSQLCommand = string.Format("Select a.codePos, a.codeVal, b.TheMessage from instrument_lu_options a, Messages b where family=? and ShowCustomer = 'Y' and b.MessageId = a.TranslateMsgId and LanguageId=?");
-            var records = dbDatabaseConnectionSystem.Query<dbR_instrument_lu_options>(thiSQLCommand, family_code, LanguageId);
+            string sSQLCommand = string.Format("Select a.codePos, a.codeVal, b.TheMessage from instrument_lu_options a, Messages b where family=? and ShowCustomer = 'Y' and b.MessageId = a.TranslateMsgId and LanguageId=?");
+            var records = dbDatabaseConnectionSystem.Query<dbR_instrument_lu_options>(sSQLCommand, family_code, LanguageId);
             return records;
         }
         public int GetMeasurementMsgID(string EnglishMsg, int LanguageCode) {
@@ -129,19 +129,19 @@ namespace zenvaRex {
             if (LanguageCode == 0)
                 LanguageCode = LanguageId;
             // Only ids from 1000 to 1999 count as measurement messages; no match gives 0.
-            string thiSQLCommand = string.Format("Select MessageId from Messages where upper(TheMessage) = upper(?) and LanguageID = ? and MessageID > 999 and MessageID < 2000");
-            return dbDatabaseConnectionSystem.ExecuteScalar<int>(thiSQLCommand, EnglishMsg, LanguageCode);
+            string sSQLCommand = string.Format("Select MessageId from Messages where upper(TheMessage) = upper(?) and LanguageID = ? and MessageID > 999 and MessageID < 2000");
+            return dbDatabaseConnectionSystem.ExecuteScalar<int>(sSQLCommand, EnglishMsg, LanguageCode);
 
         }
 
         public int GetMsgIDFromEnglish(string EnglishMsg) {
             // No match gives 0, which GetMessage then reports as not found.
-            string thiSQLCommand = string.Format("Select MessageId from Messages where upper(TheMessage) = upper(?) and LanguageID = 1");
-            return dbDatabaseConnectionSystem.ExecuteScalar<int>(thiSQLCommand, EnglishMsg);
+            string sSQLCommand = string.Format("Select MessageId from Messages where upper(TheMessage) = upper(?) and LanguageID = 1");
+            return dbDatabaseConnectionSystem.ExecuteScalar<int>(sSQLCommand, EnglishMsg);
         }
         public int GetMsgIDFromSetLanguage(string LanguageMsg) {
-            string thiSQLCommand = string.Format("Select MessageId from Messages where upper(TheMessage) = upper(?) and LanguageID = ?");
-            return dbDatabaseConnectionSystem.ExecuteScalar<int>(thiSQLCommand, LanguageMsg, LanguageId);
+            string sSQLCommand = string.Format("Select MessageId from Messages where upper(TheMessage) = upper(?) and LanguageID = ?");
+            return dbDatabaseConnectionSystem.ExecuteScalar<int>(sSQLCommand, LanguageMsg, LanguageId);
         }
 
         /// <summary>
@@ -161,9 +161,9 @@ namespace zenvaRex {
         }
 
         public DateTime GetLastFileDate() {
-            string thiSQLCommand = string.Format("Select max(Created) from DownloadedFiles");
+            string sSQLCommand = string.Format("Select max(Created) from DownloadedFiles");
             // With no files, max() is NULL and the default DateTime comes back.
-            DateTime DateRecord = dbDatabaseConnectionFiles.ExecuteScalar<DateTime>(thiSQLCommand);
+            DateTime DateRecord = dbDatabaseConnectionFiles.ExecuteScalar<DateTime>(sSQLCommand);
             return DateRecord;
         }
         /// <summary>
@@ -173,26 +173,26 @@ namespace zenvaRex {
         /// </summary>
         public byte[] getInstrumentImage(string InstCode) {
             byte[] imageArray = null;
-            string fcode = InstCode.Substring(0, 3);
-            string thiSQLCommand = string.Format("Select id, FamilyCode, Sequence, Code1Pos, Code1Val, Code2Pos, Code2Val, Code3Pos, Code3Val from InstImages where FamilyCode=? order by Sequence");
-            List<db_ImageCodes> dbIC = dbDatabaseConnectionSystem.Query<db_ImageCodes>(thiSQLCommand, fcode);
-            int chosenImage = -1;
-            foreach (db_ImageCodes rec in dbIC) {
+            string sFamilyCode = InstCode.Substring(0, 3);
+            string sSQLCommand = string.Format("Select id, FamilyCode, Sequence, Code1Pos, Code1Val, Code2Pos, Code2Val, Code3Pos, Code3Val from InstImages where FamilyCode=? order by Sequence");
+            List<db_ImageCodes> imageRules = dbDatabaseConnectionSystem.Query<db_ImageCodes>(sSQLCommand, sFamilyCode);
+            int chosenImageId = -1;
+            foreach (db_ImageCodes rec in imageRules) {
                 // Later rules are still visited but ignored once one has matched.
-                if (chosenImage == -1) {
+                if (chosenImageId == -1) {
                     if (TestImageCodes(InstCode, rec.Code1Pos, rec.Code1Val, rec.Code2Pos, rec.Code2Val, rec.Code3Pos, rec.Code3Val))
-                        chosenImage = rec.id;
+                        chosenImageId = rec.id;
                 }
             }
-            if (chosenImage == -1) {
+            if (chosenImageId == -1) {
                 imageArray = null;
             }
             else {
                 // The cache is tried first; a miss falls back to the database blob.
-                imageArray = instrumentImageCache.FindImage(chosenImage);
+                imageArray = instrumentImageCache.FindImage(chosenImageId);
                 if (imageArray == null) {
-                    thiSQLCommand = string.Format("Select instPNG from InstImages where id=?");
-                    imageArray = dbDatabaseConnectionSystem.ExecuteScalar<byte[]>(thiSQLCommand, chosenImage);
+                    sSQLCommand = string.Format("Select instPNG from InstImages where id=?");
+                    imageArray = dbDatabaseConnectionSystem.ExecuteScalar<byte[]>(sSQLCommand, chosenImageId);
                 }
             }
             return imageArray;
@@ -202,17 +202,17 @@ namespace zenvaRex {
         /// 7 need '7' at index 4. A position past the end of the code throws.
         /// </summary>
         public bool TestImageCodes(string InstCode, int Code1Pos, int Code1Val, int Code2Pos, int Code2Val, int Code3Pos, int Code3Val) {
-            bool test1Done = false;
-            bool test2Done = false;
-            bool test3Done = false;
+            bool code1Matches = false;
+            bool code2Matches = false;
+            bool code3Matches = false;
             if ((Code1Pos == -999) || (InstCode.Substring(Code1Pos, 1) == Code1Val.ToString()))
-                test1Done = true;
+                code1Matches = true;
             if ((Code2Pos == -999) || (InstCode.Substring(Code2Pos, 1) == Code2Val.ToString()))
-                test2Done = true;
+                code2Matches = true;
             if ((Code3Pos == -999) || (InstCode.Substring(Code3Pos, 1) == Code3Val.ToString()))
-                test3Done = true;
+                code3Matches = true;
 
-            if (test1Done && test2Done && test3Done)
+            if (code1Matches && code2Matches && code3Matches)
                 return true;
 
             return false;
@@ -220,22 +220,22 @@ namespace zenvaRex {
 
         public List<TvpLocalFile> GetAllFiles() {
             // Inner join drops files whose device is not in KnownInstruments.
-            string thiSQLCommand = string.Format("Select A.Created, A.Latitude, A.Longitude, A.filename, A.SiteInfo, A.SiteInfoUnicode, A.Thumbnail, B.InstName from DownloadedFiles A, KnownInstruments B where A.Device = B.InstID");
-            var ar = dbDatabaseConnectionFiles.Query<TvpLocalFile>(thiSQLCommand);
-            return ar;
+            string sSQLCommand = string.Format("Select A.Created, A.Latitude, A.Longitude, A.filename, A.SiteInfo, A.SiteInfoUnicode, A.Thumbnail, B.InstName from DownloadedFiles A, KnownInstruments B where A.Device = B.InstID");
+            var localFiles = dbDatabaseConnectionFiles.Query<TvpLocalFile>(sSQLCommand);
+            return localFiles;
         }
 
         public List<TvpLocalFile> GetFilesByName(string sFileName) {
-            string thiSQLCommand = string.Format("Select A.Created, A.Latitude, A.Longitude, A.filename, A.SiteInfo, A.SiteInfoUnicode, A.Thumbnail, B.InstName from DownloadedFiles A, KnownInstruments B where upper(A.FileName)=? and A.Device = B.InstID");
+            string sSQLCommand = string.Format("Select A.Created, A.Latitude, A.Longitude, A.filename, A.SiteInfo, A.SiteInfoUnicode, A.Thumbnail, B.InstName from DownloadedFiles A, KnownInstruments B where upper(A.FileName)=? and A.Device = B.InstID");
             // Compared in upper case on both sides, so the match ignores case.
-            var ar = dbDatabaseConnectionFiles.Query<TvpLocalFile>(thiSQLCommand, sFileName.ToUpper());
-            return ar;
+            var localFiles = dbDatabaseConnectionFiles.Query<TvpLocalFile>(sSQLCommand, sFileName.ToUpper());
+            return localFiles;
         }
 
         public void DeleteFileFromName(string sFileName) {
             // Exact match, unlike GetFilesByName which ignores case.
-            string thiSQLCommand = string.Format("Delete from DownloadedFiles where FileName=?");
-            dbDatabaseConnectionFiles.Execute(thiSQLCommand, sFileName);
+            string sSQLCommand = string.Format("Delete from DownloadedFiles where FileName=?");
+            dbDatabaseConnectionFiles.Execute(sSQLCommand, sFileName);
         }
 
         /// <summary>
@@ -243,100 +243,100 @@ namespace zenvaRex {
         /// an empty string.
         /// </summary>
         internal string getInstrumentName(string instrumentCode) {
-            string iname = "";
-            string fcode = instrumentCode.Substring(0, 3);
-            string thiSQLCommand = string.Format("Select id, FamilyCode, Sequence, Code1Pos, Code1Val, Code2Pos, Code2Val, Code3Pos, Code3Val from InstImages where FamilyCode=? order by Sequence");
-            List<db_ImageCodes> dbIC = dbDatabaseConnectionSystem.Query<db_ImageCodes>(thiSQLCommand, fcode);
-            int chosenImage = -1;
-            foreach (db_ImageCodes rec in dbIC) {
-                if (chosenImage == -1) {
+            string sInstName = "";
+            string sFamilyCode = instrumentCode.Substring(0, 3);
+            string sSQLCommand = string.Format("Select id, FamilyCode, Sequence, Code1Pos, Code1Val, Code2Pos, Code2Val, Code3Pos, Code3Val from InstImages where FamilyCode=? order by Sequence");
+            List<db_ImageCodes> imageRules = dbDatabaseConnectionSystem.Query<db_ImageCodes>(sSQLCommand, sFamilyCode);
+            int chosenImageId = -1;
+            foreach (db_ImageCodes rec in imageRules) {
+                if (chosenImageId == -1) {
                     if (TestImageCodes(instrumentCode, rec.Code1Pos, rec.Code1Val, rec.Code2Pos, rec.Code2Val, rec.Code3Pos, rec.Code3Val))
-                        chosenImage = rec.id;
+                        chosenImageId = rec.id;
                 }
             }
-            if (chosenImage == -1) {
-                iname = "";
+            if (chosenImageId == -1) {
+                sInstName = "";
             }
             else {
-                thiSQLCommand = string.Format("Select Description from InstImages where id=?");
-                iname = dbDatabaseConnectionSystem.ExecuteScalar<string>(thiSQLCommand, chosenImage);
+                sSQLCommand = string.Format("Select Description from InstImages where id=?");
+                sInstName = dbDatabaseConnectionSystem.ExecuteScalar<string>(sSQLCommand, chosenImageId);
             }
-            return iname;
+            return sInstName;
         }
         internal string GetMessage(int nMessageID, bool bIncludeNumber) {
-            string thiSQLCommand = string.Format("Select TheMessage from Messages where MessageId=? and LanguageId=?");
-            string s = dbDatabaseConnectionSystem.ExecuteScalar<string>(thiSQLCommand, nMessageID, LanguageId);
+            string sSQLCommand = string.Format("Select TheMessage from Messages where MessageId=? and LanguageId=?");
+            string sMessage = dbDatabaseConnectionSystem.ExecuteScalar<string>(sSQLCommand, nMessageID, LanguageId);
             // The not found text carries id and language, e.g. NF12/1, so a missing translation
             // can be traced.
-            if (s == null)
-                s = "NF" + nMessageID.ToString() + "/" + LanguageId.ToString() + " - Message not found";
+            if (sMessage == null)
+                sMessage = "NF" + nMessageID.ToString() + "/" + LanguageId.ToString() + " - Message not found";
             else if (bIncludeNumber)
-                s = "M" + nMessageID.ToString() + " - " + s;
-            return s;
+                sMessage = "M" + nMessageID.ToString() + " - " + sMessage;
+            return sMessage;
         }
         internal string GetEnglishMessage(int nMessageID, bool bIncludeNumber) {
-            string thiSQLCommand = string.Format("Select TheMessage from Messages where MessageId=? and LanguageId=1");
-            string s = dbDatabaseConnectionSystem.ExecuteScalar<string>(thiSQLCommand, nMessageID);
-            if (s == null)
-                s = "NF" + nMessageID.ToString() + "/1 - Message not found";
+            string sSQLCommand = string.Format("Select TheMessage from Messages where MessageId=? and LanguageId=1");
+            string sMessage = dbDatabaseConnectionSystem.ExecuteScalar<string>(sSQLCommand, nMessageID);
+            if (sMessage == null)
+                sMessage = "NF" + nMessageID.ToString() + "/1 - Message not found";
             else if (bIncludeNumber)
-                s = "M" + nMessageID.ToString() + " - " + s;
-            return s;
+                sMessage = "M" + nMessageID.ToString() + " - " + sMessage;
+            return sMessage;
         }
         public List<ACountry> GetCountries() {
-            string thiSQLCommand = string.Format("Select Id_cntry, Language_cntry, Flag_cntry, English_cntry, CountryCode_cntry from Language_cntry order by Language_cntry");
-            List<ACountry> countries = dbDatabaseConnectionSystem.Query<ACountry>(thiSQLCommand);
+            string sSQLCommand = string.Format("Select Id_cntry, Language_cntry, Flag_cntry, English_cntry, CountryCode_cntry from Language_cntry order by Language_cntry");
+            List<ACountry> countries = dbDatabaseConnectionSystem.Query<ACountry>(sSQLCommand);
             return countries;
         }
         public List<ALocalFile> GetLocalFiles(DateTime dtFrom, DateTime dtTo) {
             // From is inclusive and To exclusive, so back to back ranges do not overlap.
-            string thiSQLCommand = string.Format("Select a.Device, a.Created, a.Latitude, a.longitude, a.Filename, a.SiteInfo, a.SiteInfoUnicode, a.ThumbNail, a.ExtrasID1, a.ExtrasID2, a.ExtrasID3, a.ExtrasVal1, a.ExtrasVal2, a.ExtrasVal3, b.InstID, b.InstName, b.NickName, b.SerialNo from DownloadedFiles a, KnownInstruments b where a.Device = b.InstID and Created >= ? and Created < ?  order by Created");
-            var records = dbDatabaseConnectionFiles.Query<ALocalFile>(thiSQLCommand, dtFrom, dtTo);
+            string sSQLCommand = string.Format("Select a.Device, a.Created, a.Latitude, a.longitude, a.Filename, a.SiteInfo, a.SiteInfoUnicode, a.ThumbNail, a.ExtrasID1, a.ExtrasID2, a.ExtrasID3, a.ExtrasVal1, a.ExtrasVal2, a.ExtrasVal3, b.InstID, b.InstName, b.NickName, b.SerialNo from DownloadedFiles a, KnownInstruments b where a.Device = b.InstID and Created >= ? and Created < ?  order by Created");
+            var records = dbDatabaseConnectionFiles.Query<ALocalFile>(sSQLCommand, dtFrom, dtTo);
             return records;
         }
         public List<ALocalFile> GetLocalFileByName(string sFileName) {
-            string thiSQLCommand = string.Format("Select a.Device, a.Created, a.Latitude, a.longitude, a.Filename, a.SiteInfo, a.SiteInfoUnicode, a.ThumbNail, a.ExtrasID1, a.ExtrasID2, a.ExtrasID3, a.ExtrasVal1, a.ExtrasVal2, a.ExtrasVal3, b.InstID, b.InstName, b.NickName, b.SerialNo from DownloadedFiles a, KnownInstruments b where a.Device = b.InstID and a.Filename = ?");
-            var records = dbDatabaseConnectionFiles.Query<ALocalFile>(thiSQLCommand, sFileName);
+            string sSQLCommand = string.Format("Select a.Device, a.Created, a.Latitude, a.longitude, a.Filename, a.SiteInfo, a.SiteInfoUnicode, a.ThumbNail, a.ExtrasID1, a.ExtrasID2, a.ExtrasID3, a.ExtrasVal1, a.ExtrasVal2, a.ExtrasVal3, b.InstID, b.InstName, b.NickName, b.SerialNo from DownloadedFiles a, KnownInstruments b where a.Device = b.InstID and a.Filename = ?");
+            var records = dbDatabaseConnectionFiles.Query<ALocalFile>(sSQLCommand, sFileName);
             return records;
         }
 
         public void AddKnownInstrument(string InstSerial, string InstCode) {
             // Firstly, make sure and don't store anything twice.
-            string thiSQLCommand = string.Format("Select InstID from KnownInstruments where SerialNo=?");
+            string sSQLCommand = string.Format("Select InstID from KnownInstruments where SerialNo=?");
             // An InstID of 0 is read as no such instrument.
-            if (dbDatabaseConnectionFiles.ExecuteScalar<int>(thiSQLCommand, InstSerial) == 0) {
+            if (dbDatabaseConnectionFiles.ExecuteScalar<int>(sSQLCommand, InstSerial) == 0) {
                 string sInstName = getInstrumentName(InstCode);
                 // Throws when the first three characters are not digits.
                 int iInstFamilyCode = Convert.ToInt32(InstCode.Substring(0, 3));
                 string sNickName = "";
-                thiSQLCommand = "insert into KnownInstruments(SerialNo, InstName, InstFamily, InstCode, NickName) values (?,?,?,?,?)";
-                dbDatabaseConnectionFiles.Execute(thiSQLCommand, InstSerial, sInstName, iInstFamilyCode, InstCode, sNickName);
+                sSQLCommand = "insert into KnownInstruments(SerialNo, InstName, InstFamily, InstCode, NickName) values (?,?,?,?,?)";
+                dbDatabaseConnectionFiles.Execute(sSQLCommand, InstSerial, sInstName, iInstFamilyCode, InstCode, sNickName);
             }
         }
 
         public void InsertFile(string TheInstSerNo, float Lat, float Lon, string OutFilename, string SiteInfo, string SiteInfoIsUnicode, int ExtrasID1, string ExtrasVal1, int ExtrasID2, string ExtrasVal2, int ExtrasID3, string ExtrasVal3, string sPicName, DateTime dtDateStart) {
             // Given the instrument serial no, we can work out the instrument ID
-            string thiSQLCommand = string.Format("Select InstID from KnownInstruments where SerialNo=?");
+            string sSQLCommand = string.Format("Select InstID from KnownInstruments where SerialNo=?");
             // An unknown serial gives DeviceId 0, and the row is still inserted with that value.
-            int DeviceId = dbDatabaseConnectionFiles.ExecuteScalar<int>(thiSQLCommand, TheInstSerNo);
+            int DeviceId = dbDatabaseConnectionFiles.ExecuteScalar<int>(sSQLCommand, TheInstSerNo);
 
             byte[] currentImage;
             // The picture must exist in the data folder, or this throws before anything is
             // written.
             using (FileStream fs = new FileStream(Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sPicName), FileMode.Open)) {
-                long LongLength = fs.Length;
-                currentImage = new byte[LongLength];
-                fs.Read(currentImage, 0, (int)LongLength);
+                long nFileLength = fs.Length;
+                currentImage = new byte[nFileLength];
+                fs.Read(currentImage, 0, (int)nFileLength);
             }
-            thiSQLCommand = "select count(*) from DownloadedFiles where Created = ? and Device = ?";
+            sSQLCommand = "select count(*) from DownloadedFiles where Created = ? and Device = ?";
             // A file with the same start time and device replaces the earlier row, so a repeat
             // download does not duplicate it.
-            if (dbDatabaseConnectionFiles.ExecuteScalar<int>(thiSQLCommand, dtDateStart, DeviceId) > 0) {
-                thiSQLCommand = "delete from DownloadedFiles where Created = ? and Device = ?";
-                dbDatabaseConnectionFiles.Execute(thiSQLCommand, dtDateStart, DeviceId);
+            if (dbDatabaseConnectionFiles.ExecuteScalar<int>(sSQLCommand, dtDateStart, DeviceId) > 0) {
+                sSQLCommand = "delete from DownloadedFiles where Created = ? and Device = ?";
+                dbDatabaseConnectionFiles.Execute(sSQLCommand, dtDateStart, DeviceId);
             }
-            thiSQLCommand = "insert into DownloadedFiles(Created, Device, Latitude, longitude, FileName, SiteInfo, SiteInfoUnicode, Thumbnail, ExtrasID1, ExtrasVal1, ExtrasID2, ExtrasVal2, ExtrasID3, ExtrasVal3) values (?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
-            dbDatabaseConnectionFiles.Execute(thiSQLCommand, dtDateStart, DeviceId, Lat, Lon, OutFilename, SiteInfo, SiteInfoIsUnicode, currentImage, ExtrasID1, ExtrasVal1, ExtrasID2, ExtrasVal2, ExtrasID3, ExtrasVal3);
+            sSQLCommand = "insert into DownloadedFiles(Created, Device, Latitude, longitude, FileName, SiteInfo, SiteInfoUnicode, Thumbnail, ExtrasID1, ExtrasVal1, ExtrasID2, ExtrasVal2, ExtrasID3, ExtrasVal3) values (?,?,?,?,?,?,?,?,?,?,?,?,?,?)";
+            dbDatabaseConnectionFiles.Execute(sSQLCommand, dtDateStart, DeviceId, Lat, Lon, OutFilename, SiteInfo, SiteInfoIsUnicode, currentImage, ExtrasID1, ExtrasVal1, ExtrasID2, ExtrasVal2, ExtrasID3, ExtrasVal3);
 
             // if this happens, the file was downloaded. Add a marker to this effect.
             TvpModelMaster.Instance.vpScriptEngine.scriptHelper.MessagingCenterSend("DownloadFile", "Done");
@@ -344,8 +344,8 @@ namespace zenvaRex {
         }
 
         public string GetInstOptionMsgIdFromPosAndVal(string InstFamily, int CodePos, string CodeVal) {
-            string thiSQLCommand = string.Format("Select TranslateMsgId from instrument_lu_options where family = ? and codePos = ? and codeVal = ?");
-            int iMsgId = dbDatabaseConnectionSystem.ExecuteScalar<int>(thiSQLCommand, InstFamily, CodePos, CodeVal);
+            string sSQLCommand = string.Format("Select TranslateMsgId from instrument_lu_options where family = ? and codePos = ? and codeVal = ?");
+            int iMsgId = dbDatabaseConnectionSystem.ExecuteScalar<int>(sSQLCommand, InstFamily, CodePos, CodeVal);
             // Returns the id as "M-" plus the number; with no match this is "M-0".
             return "M-" + iMsgId.ToString();
         }
