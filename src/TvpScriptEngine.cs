@@ -24,8 +24,6 @@ namespace zenvaRex
         /// </summary>
         public ScriptHelper scriptHelper = new ScriptHelper();
 
-        private DynValue[] theParams;
-
         public List<TvpSingleScript> ScriptList = new List<TvpSingleScript>();
 
         /// <summary>
@@ -218,8 +216,6 @@ namespace zenvaRex
                     TvpPlatformSpecific.ThisScriptLocation() + "/?",
                     TvpPlatformSpecific.ThisScriptLocation() + "/?.lua" };
 
-                var x = ((ScriptLoaderBase)script.Options.ScriptLoader).ModulePaths;
-
                 // Top-level code runs before ScriptSystem is set, so it must not use ScriptSystem
                 // at load time, only inside functions called later.
                 script.DoString(scriptCode);
@@ -271,12 +267,12 @@ namespace zenvaRex
         {
             try
             {
-                DynValue programm = script.Globals.Get(funcName);
+                DynValue luaFunction = script.Globals.Get(funcName);
                 DynValue param1 = DynValue.NewString(sParam1);
 
-                // If funcName is not defined, programm is nil and Call throws, which lands in the
+                // If funcName is not defined, luaFunction is nil and Call throws, which lands in the
                 // catch below.
-                script.Call(programm, param1);
+                script.Call(luaFunction, param1);
             }
             catch (ScriptRuntimeException ex)
             {
@@ -300,11 +296,11 @@ namespace zenvaRex
         {
             try
             {
-                DynValue programm = script.Globals.Get(funcName);
+                DynValue luaFunction = script.Globals.Get(funcName);
                 DynValue param1 = DynValue.NewString(sParam1);
                 DynValue param2 = DynValue.NewString(sParam2);
 
-                script.Call(programm, param1,param2);
+                script.Call(luaFunction, param1,param2);
             }
             catch (ScriptRuntimeException ex)
             {
@@ -328,12 +324,12 @@ namespace zenvaRex
         {
             try
             {
-                DynValue programm = script.Globals.Get(funcName);
+                DynValue luaFunction = script.Globals.Get(funcName);
                 DynValue param1 = DynValue.NewString(sParam1);
                 DynValue param2 = DynValue.NewString(sParam2);
                 DynValue param3 = DynValue.NewString(sParam3);
 
-                script.Call(programm, param1, param2, param3);
+                script.Call(luaFunction, param1, param2, param3);
             }
             catch (ScriptRuntimeException ex)
             {
@@ -357,12 +353,12 @@ namespace zenvaRex
         {
             try
             {
-                DynValue programm = script.Globals.Get(funcName);
+                DynValue luaFunction = script.Globals.Get(funcName);
                 DynValue param1 = DynValue.NewString(sParam1);
                 DynValue param2 = DynValue.NewString(sParam2);
                 DynValue param3 = DynValue.NewNumber(nParam3);
 
-                script.Call(programm, param1, param2, param3);
+                script.Call(luaFunction, param1, param2, param3);
             }
             catch (ScriptRuntimeException ex)
             {
@@ -396,8 +392,8 @@ namespace zenvaRex
         {
             try
             {
-                DynValue programm = script.Globals.Get(procedureName);
-                script.Call(programm);
+                DynValue luaFunction = script.Globals.Get(procedureName);
+                script.Call(luaFunction);
             }
             catch (ScriptRuntimeException ex)
             {
