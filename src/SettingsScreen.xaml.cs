@@ -15,12 +15,12 @@ namespace zenvaRex
     {
         private TextBlock theNotice;
 
-        private System.Collections.ObjectModel.ObservableCollection<ACountry> sSCountryList;
+        private System.Collections.ObjectModel.ObservableCollection<ACountry> countryList;
 
         public System.Collections.ObjectModel.ObservableCollection<ACountry> SSCountryList
         {
-            get { return sSCountryList; }
-            set { sSCountryList = value; }
+            get { return countryList; }
+            set { countryList = value; }
         }
 
         /// <summary>
@@ -55,11 +55,11 @@ namespace zenvaRex
 
             SSCountryList = new System.Collections.ObjectModel.ObservableCollection<ACountry>();
 
-            List<ACountry> returnList = TvpModelMaster.Instance.vpDB.GetCountries();
+            List<ACountry> countries = TvpModelMaster.Instance.vpDB.GetCountries();
 
-            foreach (ACountry data in returnList)
+            foreach (ACountry country in countries)
             {
-                SSCountryList.Add(data);
+                SSCountryList.Add(country);
             }
 
             LanguageSelection.Visibility = Visibility.Visible;
@@ -70,11 +70,11 @@ namespace zenvaRex
                 // The stored "Language" value must be an integer. Convert.ToInt32 throws on
                 // non-numeric text. If no country has this Id_cntry, nothing is selected and OK
                 // will demand a choice.
-                int vId = Convert.ToInt32(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("Language"));
+                int nLanguageId = Convert.ToInt32(TvpModelMaster.Instance.vpDB.GetValueFromIniFile("Language"));
 
                 for (int z = 0; z < SSCountryList.Count; z++)
                 {
-                    if (SSCountryList[z].Id_cntry == vId)
+                    if (SSCountryList[z].Id_cntry == nLanguageId)
                     {
                         lvSSCountries.SelectedItem = SSCountryList[z];
                     }
@@ -182,7 +182,7 @@ namespace zenvaRex
         /// This switches to the instrument tab and rebuilds its content. With no instrument family
         /// it shows a notice; otherwise it runs the "Settings" script, which fills InstSettings.
         /// </summary>
-        private void summin(object sender, RoutedEventArgs e)
+        private void ShowInstrumentTab(object sender, RoutedEventArgs e)
         {
             SettingsTabView.SelectedIndex = 1;
 
@@ -218,7 +218,7 @@ namespace zenvaRex
             }
         }
 
-        private void summin2(object sender, RoutedEventArgs e)
+        private void ShowSystemTab(object sender, RoutedEventArgs e)
         {
             SettingsTabView.SelectedIndex = 0;
         }
@@ -229,9 +229,9 @@ namespace zenvaRex
             bool validated = true;
             // This is null when no language is selected. The validated flag keeps the code from
             // dereferencing it further down.
-            ACountry selectLanguage = (ACountry)lvSSCountries.SelectedItem;
+            ACountry selectedLanguage = (ACountry)lvSSCountries.SelectedItem;
 
-            if (selectLanguage == null)
+            if (selectedLanguage == null)
             {
                 TvpModelMaster.Instance.vpUtility.DoErrorMessage(TvpModelMaster.Instance.vpUtility.getMsg("M-3007"));
                 validated = false;
@@ -278,9 +278,9 @@ namespace zenvaRex
             // saved unless all of them pass.
             if (validated == true)
             {
-                TvpModelMaster.Instance.vpDB.LanguageId = selectLanguage.Id_cntry;
+                TvpModelMaster.Instance.vpDB.LanguageId = selectedLanguage.Id_cntry;
 
-                TvpModelMaster.Instance.vpDB.SaveValueInIniFile("Language", selectLanguage.Id_cntry.ToString());
+                TvpModelMaster.Instance.vpDB.SaveValueInIniFile("Language", selectedLanguage.Id_cntry.ToString());
 
                 TvpModelMaster.Instance.mainWindow.DoLanguageChange();
 
