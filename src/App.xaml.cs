@@ -16,32 +16,32 @@ namespace zenvaRex
         public App()
         {
             // Create a handler for unhandled exceptions.
-            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
+            AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
 
-            string tilepmcache = Path.Combine(TvpPlatformSpecific.ThisMapCacheLocation(), "maptilespm");
+            string tileCacheFolder = Path.Combine(TvpPlatformSpecific.ThisMapCacheLocation(), "maptilespm");
             
             if (!Directory.Exists(TvpPlatformSpecific.ThisMapCacheLocation()))
             {
                 Directory.CreateDirectory(TvpPlatformSpecific.ThisMapCacheLocation());
             }
-            if (!Directory.Exists(tilepmcache))
+            if (!Directory.Exists(tileCacheFolder))
             {
-                Directory.CreateDirectory(tilepmcache);
+                Directory.CreateDirectory(tileCacheFolder);
             }
 
             // One subfolder per zoom level, named "1" through "20"; the bound 21 is exclusive.
             for(int i = 1; i < 21; i++)
             {
-                string next_rel_path = Path.Combine(tilepmcache, i.ToString());
+                string zoomFolder = Path.Combine(tileCacheFolder, i.ToString());
 
-                if(!Directory.Exists(next_rel_path))
+                if(!Directory.Exists(zoomFolder))
                 {
-                    Directory.CreateDirectory(next_rel_path);
+                    Directory.CreateDirectory(zoomFolder);
                 }
             }
         }
 
-        public static void MyHandler(object sender, UnhandledExceptionEventArgs args)
+        public static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
             Exception e = (Exception)args.ExceptionObject;
             MessageBox.Show("An unhandled exception occurred: " + e.Message);
