@@ -139,7 +139,7 @@ namespace zenvaRex
                 // Longitude degrees also use "00", so values of 100 or more produce three digits.
                 sDeg = dLonDeg.ToString("00");
                 sMin = dLonMins.ToString("00.##");
-                writer.Write(sDeg + sMin + "," + sLonHemisphere.ToString() + ",");
+                writer.Write(sDeg + sMin + "," + sLonHemisphere + ",");
 
                 writer.Write(",,SYVELOR*");
                 writer.Flush();
@@ -147,23 +147,23 @@ namespace zenvaRex
                 // Checksum is the XOR of every byte after "$" up to but not including the trailing
                 // "*". The stream starts with a 3-byte UTF-8 preamble, so skipping 4 bytes also
                 // passes over "$", and Length-5 drops those 4 plus the "*".
-                var sum = mem.GetBuffer().Skip(4).Take((int)(mem.Length - 5)).Aggregate(0, (int p, byte v) => p ^ v);
+                var checksum = mem.GetBuffer().Skip(4).Take((int)(mem.Length - 5)).Aggregate(0, (int p, byte v) => p ^ v);
 
-                writer.Write(sum.ToString("X2") + "\\");
+                writer.Write(checksum.ToString("X2") + "\\");
                 writer.Write("\r\n");
                 writer.Flush();
             }
             // The chosen network card fixes the local source address, and port 0 lets the OS pick
             // the source port. The broadcast target port is either 4001 or 14002, set by the radio
             // button.
-            IPEndPoint SysDep;
+            IPEndPoint broadcastEp;
             if (Port4001.IsChecked == true)
             {
-                SysDep = new IPEndPoint(IPAddress.Broadcast, 4001);
+                broadcastEp = new IPEndPoint(IPAddress.Broadcast, 4001);
             }
             else
             {
-                SysDep = new IPEndPoint(IPAddress.Broadcast, 14002);
+                broadcastEp = new IPEndPoint(IPAddress.Broadcast, 14002);
             }
             try
             {
@@ -172,7 +172,7 @@ namespace zenvaRex
                 // Skipping the 3 leading bytes strips the UTF-8 preamble the StreamWriter emitted,
                 // so the datagram begins with "$" and matches the span the checksum covered.
                 var rawData = mem.ToArray().Skip(3).ToArray();
-                udpClient.Send(rawData, rawData.Length, SysDep);
+                udpClient.Send(rawData, rawData.Length, broadcastEp);
                 udpClient.Close();
             }
             catch(Exception ex)
@@ -192,13 +192,13 @@ namespace zenvaRex
         public int ProcessRecordsInFileForUDP(string sInputFile, bool WriteOutput, StreamWriter writer)
         {
             int nPointsCount = 0;
-            string sFolderName = System.IO.Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sInputFile);
+            string sFilePath = System.IO.Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sInputFile);
 
             // Cleared first so that a file without a start-time line leaves it empty rather than
             // holding the previous file's value.
             sDateTime = "";
             string str;
-            StreamReader file = new StreamReader(sFolderName);
+            StreamReader file = new StreamReader(sFilePath);
             string DevType = "";
             str = file.ReadLine();
             // Header lines are scanned as key=value up to the "[DATA]" marker. If the marker is
@@ -253,27 +253,27 @@ namespace zenvaRex
                         int nTabPos6 = GetNthIndex(str, '\t', 1, nTabPos5 + 1);
                         // Columns are tab-separated. A row with fewer tabs gets -1 indices,
                         // Substring throws, and the catch ends the whole read.
-                        string sTimeMilli = str.Substring(nTabPos0 + 1, nTabPos1 - nTabPos0 - 1);
-                        string sSound = str.Substring(nTabPos4 + 1, nTabPos5 - nTabPos4 - 1);
+                        string sDepth = str.Substring(nTabPos0 + 1, nTabPos1 - nTabPos0 - 1);
+                        string sSalinity = str.Substring(nTabPos4 + 1, nTabPos5 - nTabPos4 - 1);
+                        string sSound = "0";
                         string sTemp = "0";
-                        string sCond = "0";
                         if (DevType == "SVP")
                         {
-                            sTemp = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
-                            sCond = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
+                            sSound = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
+                            sTemp = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
                         }
                         else
                         {
-                            sTemp = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
-                            sCond = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
+                            sSound = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
+                            sTemp = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
                         }
-                        // The value taken as depth comes from column 1, the one tested as sound
-                        // velocity from column 2, and temp from column 4. These local names, not
-                        // the string names, are what the filter and output use.
-                        double depth = Convert.ToDouble(sTimeMilli, CultureInfo.InvariantCulture);
-                        double sound = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
-                        double temp = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
-                        double cond = Convert.ToDouble(sCond, CultureInfo.InvariantCulture);
+                        // Counting from 0: depth is column 1, sound velocity column 3,
+                        // temperature column 4 and salinity column 5. Time, pressure and
+                        // density are not used.
+                        double depth = Convert.ToDouble(sDepth, CultureInfo.InvariantCulture);
+                        double sound = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
+                        double salinity = Convert.ToDouble(sSalinity, CultureInfo.InvariantCulture);
+                        double temp = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
                         // A point is accepted only if it is deeper than the last accepted point
                         // plus 0.01 and its velocity lies between 1400 and 1700 inclusive.
                         // Non-increasing depths and out-of-range readings are skipped.
@@ -283,26 +283,26 @@ namespace zenvaRex
                             // added that copies that point's values, then the real point follows.
                             if (dLastDepth == 0)
                             {
-                                sTimeMilli = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", 0.0f);
-                                sTemp = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)sound);
-                                sSound = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)temp);
-                                sCond = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)cond);
+                                sDepth = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", 0.0f);
+                                sSound = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)sound);
+                                sSalinity = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)salinity);
+                                sTemp = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)temp);
                                 if (WriteOutput)
                                 {
-                                    writer.Write(sTimeMilli + "," + sTemp + "," + sCond + "," + sSound + ",\r\n");
+                                    writer.Write(sDepth + "," + sSound + "," + sTemp + "," + sSalinity + ",\r\n");
                                 }
                                 dLastDepth = 0.01;
                                 nPointsCount++;
                             }
                             if (depth > dLastDepth)
                             {
-                                sTimeMilli = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)depth);
-                                sTemp = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)sound);
-                                sSound = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)temp);
-                                sCond = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)cond);
+                                sDepth = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)depth);
+                                sSound = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)sound);
+                                sSalinity = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)salinity);
+                                sTemp = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)temp);
                                 if (WriteOutput)
                                 {
-                                    writer.Write(sTimeMilli + "," + sTemp + "," + sCond + "," + sSound + ",\r\n");
+                                    writer.Write(sDepth + "," + sSound + "," + sTemp + "," + sSalinity + ",\r\n");
                                 }
                                 // The 0.01 margin means a following point must be more than 1 cm
                                 // deeper to be kept.
@@ -338,23 +338,23 @@ namespace zenvaRex
                         int nPos5 = GetNthIndex(str, ',', 1, nPos4);
                         int nPos6 = nPos5 + 1;
                         int nPos7 = str.Length;
-                        string sTimeMilli = str.Substring(nPos0, nPos1 - nPos0);
-                        string sTemp = str.Substring(nPos2, nPos3 - nPos2);
-                        string sSound = str.Substring(nPos4, nPos5 - nPos4);
-                        string sCond = str.Substring(nPos6, nPos7 - nPos6);
-                        double depth = Convert.ToDouble(sTimeMilli, CultureInfo.InvariantCulture);
-                        double sound = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
-                        double temp = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
-                        double cond = Convert.ToDouble(sCond, CultureInfo.InvariantCulture);
+                        string sDepth = str.Substring(nPos0, nPos1 - nPos0);
+                        string sSound = str.Substring(nPos2, nPos3 - nPos2);
+                        string sTemp = str.Substring(nPos4, nPos5 - nPos4);
+                        string sSalinity = str.Substring(nPos6, nPos7 - nPos6);
+                        double depth = Convert.ToDouble(sDepth, CultureInfo.InvariantCulture);
+                        double sound = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
+                        double temp = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
+                        double salinity = Convert.ToDouble(sSalinity, CultureInfo.InvariantCulture);
                         if ((depth > dLastDepth) && (sound >= 1400.0) && (sound <= 1700.0))
                         {
-                            sTimeMilli = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)depth);
-                            sTemp = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)sound);
-                            sSound = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)temp);
-                            sCond = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)cond);
+                            sDepth = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)depth);
+                            sSound = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)sound);
+                            sTemp = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)temp);
+                            sSalinity = TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Format("F3", (float)salinity);
                             if (WriteOutput)
                             {
-                                writer.Write(sTimeMilli + "," + sTemp + "," + sSound + "," + sCond + ",\r\n");
+                                writer.Write(sDepth + "," + sSound + "," + sTemp + "," + sSalinity + ",\r\n");
                             }
                             dLastDepth = depth+0.01;
                             nPointsCount++;
@@ -380,11 +380,11 @@ namespace zenvaRex
         public void LoadDataWithThinning(List<double> DepthList, List<double> SVList, List<double> SalinityList, List<double> DegCList, List<bool> FlagList, string sInputFile, bool DoThinning)
         {
             int nPointsCount = 0;
-            string sFolderName = System.IO.Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sInputFile);
+            string sFilePath = System.IO.Path.Combine(TvpPlatformSpecific.ThisDataLocation(), sInputFile);
 
             sDateTime = "";
             string str;
-            StreamReader file = new StreamReader(sFolderName);
+            StreamReader file = new StreamReader(sFilePath);
             string DevType = "";
             str = file.ReadLine();
             while (str != "[DATA]" && str != null)
@@ -433,32 +433,32 @@ namespace zenvaRex
                         int nTabPos4 = GetNthIndex(str, '\t', 1, nTabPos3 + 1);
                         int nTabPos5 = GetNthIndex(str, '\t', 1, nTabPos4 + 1);
                         int nTabPos6 = GetNthIndex(str, '\t', 1, nTabPos5 + 1);
-                        string sTimeMilli = str.Substring(nTabPos0 + 1, nTabPos1 - nTabPos0 - 1);
-                        string sSound = str.Substring(nTabPos4 + 1, nTabPos5 - nTabPos4 - 1);
+                        string sDepth = str.Substring(nTabPos0 + 1, nTabPos1 - nTabPos0 - 1);
+                        string sSalinity = str.Substring(nTabPos4 + 1, nTabPos5 - nTabPos4 - 1);
+                        string sSound = "0";
                         string sTemp = "0";
-                        string sCond = "0";
                         if (DevType == "SVP")
                         {
-                            sTemp = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
-                            sCond = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
+                            sSound = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
+                            sTemp = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
                         }
                         else
                         {
-                            sTemp = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
-                            sCond = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
+                            sSound = str.Substring(nTabPos2 + 1, nTabPos3 - nTabPos2 - 1);
+                            sTemp = str.Substring(nTabPos3 + 1, nTabPos4 - nTabPos3 - 1);
                         }
-                        double depth = Convert.ToDouble(sTimeMilli, CultureInfo.InvariantCulture);
-                        double sound = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
-                        double temp = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
-                        double cond = Convert.ToDouble(sCond, CultureInfo.InvariantCulture);
+                        double depth = Convert.ToDouble(sDepth, CultureInfo.InvariantCulture);
+                        double sound = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
+                        double salinity = Convert.ToDouble(sSalinity, CultureInfo.InvariantCulture);
+                        double temp = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
                         if ((depth > dLastDepth) && (sound >= 1400.0) && (sound <= 1700.0))
                         {
                             if (dLastDepth == 0)
                             {
                                  DepthList.Add(0);
                                 SVList.Add(sound);
-                                SalinityList.Add(temp);
-                                DegCList.Add(cond);
+                                SalinityList.Add(salinity);
+                                DegCList.Add(temp);
                                 FlagList.Add(true);
                                 dLastDepth = 0.01;
                                 nPointsCount++;
@@ -467,8 +467,8 @@ namespace zenvaRex
                             {
                                 DepthList.Add(depth);
                                 SVList.Add(sound);
-                                SalinityList.Add(temp);
-                                DegCList.Add(cond);
+                                SalinityList.Add(salinity);
+                                DegCList.Add(temp);
                                 FlagList.Add(true);
                                 dLastDepth = depth + 0.01;
                                 nPointsCount++;
@@ -498,21 +498,21 @@ namespace zenvaRex
                         int nPos5 = GetNthIndex(str, ',', 1, nPos4);
                         int nPos6 = nPos5 + 1;
                         int nPos7 = str.Length;
-                        string sTimeMilli = str.Substring(nPos0, nPos1 - nPos0);
-                        string sTemp = str.Substring(nPos2, nPos3 - nPos2);
-                        string sSound = str.Substring(nPos4, nPos5 - nPos4);
-                        string sCond = str.Substring(nPos6, nPos7 - nPos6);
-                        double depth = Convert.ToDouble(sTimeMilli, CultureInfo.InvariantCulture);
-                        double sound = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
-                        double temp = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
-                        double cond = Convert.ToDouble(sCond, CultureInfo.InvariantCulture);
+                        string sDepth = str.Substring(nPos0, nPos1 - nPos0);
+                        string sSound = str.Substring(nPos2, nPos3 - nPos2);
+                        string sTemp = str.Substring(nPos4, nPos5 - nPos4);
+                        string sSalinity = str.Substring(nPos6, nPos7 - nPos6);
+                        double depth = Convert.ToDouble(sDepth, CultureInfo.InvariantCulture);
+                        double sound = Convert.ToDouble(sSound, CultureInfo.InvariantCulture);
+                        double temp = Convert.ToDouble(sTemp, CultureInfo.InvariantCulture);
+                        double salinity = Convert.ToDouble(sSalinity, CultureInfo.InvariantCulture);
                         if ((depth > dLastDepth) && (sound >= 1400.0) && (sound <= 1700.0))
                         {
                             DepthList.Add(depth);
                             SVList.Add(sound);
-                            // Extension rows store the fourth field in SalinityList and the third
-                            // in DegCList, while cast rows store them the other way round.
-                            SalinityList.Add(cond);
+                            // The third field goes to DegCList and the fourth to SalinityList, as
+                            // temperature and salinity do for cast rows.
+                            SalinityList.Add(salinity);
                             DegCList.Add(temp);
                             FlagList.Add(true);
                             dLastDepth = depth + 0.01;
@@ -767,12 +767,12 @@ namespace zenvaRex
             string sWinchReceived = WinchTestIn.Text;
 
             IPEndPoint ep = new IPEndPoint(WinchIp, nWinchPortNumber);
-            IPEndPoint sysDep = new System.Net.IPEndPoint(IPAddress.Broadcast, nWinchPortNumber);
+            IPEndPoint broadcastEp = new System.Net.IPEndPoint(IPAddress.Broadcast, nWinchPortNumber);
 
             using (var udpClient = new MyUdpClient(ep))
             {
                 byte[] sndData = Encoding.ASCII.GetBytes(sWinchSend);
-                udpClient.Send(sndData, sndData.Length, sysDep);
+                udpClient.Send(sndData, sndData.Length, broadcastEp);
                 udpClient.Close();
             }
             // These fields are set after sending but before the listener starts, so a reply that
