@@ -108,7 +108,7 @@ namespace zenvaRex
                                 
                              // when adding files, insert in date order
                             int nInsertLocation = 0;
-                            bool bCollectionEmpty = true;
+                            bool bNotInserted = true;
                             foreach (var x in _LocalFiles)
                             {
                                 if (x.Created < t.Created)
@@ -118,16 +118,16 @@ namespace zenvaRex
                                     // enumerator will throw.
                                     _LocalFiles.Insert(nInsertLocation, t);
                                     MapPinAdd(t);
-                                    bCollectionEmpty = false;
+                                    bNotInserted = false;
                                     break;
                                 }
 
                                 nInsertLocation++;
                             }
 
-                            // Despite its name, this flag stays true whenever no older entry was
-                            // found, not only when the list is empty.
-                            if (bCollectionEmpty)
+                            // Still set when no older entry was found, including when the list
+                            // is empty, so the new row goes at the end.
+                            if (bNotInserted)
                             {
                                 _LocalFiles.Add(t);
                                 MapPinAdd(t);
@@ -405,12 +405,12 @@ namespace zenvaRex
             MapScreenSelection("False");
         }
 
-        public void MapScreenSelection(string bSelect)
+        public void MapScreenSelection(string sSelect)
         {
-            var pTest = tileCanvas.Viewport;
+            var viewport = tileCanvas.Viewport;
 
-            Point TopLeft      = pTest.TopLeft; // This is in long/Lat Coords
-            Point BottomRight  = pTest.BottomRight; // This is in long/Lat Coords
+            Point TopLeft      = viewport.TopLeft; // This is in long/Lat Coords
+            Point BottomRight  = viewport.BottomRight; // This is in long/Lat Coords
           
             double left       = TopLeft.X;
             double right      = BottomRight.X;
@@ -423,16 +423,16 @@ namespace zenvaRex
             {
                 // Pins that are already in the wanted state are skipped. Pins on the edge of the
                 // viewport are not counted as inside it.
-                if (x.isChecked != bSelect)
+                if (x.isChecked != sSelect)
                 {
-                   // posX holds latitude and posY holds longitude, which is why they are tested
-                   // against top/bottom and left/right respectively.
-                   double posX = Convert.ToDouble(x.Latitude);
-                   double posY = Convert.ToDouble(x.Longitude);
+                   // Latitude is tested against top/bottom and longitude against
+                   // left/right.
+                   double lat = Convert.ToDouble(x.Latitude);
+                   double lon = Convert.ToDouble(x.Longitude);
                     
-                    if (posX < top && posX > bottom && posY > left && posY < right)
+                    if (lat < top && lat > bottom && lon > left && lon < right)
                     {
-                        x.isChecked = bSelect;
+                        x.isChecked = sSelect;
                     }
                 }
             }
@@ -492,9 +492,9 @@ namespace zenvaRex
         
         private void DownloadMainCheckboxChanged(object sender, RoutedEventArgs e)
         {
-            CheckBox thisModel = sender as CheckBox;
+            CheckBox checkBox = sender as CheckBox;
         
-            if (thisModel.IsChecked == true)
+            if (checkBox.IsChecked == true)
             {
                 foreach (TvpDownloadFile x in DownloadableFilesList) { x.selected = true; }
                
@@ -521,9 +521,9 @@ namespace zenvaRex
         
         private void DownloadMainListCheckboxChanged(object sender, RoutedEventArgs e)
         {
-            CheckBox thisModel = sender as CheckBox;
+            CheckBox checkBox = sender as CheckBox;
 
-            if (thisModel.IsChecked == true)
+            if (checkBox.IsChecked == true)
             {
                 // This count is kept up to date by hand from each checkbox event, not recounted
                 // from the list.
@@ -735,8 +735,8 @@ namespace zenvaRex
             
             // sound velocity profile thinning tolerance
             if (ThinningTolerance.Text.Length < 1) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3141"); return;}
-            bool b = TvpModelMaster.Instance.vpUtility.IsNumeric(ThinningTolerance.Text);
-            if (!b) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3141"); return; }
+            bool bIsNumeric = TvpModelMaster.Instance.vpUtility.IsNumeric(ThinningTolerance.Text);
+            if (!bIsNumeric) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3141"); return; }
             var thinningValue = Convert.ToDouble(ThinningTolerance.Text);
             // The tolerance must be between 0.01 and 2, inclusive at both ends.
             if ( (thinningValue < 0.01 || thinningValue > 2)) { TvpModelMaster.Instance.vpUtility.DoErrorMessage("M-3142"); return; }
