@@ -42,7 +42,7 @@ namespace zenvaRex
 
             
             string validList = "";
-            // The "ext|" list is built again in StartAutoModeAsLoggerFirmweareIsOK; both copies
+            // The "ext|" list is built again in StartAutoModeAsLoggerFirmwareIsOK; both copies
             // must stay in the same order and use the same extensions.
             if (this.checkBoxVP.IsChecked == true)
             {
@@ -282,7 +282,7 @@ namespace zenvaRex
 
                 // This is the only way into auto mode from this button, and it is reached only
                 // after every check has passed.
-                StartAutoModeAsLoggerFirmweareIsOK();
+                StartAutoModeAsLoggerFirmwareIsOK();
             }
 
         }
@@ -292,7 +292,7 @@ namespace zenvaRex
         /// This entry point validates nothing itself and relies on the caller having checked the
         /// fields. With winch messages on, it still indexes ipAddresses and parses WinchPort.
         /// </summary>
-        public void StartAutoModeAsLoggerFirmweareIsOK()
+        public void StartAutoModeAsLoggerFirmwareIsOK()
         {
             string validList = "";
             if (this.checkBoxVP.IsChecked == true)
@@ -1038,7 +1038,7 @@ namespace zenvaRex
             bSleepAvailable = true;
         }
 
-        public void EnbableSleepButton()
+        public void EnableSleepButton()
         {
             this.btnBTLPM.IsEnabled = true;
             bSleepEnabled = true;
@@ -1111,9 +1111,9 @@ namespace zenvaRex
         /// </summary>
         private void DoDebug2(object sender, RoutedEventArgs e)
         {
-            DeDebugSalinity(12.329, 1471.137, 16);
-            DeDebugSalinity(13.473, 1466.896, 15.322);
-            DeDebugSalinity(13.801, 1465.695, 14.957);
+            DebugSalinity(12.329, 1471.137, 16);
+            DebugSalinity(13.473, 1466.896, 15.322);
+            DebugSalinity(13.801, 1465.695, 14.957);
         }
 
 

@@ -524,7 +524,7 @@ namespace zenvaRex
 
         }
 
-        private void DeDebugSalinity(double dPressure, double dSoS, double dTemp)
+        private void DebugSalinity(double dPressure, double dSoS, double dTemp)
         {
             double dSalinity = TvpCalculations.Instance.SalinityDASHThirdOrder(dTemp, dPressure, dSoS);
             double dRho = TvpCalculations.Instance.Density(dTemp, dPressure, dSalinity);
@@ -783,14 +783,14 @@ namespace zenvaRex
                 // Waits 500 ms after the download ends before the instrument is put back into run
                 // mode.
                 TvpModelMaster.Instance.vpScriptEngine.scriptHelper.Sleep(500);
-                TvpModelMaster.Instance.vpScriptEngine.scriptHelper.PutInRumModeInNotContinuous();
+                TvpModelMaster.Instance.vpScriptEngine.scriptHelper.PutInRunModeInNotContinuous();
             }
         }
         public void RunMode()
         {
             InterruptedPanel.Visibility = Visibility.Hidden;
             // Use the message from vp-1 that goes to ScriptHandlerProcessIncomingData so we can get to the right function in a round about way.
-            TvpModelMaster.Instance.vpScriptEngine.RunFunction_None("ProcessIncomingData", "PutInRumMode");
+            TvpModelMaster.Instance.vpScriptEngine.RunFunction_None("ProcessIncomingData", "PutInRunMode");
         }
 
         public void DownloadIndOn(string sMsg)
@@ -842,11 +842,11 @@ namespace zenvaRex
                 settingsScreen = new SettingsScreen();
                 if (TvpModelMaster.Instance.mainWindow.topPanel.CurrentInstrument == null)
                 {
-                    settingsScreen.DisableInstTabe();
+                    settingsScreen.DisableInstTab();
                 }
                 else
                 {
-                    settingsScreen.EnableInstTabe();
+                    settingsScreen.EnableInstTab();
                 }
                 settingsScreen.Owner = this;
                 if (settingsScreen.ShowDialog() == true)

@@ -12,8 +12,8 @@ namespace zenvaRex
         /// </summary>
         public struct UDPState
         {
-            public UdpClient u;
-            public IPEndPoint e;
+            public UdpClient client;
+            public IPEndPoint endPoint;
         }
     }
 }

@@ -171,8 +171,8 @@ namespace zenvaRex
         /// </summary>
         public void WinchUDPReceiveCallback(IAsyncResult ar) {
             try {
-                UdpClient udpClient = ((UDPState)(ar.AsyncState)).u;
-                IPEndPoint remoteEndPoint = ((UDPState)(ar.AsyncState)).e;
+                UdpClient udpClient = ((UDPState)(ar.AsyncState)).client;
+                IPEndPoint remoteEndPoint = ((UDPState)(ar.AsyncState)).endPoint;
                 Byte[] bResponse = udpClient.EndReceive(ar, ref remoteEndPoint);
                 string sResponse = System.Text.Encoding.ASCII.GetString(bResponse);
                 if (sResponse.Contains(WinchUDPWaitFor)) {
@@ -340,11 +340,11 @@ namespace zenvaRex
                 // Parsing runs on its own thread so the serial event returns quickly. UI updates
                 // in ProcessGPSLine go through the Dispatcher for this reason.
                 new System.Threading.Thread(() => {
-                    ProcessWhilelinesGPSData(sData);
+                    ProcessWholeLinesGPSData(sData);
                 }).Start();
             }
         }
-        public void ProcessWhilelinesGPSData(string sData) {
+        public void ProcessWholeLinesGPSData(string sData) {
             // A buffer ending in CR LF always yields a trailing empty string. ProcessGPSLine drops
             // it through its length check.
             var lines = sData.Split(new[] { "\r\n" }, StringSplitOptions.None);

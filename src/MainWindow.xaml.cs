@@ -89,7 +89,7 @@ namespace zenvaRex
         //---------------------------------------
 
         public string sDebugAD;
-        public bool sDebugADCB;
+        public bool bDebugADCB;
 
         public int MapPinCountShowing;
         public int MapPinCountNoPin;

@@ -97,19 +97,19 @@ namespace zenvaRex
         private string StoredsSrchMustBeAtEnd;
         private int StoredNumBytes;
         private string StoredsFileName;
-        private float s123_Lat;
-        private float s123_Lon;
-        private string s123_OutFilename;
-        private string s123_SiteInfo;
-        private int s123_ExtrasID1;
-        private int s123_ExtrasID2;
-        private int s123_ExtrasID3;
-        private string s123_ExtrasVal1;
-        private string s123_ExtrasVal2;
-        private string s123_ExtrasVal3;
-        private DateTime s123_DateStart;
+        private float pendingLat;
+        private float pendingLon;
+        private string pendingOutFilename;
+        private string pendingSiteInfo;
+        private int pendingExtrasID1;
+        private int pendingExtrasID2;
+        private int pendingExtrasID3;
+        private string pendingExtrasVal1;
+        private string pendingExtrasVal2;
+        private string pendingExtrasVal3;
+        private DateTime pendingDateStart;
         private string sPicName;
-        private string s123_SiteInfoIsUnicode;
+        private string pendingSiteInfoIsUnicode;
         public string ImportSerialNumber;
 
         public List<string> ExportFileList = new List<string>();
@@ -584,9 +584,9 @@ namespace zenvaRex
             return (int)TheChar; // or Subtract(48)
         }
 
-        public string checksum(string TheData, int checksum1, int checksum2)
+        public string checksum(string TheData, int nCS1, int nCS0)
         {
-            if (TvpModelMaster.Instance.vpUtility.Checksum(TheData, checksum1, checksum2))
+            if (TvpModelMaster.Instance.vpUtility.Checksum(TheData, nCS1, nCS0))
             {
                 return "Y";
             }
@@ -1424,11 +1424,11 @@ namespace zenvaRex
         public void DoChartPicAndSaveFileDetailsToDb( float Lat, float Lon, string OutFilename, string SiteInfo, int ExtrasID1, string ExtrasVal1, int ExtrasID2, string ExtrasVal2, int ExtrasID3, string ExtrasVal3, int nYYYY, int nMM, int nDD, int nHH, int nNN, int nSS , string SiteInfoUnicode)
         {
 
-            s123_DateStart = new DateTime(nYYYY, nMM, nDD, nHH, nNN, nSS);
-            s123_Lat = Lat; s123_Lon = Lon; s123_OutFilename = OutFilename; s123_SiteInfo = SiteInfo;
-            s123_SiteInfoIsUnicode = SiteInfoUnicode;
-            s123_ExtrasID1 = ExtrasID1; s123_ExtrasID2 = ExtrasID2; s123_ExtrasID3 = ExtrasID3;
-            s123_ExtrasVal1 = ExtrasVal1; s123_ExtrasVal2 = ExtrasVal2; s123_ExtrasVal3 = ExtrasVal3;
+            pendingDateStart = new DateTime(nYYYY, nMM, nDD, nHH, nNN, nSS);
+            pendingLat = Lat; pendingLon = Lon; pendingOutFilename = OutFilename; pendingSiteInfo = SiteInfo;
+            pendingSiteInfoIsUnicode = SiteInfoUnicode;
+            pendingExtrasID1 = ExtrasID1; pendingExtrasID2 = ExtrasID2; pendingExtrasID3 = ExtrasID3;
+            pendingExtrasVal1 = ExtrasVal1; pendingExtrasVal2 = ExtrasVal2; pendingExtrasVal3 = ExtrasVal3;
 
             if (TvpModelMaster.Instance.AutoModeActive == false)
             {
@@ -1441,12 +1441,12 @@ namespace zenvaRex
             System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
             {
 
-                DoIt1();
+                DoChartPic();
                 return;
             }));
         }
 
-        public void DoIt1()
+        public void DoChartPic()
         {
             TvpModelMaster.Instance.mainWindow.thumbnailX = new double[] { };
             TvpModelMaster.Instance.mainWindow.thumbnailY = new double[] { };
@@ -1498,17 +1498,17 @@ namespace zenvaRex
 
         }
 
-        public void DoIt2()
+        public void SaveFileDetailsToDb()
         {
             if (bDoingImport == false)
             {
-                TvpModelMaster.Instance.vpDB.InsertFile(TheSelectedInstrumentSerialNo, s123_Lat, s123_Lon, s123_OutFilename, s123_SiteInfo, s123_SiteInfoIsUnicode, s123_ExtrasID1, s123_ExtrasVal1, s123_ExtrasID2, s123_ExtrasVal2, s123_ExtrasID3, s123_ExtrasVal3, sPicName, s123_DateStart);
+                TvpModelMaster.Instance.vpDB.InsertFile(TheSelectedInstrumentSerialNo, pendingLat, pendingLon, pendingOutFilename, pendingSiteInfo, pendingSiteInfoIsUnicode, pendingExtrasID1, pendingExtrasVal1, pendingExtrasID2, pendingExtrasVal2, pendingExtrasID3, pendingExtrasVal3, sPicName, pendingDateStart);
             }
             else
             {
-                TvpModelMaster.Instance.vpDB.InsertFile(ImportSerialNumber, s123_Lat, s123_Lon, s123_OutFilename, s123_SiteInfo, s123_SiteInfoIsUnicode, s123_ExtrasID1, s123_ExtrasVal1, s123_ExtrasID2, s123_ExtrasVal2, s123_ExtrasID3, s123_ExtrasVal3, sPicName, s123_DateStart);
+                TvpModelMaster.Instance.vpDB.InsertFile(ImportSerialNumber, pendingLat, pendingLon, pendingOutFilename, pendingSiteInfo, pendingSiteInfoIsUnicode, pendingExtrasID1, pendingExtrasVal1, pendingExtrasID2, pendingExtrasVal2, pendingExtrasID3, pendingExtrasVal3, sPicName, pendingDateStart);
             }
-            TvpModelMaster.Instance.mainWindow.IncludeDateInList(s123_DateStart);
+            TvpModelMaster.Instance.mainWindow.IncludeDateInList(pendingDateStart);
             TvpModelMaster.Instance.mainWindow.RefreshFileLists();
             TvpModelMaster.Instance.mainWindow.LocalFilesRefresh();
             TvpModelMaster.Instance.vpUtility.DeleteFile(sChartPicPath);
@@ -1519,7 +1519,7 @@ namespace zenvaRex
             }
             if(IsAutoMode() == "Y")
             {
-                ExportAutoMode(s123_OutFilename);
+                ExportAutoMode(pendingOutFilename);
             }
 
         }
@@ -1734,7 +1734,7 @@ namespace zenvaRex
 
         public bool DebugADCb()
         {
-            return TvpModelMaster.Instance.mainWindow.sDebugADCB;
+            return TvpModelMaster.Instance.mainWindow.bDebugADCB;
         }
 
         public void SetDownloadToggleVisible(int TrueFalse)
@@ -1782,7 +1782,7 @@ namespace zenvaRex
             ThumbnailUpdateTimer.Stop();
             System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
             {
-                DoIt2();
+                SaveFileDetailsToDb();
                 return;
             }));
         }
@@ -1804,14 +1804,14 @@ namespace zenvaRex
             }));
         }
 
-        public void PutInRumModeInNotContinuous()
+        public void PutInRunModeInNotContinuous()
         {
             bDoStop = false;
             scriptFile = "RunMode";
             nextstep = "10000";
-            proc = "PutInRumModeInNotContinuous";
-            subProc = "PutInRumModeInNotContinuous";
-            TvpModelMaster.Instance.vpScriptEngine.RunFunction_None("RunMode", "PutInRumModeInNotContinuous");
+            proc = "PutInRunModeInNotContinuous";
+            subProc = "PutInRunModeInNotContinuous";
+            TvpModelMaster.Instance.vpScriptEngine.RunFunction_None("RunMode", "PutInRunModeInNotContinuous");
         }
 
         public void UDPMsgTimer_Tick(object sender, EventArgs e)
@@ -1857,7 +1857,7 @@ namespace zenvaRex
         {
             if (sIntOnOff == "1")
             {
-                TvpModelMaster.Instance.mainWindow.EnbableSleepButton();
+                TvpModelMaster.Instance.mainWindow.EnableSleepButton();
             }
             else
             {

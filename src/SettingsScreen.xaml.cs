@@ -399,7 +399,7 @@ namespace zenvaRex
         /// <summary>
         /// The system tab is selected as well, so the user is not left on a disabled tab.
         /// </summary>
-        public void DisableInstTabe()
+        public void DisableInstTab()
         {
             InstrumentTab1.IsEnabled = false;
             SystemTab.IsSelected = true;
@@ -408,7 +408,7 @@ namespace zenvaRex
         /// Enabling the instrument tab also selects it. That raises SettingsTabChanged, which loads
         /// the instrument settings.
         /// </summary>
-        public void EnableInstTabe()
+        public void EnableInstTab()
         {
             InstrumentTab1.IsEnabled = true;
             InstrumentTab1.IsSelected = true;

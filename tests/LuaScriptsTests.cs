@@ -57,8 +57,8 @@ namespace zenvaRex.Tests
             var functions = new Dictionary<string, string>
             {
                 ["1Settings.lua"] = "PostConnection ReadSettingsFromInstrument SaveSettingsClicked SaveSettings DoLPSM",
-                ["1ProcessIncomingData.lua"] = "processIncomingMsg PutInRumMode SendGPSData",
-                ["1RunMode.lua"] = "PutInRumModeInNotContinuous",
+                ["1ProcessIncomingData.lua"] = "processIncomingMsg PutInRunMode SendGPSData",
+                ["1RunMode.lua"] = "PutInRunModeInNotContinuous",
                 ["1Download.lua"] = "SetupFilterScreen UpdateFilterScreen UpdateDownloadFilterScreenLabels GetFilesToday GetFilesYesterday GetFilesFilter GetFilesAll ListFiles calcdownloadtime DownloadAFile DownloadAutoFile DeleteAFile ClearSDCard ConvertBinToVp2",
             };
             string[] files = Directory.GetFiles(ScriptsFolder(), "*.lua").Select(Path.GetFileName).ToArray();

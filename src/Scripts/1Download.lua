@@ -275,7 +275,7 @@ local function startDownload(folder, name, size)
   end
 end
 
--- The cast arrived (its CRC checked by vpCommsDataHelper): to .vp2, then stored. DoIt2 lists
+-- The cast arrived (its CRC checked by vpCommsDataHelper): to .vp2, then stored. SaveFileDetailsToDb lists
 -- it, sends "DownloadFile"/"Done" (the next file) and, in auto mode, exports it.
 local function downloadReply()
   local s = ScriptSystem

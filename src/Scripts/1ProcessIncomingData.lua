@@ -26,7 +26,7 @@ function processIncomingMsg(line)
 end
 
 -- MainWindow.RunMode (the Run button; no step set): #406, the instrument runs casts again.
-function PutInRumMode()
+function PutInRunMode()
   local s = ScriptSystem
   if s.CheckNextStepIs("620") then
     s.nextstep = ""
@@ -41,7 +41,7 @@ function PutInRumMode()
     s.Interrupted()
   else
     s.scriptFile = "ProcessIncomingData"
-    s.proc = "PutInRumMode"
+    s.proc = "PutInRunMode"
     ask("#406", 3000, "620", "690")
   end
 end

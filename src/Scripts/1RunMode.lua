@@ -5,9 +5,9 @@
 local comms = require("1Comms")
 local ask, isOK = comms.ask, comms.isOK
 
--- ScriptHelper.PutInRumModeInNotContinuous, from DownloadIndOff(true) after a download or a
+-- ScriptHelper.PutInRunModeInNotContinuous, from DownloadIndOff(true) after a download or a
 -- stop (nextstep "10000"): #406 so that the instrument runs casts again.
-function PutInRumModeInNotContinuous()
+function PutInRunModeInNotContinuous()
   local s = ScriptSystem
   if s.CheckNextStepIs("10000") then
     ask("#406", 3000, "10010", "10090")
