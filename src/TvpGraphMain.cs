@@ -190,7 +190,7 @@ namespace zenvaRex
         }
 
         /// <summary>
-        /// Parses a .vp2 text (shared/design.md) into a TvpGraphFileItem with its columns, their
+        /// Parses a .vp2 text into a TvpGraphFileItem with its columns, their
         /// values and the text. The columns are the first heading line after [DATA], their units
         /// the second heading line. No series is selected yet.
         /// </summary>

@@ -240,7 +240,7 @@ namespace zenvaRex {
             return sMsg;
         }
 
-        public string getMsg2(string sMsg) {
+        public string getMsgWithNumber(string sMsg) {
             if (sMsg.Length > 2 && sMsg.Substring(0, 2) == "M-") {
 
                 int nMsgId = Convert.ToInt32(sMsg.Substring(2));
@@ -257,13 +257,13 @@ namespace zenvaRex {
         /// marshals through the Dispatcher instead.
         /// </summary>
         public void NoMainThreadDoErrorMessage(string sMsg) {
-            TvpModelMaster.Instance.mainWindow.DisplayAlert("Error", getMsg2(sMsg));
+            TvpModelMaster.Instance.mainWindow.DisplayAlert("Error", getMsgWithNumber(sMsg));
         }
         public void DoErrorMessage(string sMsg) {
-            Application.Current.Dispatcher.Invoke(new Action(() => { TvpModelMaster.Instance.mainWindow.DisplayAlert("Error", getMsg2(sMsg)); })); ;
+            Application.Current.Dispatcher.Invoke(new Action(() => { TvpModelMaster.Instance.mainWindow.DisplayAlert("Error", getMsgWithNumber(sMsg)); })); ;
         }
         public void DoInfoMessage(string sMsg) {
-            Application.Current.Dispatcher.Invoke(new Action(() => { TvpModelMaster.Instance.mainWindow.DisplayAlert("Information", getMsg2(sMsg)); })); ;
+            Application.Current.Dispatcher.Invoke(new Action(() => { TvpModelMaster.Instance.mainWindow.DisplayAlert("Information", getMsgWithNumber(sMsg)); })); ;
         }
         public void LogAMessage(string sMsg) {
             string[] WriteList = new string[1];

@@ -107,7 +107,7 @@ namespace zenvaRex.Tests
         [Fact]
         public void RawCastBecomesTheVp2ThatTheImportAndTheGraphReadersTake()
         {
-            // A raw cast in shared/design.md's layout: 5 records, 250 ms apart.
+            // A raw cast as ScriptHelper's InputBinary* calls read it: 5 records, 250 ms apart.
             float[][] records = { new[] { 0.5f, 14.2f, 1507.2f }, new[] { 10.1f, 13.9f, 1506.5f }, new[] { 20.3f, 12.0f, 1501.3f },
                                   new[] { 30.2f, 10.5f, 1497.0f }, new[] { 42.6f, 9.8f, 1495.1f } };
             using (var w = new BinaryWriter(File.Create(Path.Combine(TvpPlatformSpecific.ThisDataRawLocation(), "SV260504102030.bin"))))

@@ -1,4 +1,4 @@
--- 1Comms.lua: instrument family 1 (shared/design.md): the reading of the instrument's answers
+-- 1Comms.lua: instrument family 1: the reading of the instrument's answers
 -- that the family's scripts share, loaded with require("1Comms").
 
 local comms = {}

@@ -1,4 +1,4 @@
--- 1Download.lua: instrument family 1 (shared/design.md): the download tab's filter, the cast
+-- 1Download.lua: instrument family 1: the download tab's filter, the cast
 -- list, downloads (manual and auto mode), delete, clear card, and the raw cast (.bin) to .vp2.
 -- A procedure that waits for the instrument is a step machine: ReadUntil/ReadBytes name its
 -- good and error steps, and ScriptSystem calls the same procedure (scriptFile, proc) again when
@@ -175,7 +175,7 @@ local function rowTime(t, secs)
     .. d:sub(11, 12) .. ":" .. d:sub(13, 14) .. "." .. d:sub(15, 17)
 end
 
--- Turns Data/Raw/<binName> (the raw cast) into Data/<vp2Name> (shared/design.md's layouts),
+-- Turns Data/Raw/<binName> (the raw cast) into Data/<vp2Name>,
 -- fills the thumbnail points, and returns what the file list stores; nil if it can't be read.
 function ConvertBinToVp2(binName, vp2Name)
   local s = ScriptSystem

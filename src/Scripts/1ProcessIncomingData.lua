@@ -1,4 +1,4 @@
--- 1ProcessIncomingData.lua: instrument family 1 (shared/design.md): unprompted $PV lines, run
+-- 1ProcessIncomingData.lua: instrument family 1: unprompted $PV lines, run
 -- mode and the external position.
 -- A procedure that waits for the instrument is a step machine: ReadUntil names its good and
 -- error steps, and ScriptSystem calls the same procedure (scriptFile, proc) again when the

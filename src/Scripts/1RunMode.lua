@@ -1,4 +1,4 @@
--- 1RunMode.lua: instrument family 1 (shared/design.md): back to running casts after a download.
+-- 1RunMode.lua: instrument family 1: back to running casts after a download.
 -- A step machine: ReadUntil names its good and error steps, and ScriptSystem calls the procedure
 -- (scriptFile, proc) again when the reply or the timeout comes. Only ScriptSystem is used.
 

@@ -1,4 +1,4 @@
--- 1Settings.lua: instrument family 1 (shared/design.md): what follows a connection, the
+-- 1Settings.lua: instrument family 1: what follows a connection, the
 -- instrument's settings tab, and low-power sleep.
 -- A procedure that waits for the instrument is a step machine: ReadUntil names its good and
 -- error steps, and ScriptSystem calls the same procedure (scriptFile, proc) again when the

@@ -26,7 +26,7 @@ local function Words(...)
     return table.concat(out, " ")
 end
 
--- Reads the .vp2 (layout in shared/design.md): the key=value header up to [DATA], then the tab
+-- Reads the .vp2: the key=value header up to [DATA], then the tab
 -- separated rows Time, Depth, Pressure, Sound Velocity, Temperature, Salinity, Density. Rows are
 -- kept as MainWindow's LoadDataWithThinning keeps them: downcast only (deeper than the last
 -- kept point plus 0.01 m) with sound velocity from 1400 to 1700 m/s, and a 0 m surface point

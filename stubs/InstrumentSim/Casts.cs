@@ -7,7 +7,7 @@
 // (run the sim on /tmp/vpA, talk on /tmp/vpB).
 //
 // This file: the casts, kept as raw .pdb files in folders (one per UTC day) under the cast folder,
-// in the layout of design.md's "raw cast", all little-endian:
+// in the layout that ScriptHelper's InputBinary* calls read, all little-endian:
 //   start time UTC yyyyMMddHHmmss (14 ASCII bytes), latitude, longitude (single, 999 = none),
 //   site info (40 bytes: ASCII zero padded, or bytes 1,1 then UTF-16LE), sample interval ms (Int16),
 //   record count (Int16), then per record pressure dBar, temperature C, sound velocity m/s (single).

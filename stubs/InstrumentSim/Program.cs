@@ -6,7 +6,7 @@
 //     socat -d -d pty,raw,echo=0,link=/tmp/vpA pty,raw,echo=0,link=/tmp/vpB
 // (run the sim on /tmp/vpA, talk on /tmp/vpB). Without castFolder the casts go to a new temporary folder.
 //
-// This file: the serial protocol of design.md. Commands end with \r (or \n); each is echoed as
+// This file: the instrument's serial protocol. Commands end with \r (or \n); each is echoed as
 // received (with its terminator), answered, and closed by the prompt "\r\n>".
 using System.Collections.Concurrent;
 using System.Globalization;
